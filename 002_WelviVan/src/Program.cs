@@ -452,29 +452,29 @@ namespace WelviVan
                 switch (this.m_iTraceMode)
                 {
                     case 0: // error
-                        tokenizer.TraceFilter = (ulong)TraceControl.TRACE_TOK_ERR;
+                        tokenizer.TraceFilter = (ulong)TraceType.Error;
                         break;
                     case 2: // warning, info, and debug
-                        tokenizer.TraceFilter = (ulong)TraceControl.TRACE_ALL;
+                        tokenizer.TraceFilter = (ulong)TraceType.All;
                         // Mode 2 enables everything except progress messages. Those are added only
                         // by -v below, whatever the mode.
-                        tokenizer.TraceFilter &= ~(ulong)TraceControl.TRACE_PROGRESS;
+                        tokenizer.TraceFilter &= ~(ulong)TraceType.Progress;
                         break;
                     case 1: // error and warning
                     default:
-                        tokenizer.TraceFilter = (ulong)TraceControl.TRACE_TOK_ERR | (ulong)TraceControl.TRACE_TOK_WARN;
+                        tokenizer.TraceFilter = (ulong)TraceType.Error | (ulong)TraceType.Warning;
                         break;
                 }
 
                 if (this.m_bProgress)
-                    tokenizer.TraceFilter |= (ulong)TraceControl.TRACE_PROGRESS;
+                    tokenizer.TraceFilter |= (ulong)TraceType.Progress;
 
-                tokenizer.TraceTarget = (m_sTraceFile != null) ? TraceTarget.FILE : TraceTarget.STDOUT;
+                tokenizer.TraceTarget = (m_sTraceFile != null) ? TraceTarget.File : TraceTarget.Stdout;
 
                 // set tracing targets in the manager
                 Error error = ((Base)tokenizer).Initialize(tokenizer);
                 // Process runs only when Initialize succeeds.
-                if (error == Error.NoError)
+                if (error == Error.Ok)
                 {
                     error = ((Base)tokenizer).Process();
                 }
@@ -482,7 +482,7 @@ namespace WelviVan
                 Console.WriteLine(); // skip line for the progress dots
                 // A tokenizing error is reported only on the console. The method returns true
                 // either way, so DeleteXMLFile still runs.
-                if (error != Error.NoError)
+                if (error != Error.Ok)
                 {
                     Console.WriteLine("ERROR: Tokenizing failed.");
                 }

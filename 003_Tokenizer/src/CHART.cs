@@ -1,6 +1,6 @@
 using System;
 using System.Xml;
-using Binary.StaticObjects;
+using static Tokenizer.Binary.StaticObjects;
 
 namespace Tokenizer
 {

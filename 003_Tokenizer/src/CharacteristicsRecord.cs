@@ -3,7 +3,7 @@ using System.Xml;
 using System.Diagnostics;
 
 using Binary;
-using Binary.StaticObjects;
+using static Tokenizer.Binary.StaticObjects;
 
 namespace Tokenizer
 {

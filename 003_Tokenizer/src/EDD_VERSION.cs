@@ -1,8 +1,7 @@
 using System;
 using System.Xml;
 using Binary;
-using Binary.StaticObjects;
-using Binary.DynamicObjects;
+using static Tokenizer.Binary.StaticObjects;
 
 namespace Tokenizer
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Tokenizer.Enums;
 
 namespace Tokenizer
 {
@@ -128,7 +127,7 @@ namespace Tokenizer
 						{						
 							mem = new MEMBER();
 							
-							if(Error.Ok == mem.Initialize(m_Tokenizer, memNode, (int)this.Type, iMemCount))
+							if(Error.Ok == mem.Initialize(m_Tokenizer, memNode, (short)this.Type, iMemCount))
 							{
 								m_htMembers.Add(mem.Name, mem);
 							}

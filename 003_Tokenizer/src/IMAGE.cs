@@ -1,6 +1,6 @@
 using System;
 
-using Binary.StaticObjects;
+using static Tokenizer.Binary.StaticObjects;
 
 namespace Tokenizer
 {

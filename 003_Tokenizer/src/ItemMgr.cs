@@ -5,7 +5,7 @@ using System.Collections;
 using System.Xml;
 
 using Binary;
-using Binary.StaticObjects;
+using static Tokenizer.Binary.StaticObjects;
 
 namespace Tokenizer
 {

@@ -51,5 +51,6 @@ namespace Tokenizer
         Progress = 4,
         Debug = 8,
         All = 15,
+        Info = 16,
     }
 }

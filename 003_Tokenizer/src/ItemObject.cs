@@ -1,8 +1,7 @@
 using System;
 using System.Xml;
 using System.Collections;
-using Tokenizer.Enums;
-using Binary.StaticObjects;
+using static Tokenizer.Binary.StaticObjects;
 
 namespace Tokenizer
 {

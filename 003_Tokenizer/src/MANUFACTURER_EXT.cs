@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using Binary;
-using Binary.StaticObjects;
+using static Tokenizer.Binary.StaticObjects;
 
 namespace Tokenizer
 {

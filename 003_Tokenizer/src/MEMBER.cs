@@ -1,7 +1,6 @@
 using System;
 
-using Binary.StaticObjects;
-using Binary.StaticObjects.Member;
+using static Tokenizer.Binary.StaticObjects;
 
 using System.Xml;
 

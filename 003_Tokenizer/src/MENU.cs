@@ -2,8 +2,7 @@ using System;
 using System.Xml;
 
 using Binary;
-using Binary.StaticObjects;
-using Binary.StaticObjects.Menu;
+using static Tokenizer.Binary.StaticObjects;
 
 namespace Tokenizer
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Binary;
-using Binary.StaticObjects;
+using static Tokenizer.Binary.StaticObjects;
 
 
 namespace Tokenizer
@@ -207,7 +207,7 @@ namespace Tokenizer
                                 // get array size
                                 ARRAY array = (Base.m_Tokenizer.ItemMgr.GetItemBySymbolID(symbol.ID) as ARRAY);
                                 //get all elements and add them
-                                for (int i = 0; i < array.TypeSize; i++)
+                                for (int i = 0; (ulong)i < array.TypeSize; i++)
                                 {
                                     relationElementSet.Add(split[0] + '[' + i.ToString() + ']');
                                 }                                

@@ -349,7 +349,7 @@ namespace Tokenizer
 				switch ( nType )
 				{
 					case ItemObject.ItemType.Variable:
-						if ( TagEnums.EnumNameToValue ( typeof ( VARIABLE.b ), x.SelectSingleNode ( "TYPE" ).FirstChild.Name, out ul ) != Error.Ok )
+						if ( TagEnums.EnumNameToValue ( typeof ( VARIABLE.VariableType ), x.SelectSingleNode ( "TYPE" ).FirstChild.Name, out ul ) != Error.Ok )
 						{
 							ul = UInt32.MaxValue;
 						}
@@ -1194,7 +1194,7 @@ namespace Tokenizer
 				switch ( subTypeText )
 				{
 					case "unsigned":
-						sSubTypeName = VARIABLE.b.UNSIGNED_INTEGER.ToString ();
+						sSubTypeName = VARIABLE.VariableType.UNSIGNED_INTEGER.ToString ();
 						break;
 					case "integer":
 					case "float":
@@ -1203,28 +1203,28 @@ namespace Tokenizer
 						sSubTypeName = subTypeText;
 						break;
 					case "bit-enumerated":
-						sSubTypeName = VARIABLE.b.BIT_ENUMERATED.ToString ();
+						sSubTypeName = VARIABLE.VariableType.BIT_ENUMERATED.ToString ();
 						break;
 					case "index":
 					case "acsii":
 						sSubTypeName = subTypeText;
 						break;
 					case "packed-ascii":
-						sSubTypeName = VARIABLE.b.PACKED_ASCII.ToString ();
+						sSubTypeName = VARIABLE.VariableType.PACKED_ASCII.ToString ();
 						break;
 					case "password":
 					case "bitstring":
 						sSubTypeName = subTypeText;
 						break;
 					case "date/time":
-						sSubTypeName = VARIABLE.b.DATE_AND_TIME.ToString ();
+						sSubTypeName = VARIABLE.VariableType.DATE_AND_TIME.ToString ();
 						break;
 					case "date":
 					case "time":
 						sSubTypeName = subTypeText;
 						break;
 					case "time-value":
-						sSubTypeName = VARIABLE.b.TIME_VALUE.ToString ();
+						sSubTypeName = VARIABLE.VariableType.TIME_VALUE.ToString ();
 						break;
 					case "duration":
 						sSubTypeName = subTypeText;
@@ -1242,7 +1242,7 @@ namespace Tokenizer
 						sSubTypeName = subTypeText;
 						break;
 					case "object-reference":
-						sSubTypeName = VARIABLE.b.OBJECT_REFERENCE.ToString ();
+						sSubTypeName = VARIABLE.VariableType.OBJECT_REFERENCE.ToString ();
 						break;
 
 				}
@@ -1283,35 +1283,35 @@ namespace Tokenizer
 
 			if ( itemType == ItemObject.ItemType.Variable )
 			{
-				switch ( ( VARIABLE.b ) subType )
+				switch ( ( VARIABLE.VariableType ) subType )
 				{
-					case VARIABLE.b.UNSIGNED_INTEGER:
+					case VARIABLE.VariableType.UNSIGNED_INTEGER:
 						sSymbolText = "unsigned";
 						break;
-					case VARIABLE.b.BIT_ENUMERATED:
+					case VARIABLE.VariableType.BIT_ENUMERATED:
 						sSymbolText = "bit-enumerated";
 						break;
-					case VARIABLE.b.PACKED_ASCII:
+					case VARIABLE.VariableType.PACKED_ASCII:
 						sSymbolText = "packed-ascii";
 						break;
-					case VARIABLE.b.DATE_AND_TIME:
+					case VARIABLE.VariableType.DATE_AND_TIME:
 						sSymbolText = "date/time";
 						break;
-					case VARIABLE.b.TIME_VALUE:
+					case VARIABLE.VariableType.TIME_VALUE:
 						sSymbolText = "time-value";
 						break;
-					case VARIABLE.b.OBJECT_REFERENCE:
+					case VARIABLE.VariableType.OBJECT_REFERENCE:
 						sSymbolText = "object-reference";
 						break;
 					// Variables with an unknown subtype are written with an empty third column.
-					case VARIABLE.b.unknown:
+					case VARIABLE.VariableType.unknown:
 						sSymbolText = "";
 						break;
 					default:
 						// Other variable subtypes are written as the lowercase enum name. The read
 						// side passes such words on unchanged, so the enum names must match these
 						// words apart from case.
-						Tokenizer.ValueToEnumName ( typeof ( VARIABLE.b ), subType, out sSymbolText );
+						Tokenizer.ValueToEnumName ( typeof ( VARIABLE.VariableType ), subType, out sSymbolText );
 						sSymbolText = sSymbolText.ToLower ();
 						break;
 				}
@@ -1362,7 +1362,7 @@ namespace Tokenizer
 					switch ( nType )
 					{
 						case ItemObject.ItemType.Variable:
-							nError = TagEnums.EnumNameToValue ( typeof ( VARIABLE.b ), sSubType, out nValue );
+							nError = TagEnums.EnumNameToValue ( typeof ( VARIABLE.VariableType ), sSubType, out nValue );
 							break;
 
 						case ItemObject.ItemType.Item_Array:
@@ -1418,16 +1418,16 @@ namespace Tokenizer
 			SymbolData sdCharacteristicsRecord = new SymbolData ( ItemObject.ItemType.Record, 0, GlobalDefines.CHARACTERISTICS_RECORD_NAME, GlobalDefines.CHARACTERISTICS_RECORD_SYMBOL_NUM, true );
 
 			// Create a variable symbol ( INTEGER ). 
-			SymbolData sdVarInt8 = new SymbolData ( ItemObject.ItemType.Variable, ( short ) VARIABLE.b.INTEGER, GlobalDefines.GEN_VAR_INT8_VAR_BLK_CHAR, GlobalDefines.GEN_VAR_INT8_VAR_BLK_CHAR_SYMBOL_NUM, true );
+			SymbolData sdVarInt8 = new SymbolData ( ItemObject.ItemType.Variable, ( short ) VARIABLE.VariableType.INTEGER, GlobalDefines.GEN_VAR_INT8_VAR_BLK_CHAR, GlobalDefines.GEN_VAR_INT8_VAR_BLK_CHAR_SYMBOL_NUM, true );
 
 			// Create a variable symbol ( UNSIGNED INTEGER ). 
-			SymbolData sdVarUint8 = new SymbolData ( ItemObject.ItemType.Variable, ( short ) VARIABLE.b.UNSIGNED_INTEGER, GlobalDefines.GEN_VAR_UINT8_VAR_BLK_CHAR, GlobalDefines.GEN_VAR_UINT8_VAR_BLK_CHAR_SYMBOL_NUM, true );
+			SymbolData sdVarUint8 = new SymbolData ( ItemObject.ItemType.Variable, ( short ) VARIABLE.VariableType.UNSIGNED_INTEGER, GlobalDefines.GEN_VAR_UINT8_VAR_BLK_CHAR, GlobalDefines.GEN_VAR_UINT8_VAR_BLK_CHAR_SYMBOL_NUM, true );
 
 			// Create a variable symbol ( UNSIGNED INTEGER ).
-			SymbolData sdVarUint16 = new SymbolData ( ItemObject.ItemType.Variable, ( short ) VARIABLE.b.UNSIGNED_INTEGER, GlobalDefines.GEN_VAR_UINT16_VAR_BLK_CHAR, GlobalDefines.GEN_VAR_UINT16_VAR_BLK_CHAR_SYMBOL_NUM, true );
+			SymbolData sdVarUint16 = new SymbolData ( ItemObject.ItemType.Variable, ( short ) VARIABLE.VariableType.UNSIGNED_INTEGER, GlobalDefines.GEN_VAR_UINT16_VAR_BLK_CHAR, GlobalDefines.GEN_VAR_UINT16_VAR_BLK_CHAR_SYMBOL_NUM, true );
 
 			// Create a variable symbol ( 32BIT UNSIGNED INTEGER ). 
-			SymbolData sdVarUint32 = new SymbolData ( ItemObject.ItemType.Variable, ( short ) VARIABLE.b.UNSIGNED_INTEGER, GlobalDefines.GEN_VAR_UINT32_VAR_BLK_CHAR, GlobalDefines.GEN_VAR_UINT32_VAR_BLK_CHAR_SYMBOL_NUM, true );
+			SymbolData sdVarUint32 = new SymbolData ( ItemObject.ItemType.Variable, ( short ) VARIABLE.VariableType.UNSIGNED_INTEGER, GlobalDefines.GEN_VAR_UINT32_VAR_BLK_CHAR, GlobalDefines.GEN_VAR_UINT32_VAR_BLK_CHAR_SYMBOL_NUM, true );
 
 			// The fixed IDs come from GlobalDefines and do not go through the counters. The chain
 			// stops at the first failure, leaving later symbols unregistered.
@@ -1469,7 +1469,7 @@ namespace Tokenizer
 
 				if ( nType == ItemObject.ItemType.Variable )
 				{
-					nError = Tokenizer.ValueToEnumName ( typeof ( VARIABLE.b ), nSubType, out sName );
+					nError = Tokenizer.ValueToEnumName ( typeof ( VARIABLE.VariableType ), nSubType, out sName );
 				}
 				else
 				{

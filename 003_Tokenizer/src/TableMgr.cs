@@ -1890,7 +1890,7 @@ namespace Tokenizer
                 for (i = 0; i < list.Count; i++)
                 {
                     ItemObject y = (ItemObject)list.GetByIndex(i);
-                    if (y.Type != ItemObject.ItemType.Undefined)
+                    if (y.Type != ItemObject.ItemType.Unknown)
                     {
                         if (y != null && y.Item != null)
                         {
@@ -2629,8 +2629,8 @@ namespace Tokenizer
                     sb.Append(" ");
                     sb.Append(lv.m_ulLen.ToString().PadLeft(iArr[3]));
                     sb.Append(" ");
-                    // The stored subtype is shown through the VARIABLE.b enum name, in lower case.
-                    sb.Append(((VARIABLE.b)(int)lv.m_ulType).ToString().ToLower().PadLeft(iArr[4]));
+                    // The stored subtype is shown through the VARIABLE.VariableType enum name, in lower case.
+                    sb.Append(((VARIABLE.VariableType)(int)lv.m_ulType).ToString().ToLower().PadLeft(iArr[4]));
                     sb.AppendLine();
                     m_fs.Write(Encoding.UTF8.GetBytes(sb.ToString()), 0, sb.Length);
                     sb.Length = 0; // clear buffer
@@ -2719,7 +2719,7 @@ namespace Tokenizer
                     sb.Append(" ");
                     // The all-ones type marker is shown as "unused" rather than cast to the enum.
                     if (p.m_ulParamType != 0xFFFFFFFFFFFFFFFF)
-                        sb.Append(((VARIABLE.b)(int)p.m_ulParamType).ToString().ToLower().PadRight(iArr[8]));
+                        sb.Append(((VARIABLE.VariableType)(int)p.m_ulParamType).ToString().ToLower().PadRight(iArr[8]));
                     else
                         sb.Append("unused".PadRight(iArr[8]));
 
@@ -2807,7 +2807,7 @@ namespace Tokenizer
                         sb.Append(" ");
                         sb.Append(Center(cm.m_ulSize.ToString(), iArr[3]));
                         sb.Append(" ");
-                        sb.Append(((VARIABLE.b)(int)cm.m_ulType).ToString().ToLower().PadRight(iArr[4]));
+                        sb.Append(((VARIABLE.VariableType)(int)cm.m_ulType).ToString().ToLower().PadRight(iArr[4]));
                         sb.Append(" ");
                         sb.Append(Center("0x" + cm.m_ulClass.ToString("X"), iArr[5]));
                         sb.Append(" ");
@@ -3142,7 +3142,7 @@ namespace Tokenizer
                     sb.Append(pm.m_ulMemSize.ToString().PadLeft(iArr[3]));
                     sb.Append(" ");
                     string sz;
-                    global::Tokenizer.Tokenizer.ValueToEnumName(typeof(VARIABLE.b), (int)pm.m_ulMemType, out sz);
+                    global::Tokenizer.Tokenizer.ValueToEnumName(typeof(VARIABLE.VariableType), (int)pm.m_ulMemType, out sz);
                     sb.Append(sz.ToLower().PadRight(iArr[4]));
                     sb.Append(" ");
                     sb.Append(("0x" + pm.m_ulMemClass.ToString("X")).PadLeft(iArr[5]));
@@ -3774,7 +3774,7 @@ namespace Tokenizer
             List<RelationElement> relations;
             try
             {
-                list = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.WriteAsOne];
+                list = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Write_As_One];
                 Relation r;
                 foreach (ItemObject i in list)
                 {

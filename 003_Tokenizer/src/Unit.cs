@@ -2,8 +2,7 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using Binary;
-using Binary.StaticObjects;
-using Binary.DynamicObjects;
+using static Tokenizer.Binary.StaticObjects;
 
 
 namespace Tokenizer

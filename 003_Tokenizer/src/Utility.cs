@@ -103,9 +103,9 @@ namespace Tokenizer
                             if (Error.Ok == (rc = EncodeInteger(uiWhichIndex, ref rgEncodedBytes, ref encodedLength)))
                                 byteBuilder.Append(rgEncodedBytes, encodedLength);
                         // Append Selector.
-                        if (Error.Ok == (rc = this.AttachTag((int)iTagValue, TagEnums.TagType.Implicit, ref byteBuilder)))
+                        if (Error.Ok == (rc = AttachTag((int)iTagValue, TagEnums.TagType.Implicit, ref byteBuilder)))
                             // If Selector Append Close_Selector_t After That.
-                            rc = this.AttachTag((int)TagEnums.Expression.CLOSE_SELECTOR_t, TagEnums.TagType.Implicit, ref byteBuilder);
+                            rc = AttachTag((int)TagEnums.Expression.SelectorExpr, TagEnums.TagType.Implicit, ref byteBuilder);
 
                         // Remove The Selector Token From RefText, Create ReferenceNode and Encode it and then 
                         // append here. 
@@ -122,7 +122,7 @@ namespace Tokenizer
 
                     }
                     else if (Error.Ok == (rc = CreateReferenceNodeAndEncode(refText, out byteBuilder, false)))
-                        rc = this.AttachTag((int)TagEnums.Expression.VarValueRef, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.Expression.VarValueRef, TagEnums.TagType.Implicit, ref byteBuilder);
                 }
             }
             catch (SystemException ex)
@@ -499,9 +499,9 @@ namespace Tokenizer
                             if (Error.Ok == (rc = EncodeInteger(uiWhichIndex, ref rgEncodedBytes, ref encodedLength)))
                                 byteBuilder.Append(rgEncodedBytes, encodedLength);
                         // Append Selector.
-                        if (Error.Ok == (rc = this.AttachTag((int)iTagValue, TagEnums.TagType.Implicit, ref byteBuilder)))
+                        if (Error.Ok == (rc = AttachTag((int)iTagValue, TagEnums.TagType.Implicit, ref byteBuilder)))
                         // If Selector Append Close_Selector_t After That.
-                            rc = this.AttachTag((int)TagEnums.Expression.CLOSE_SELECTOR_t, TagEnums.TagType.Implicit, ref byteBuilder);
+                            rc = AttachTag((int)TagEnums.Expression.SelectorExpr, TagEnums.TagType.Implicit, ref byteBuilder);
 
                         // Remove The Selector Token From RefText, Create ReferenceNode and Encode it and then 
                         // append here. 
@@ -602,7 +602,7 @@ namespace Tokenizer
                     {
                         if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Classes), child.Name, out nEncodedValProxy)))
                         {
-                            if(nEncodedValProxy == (uint)TagEnums.Classes.LOCAL_mask)
+                            if(nEncodedValProxy == (uint)TagEnums.Classes.LOCAL)
                                 bIsLocal = true;
                             // Duplicate keywords are harmless, because OR-ing the same bit again
                             // changes nothing.
@@ -619,7 +619,7 @@ namespace Tokenizer
                     {
                         ByteBuilder byteBuilder = new ByteBuilder();
                         byteBuilder.Append(rgEncodedBytes, encodedByteLength);
-                        if (Error.Ok == (rc = this.AttachTag((int)TagEnums.DynamicAttribCodes.Class, TagEnums.TagType.Explicit, ref byteBuilder)))
+                        if (Error.Ok == (rc = AttachTag((int)TagEnums.Specifier.DIRECT, TagEnums.TagType.Explicit, ref byteBuilder)))
                         {
                             encodedBytes = byteBuilder.ToByteArray();
                             nOutLength = byteBuilder.ByteCount;
@@ -662,33 +662,33 @@ namespace Tokenizer
                         || (child.Name == "DEFAULT_REFERENCE"))
                         continue;
                     
-                    if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(VARIABLE.b), child.Name, out nTagValue)))
+                    if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(VARIABLE.VariableType), child.Name, out nTagValue)))
                     {
-                        switch ((VARIABLE.b)nTagValue)
+                        switch ((VARIABLE.VariableType)nTagValue)
                         {
-                            case VARIABLE.b.FLOAT:
-                            case VARIABLE.b.DOUBLE:
-                            case VARIABLE.b.DATE:
-                            case VARIABLE.b.TIME:
-                            case VARIABLE.b.DATE_AND_TIME:
-                            case VARIABLE.b.DURATION:
-                            case VARIABLE.b.TIME_VALUE:
-                            case VARIABLE.b.BOOLEAN:
+                            case VARIABLE.VariableType.FLOAT:
+                            case VARIABLE.VariableType.DOUBLE:
+                            case VARIABLE.VariableType.DATE:
+                            case VARIABLE.VariableType.TIME:
+                            case VARIABLE.VariableType.DATE_AND_TIME:
+                            case VARIABLE.VariableType.DURATION:
+                            case VARIABLE.VariableType.TIME_VALUE:
+                            case VARIABLE.VariableType.BOOLEAN:
                                 // No Additional Parameters.
                                 break;
 
-                            case VARIABLE.b.INTEGER:
-                            case VARIABLE.b.UNSIGNED_INTEGER:
-                            case VARIABLE.b.ENUMERATED:
-                            case VARIABLE.b.BIT_ENUMERATED:
-                            case VARIABLE.b.INDEX:
-                            case VARIABLE.b.ASCII:
-                            case VARIABLE.b.PACKED_ASCII:
-                            case VARIABLE.b.PASSWORD:
-                            case VARIABLE.b.BITSTRING:
-                            case VARIABLE.b.EUC:
-                            case VARIABLE.b.OCTET:
-                            case VARIABLE.b.VISIBLE:
+                            case VARIABLE.VariableType.INTEGER:
+                            case VARIABLE.VariableType.UNSIGNED_INTEGER:
+                            case VARIABLE.VariableType.ENUMERATED:
+                            case VARIABLE.VariableType.BIT_ENUMERATED:
+                            case VARIABLE.VariableType.INDEX:
+                            case VARIABLE.VariableType.ASCII:
+                            case VARIABLE.VariableType.PACKED_ASCII:
+                            case VARIABLE.VariableType.PASSWORD:
+                            case VARIABLE.VariableType.BITSTRING:
+                            case VARIABLE.VariableType.EUC:
+                            case VARIABLE.VariableType.OCTET:
+                            case VARIABLE.VariableType.VISIBLE:
                                 uint ulSize = 0;
                                 // Only a "size" attribute in the first position is honored.
                                 // Anything else falls back to the default size for the type.
@@ -699,7 +699,7 @@ namespace Tokenizer
                                 else
                                 {
                                     // Get Default Size and Encode it.
-                                    ulSize = VARIABLE.GetDefaultSize((VARIABLE.b)nTagValue);
+                                    ulSize = VARIABLE.GetDefaultSize((VARIABLE.VariableType)nTagValue);
                                 }
 
                                 if ( Error.Ok != (rc = UtilityBase.EncodeInteger(ulSize, ref enumBytes, ref enumLength)))
@@ -709,7 +709,7 @@ namespace Tokenizer
 
                                 break;
 
-                            case VARIABLE.b.OBJECT_REFERENCE:
+                            case VARIABLE.VariableType.OBJECT_REFERENCE:
                                 // locate the DEFAULT_REFERENCE childnode. If not, display error.
                                 uint ulObjRef = 0;
                                 // DEFAULT_REFERENCE node can be following all the children of the <VARIABLE> node
@@ -824,7 +824,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             if (Error.Ok == (rc = EncodeStrings(node, out byteBuilder)))
-                rc = AttachTag((int)TagEnums.Specifier.STRING_VALUE, TagEnums.TagType.Explicit, ref byteBuilder);
+                rc = AttachTag((int)TagEnums.Specifier.DIRECT, TagEnums.TagType.Explicit, ref byteBuilder);
             return rc;
         }
 
@@ -875,12 +875,12 @@ namespace Tokenizer
                             if (Error.Ok == (rc = EncodeHeader(out byteHeader)))
                             {
                                 byteBuilder.Append(byteHeader);
-                                tagOpcode = (int)TagEnums.StringTypeCode.STRING_LITERAL;
+                                tagOpcode = (int)TagEnums.StringTag.StringLiteral;
                             }
                         }
                         else if (stringType == StringMgr.StringDef.StringType.Dictionary)
                         {
-                            tagOpcode = (int)TagEnums.StringTypeCode.DICTIONARY_STRING_TBL_INDEX;
+                            tagOpcode = (int)TagEnums.StringTag.DictionaryString;
                         }
 
                         // A header failure in the literal branch is caught here too, because rc is
@@ -952,24 +952,24 @@ namespace Tokenizer
                 switch (selString)
                 {
                     case "HELP":
-                        sel = (int)TagEnums.StringTypeCode.REF_HELP;
+                        sel = (int)TagEnums.Selector.HELP;
                         refSelector = true;
                         break;
 
                     case "LABEL":
-                        sel = (int)TagEnums.StringTypeCode.REF_LABEL;
+                        sel = (int)TagEnums.Selector.LABEL;
                         refSelector = true;
                         break;
 
                     case "CONSTANT_UNIT":
-                        sel = (int)TagEnums.StringTypeCode.REF_CONST_UNIT;
+                        sel = (int)TagEnums.Selector.CONSTANT_UNIT;
                         refSelector = true;
                         break;
 
                     default:
                         if ((selString[selString.Length-1] == ')') && (selString.Contains("(")))
                         {
-                            opcode = (int)TagEnums.StringTypeCode.RESPONSE_CODE;
+                            opcode = (int)TagEnums.StringTag.EnumRefString;
                             int lBraceIndex = selString.IndexOf('(');
                             int rBraceIndex = selString.IndexOf(')');
                             // The digits between the first '(' and the first ')' must be decimal,
@@ -989,13 +989,13 @@ namespace Tokenizer
                         }
                         else if (node.HasChildNodes)
                         {
-                            opcode = (int)TagEnums.StringTypeCode.RESPONSE_CODE;
+                            opcode = (int)TagEnums.StringTag.EnumRefString;
                             index = Convert.ToUInt32(node.ChildNodes[0].InnerText);
                             literalRef = refString;
                         }
                         else
                         {
-                            opcode = (int)TagEnums.StringTypeCode.STRING_REF;
+                            opcode = (int)TagEnums.StringTag.VarRefString;
                             literalRef = refString;
                         }
                         break;
@@ -1006,9 +1006,9 @@ namespace Tokenizer
                     if (refSelector)
                     {
                         rc = AttachTag((int)sel, TagEnums.TagType.Implicit, ref byteBuilder);
-                        opcode = (int)TagEnums.StringTypeCode.REF_SELECT;
+                        opcode = (int)TagEnums.StringTag.Selector_string;
                     }
-                    else if (opcode == (int)TagEnums.StringTypeCode.RESPONSE_CODE)
+                    else if (opcode == (int)TagEnums.StringTag.EnumRefString)
                     {
                         byte[] encodedBytes = null;
                         int encodedLength = 0;
@@ -1316,7 +1316,7 @@ namespace Tokenizer
                 switch (node.Name)
                 {
                     case "float":
-                        if (Error.Ok != (rc = this.AttachTag((int)TagEnums.Expression.FloatValue, TagEnums.TagType.Implicit, ref byteBuilder)))
+                        if (Error.Ok != (rc = AttachTag((int)TagEnums.Expression.FloatingConstant, TagEnums.TagType.Implicit, ref byteBuilder)))
                             break;
 
                         // Parsing uses the current culture, so a decimal comma or point in the XML
@@ -1331,7 +1331,7 @@ namespace Tokenizer
                     case "string":
                         if (Error.Ok != (rc = this.EncodeDIRECTStringSpecifier(node, out byteBuilder)))
                             break;
-                        rc = AttachTag((int)TagEnums.Expression.STRING_CONST, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.Expression.StringConstant, TagEnums.TagType.Implicit, ref byteBuilder);
                         break;
 
                     case "integer":
@@ -1340,7 +1340,7 @@ namespace Tokenizer
                             break;
 
                         byteBuilder.Append(builder2);
-                        rc = AttachTag((int)TagEnums.Expression.IntValue, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.Expression.IntegerConstant, TagEnums.TagType.Implicit, ref byteBuilder);
                         break;
 
                     case "reference":
@@ -1353,7 +1353,7 @@ namespace Tokenizer
                 }
 
                 if (Error.Ok == rc)
-                    rc = AttachTag((int)TagEnums.Expression.OpenExpression_t, TagEnums.TagType.Explicit, ref byteBuilder);
+                    rc = AttachTag((int)TagEnums.ApplicationTag.Expression, TagEnums.TagType.Explicit, ref byteBuilder);
             }
             catch (SystemException ex)
             {
@@ -1437,7 +1437,7 @@ namespace Tokenizer
                             ByteBuilder intBldr = new ByteBuilder();
                             if (Error.Ok == (rc = EncodeIntegerText(symbol.m_strSymbol, out intBldr)))
                             {
-                                if (Error.Ok == (rc = this.AttachTag((int)TagEnums.Expression.IntValue,
+                                if (Error.Ok == (rc = AttachTag((int)TagEnums.Expression.IntegerConstant,
                                     TagEnums.TagType.Implicit, ref intBldr)))
                                 {
                                     byteBuilder.Append(intBldr);
@@ -1510,7 +1510,7 @@ namespace Tokenizer
                             ByteBuilder floatBldr = new ByteBuilder();
                             if (Error.Ok == (rc = EncodeFloat((float.Parse(symbol.m_strSymbol)), out floatBldr)))
                             {
-                                if (Error.Ok == (rc = AttachTag((int)TagEnums.Expression.FloatValue, TagEnums.TagType.Implicit, ref floatBldr)))
+                                if (Error.Ok == (rc = AttachTag((int)TagEnums.Expression.FloatingConstant, TagEnums.TagType.Implicit, ref floatBldr)))
                                 {
                                     byteBuilder.Append(floatBldr);
                                 }
@@ -1530,7 +1530,7 @@ namespace Tokenizer
                             ByteBuilder stringBldr = new ByteBuilder();
                             if (Error.Ok == (rc = EncodeDIRECTStringSpecifier(tempElem, out stringBldr)))
                             {
-                                rc = AttachTag((int)TagEnums.Expression.STRING_CONST, TagEnums.TagType.Implicit, ref stringBldr);
+                                rc = AttachTag((int)TagEnums.Expression.StringConstant, TagEnums.TagType.Implicit, ref stringBldr);
                                 byteBuilder.Append(stringBldr);
                             }
                             break;
@@ -1629,7 +1629,7 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.ActionList, TagEnums.TagType.Explicit, ref byteBuilderFinal)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.ActionListSpecifier, TagEnums.TagType.Explicit, ref byteBuilderFinal)))
                     {
                         encodedBytes = byteBuilderFinal.ToByteArray();
                         nOutLength = byteBuilderFinal.ByteCount;
@@ -1670,14 +1670,14 @@ namespace Tokenizer
                             ref encodedBytes, ref encodedLength)))
                             break;
                         byteBuilder.Append(encodedBytes, encodedLength);
-                        rc = AttachTag((int)TagEnums.ActionListTag.INTERNAL_DEFINITION, TagEnums.TagType.Explicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.ActionSpecifier.METHOD, TagEnums.TagType.Explicit, ref byteBuilder);
                         break;
 
                     case "reference":
                         if (Error.Ok != (rc = EncodeReference(node,
                             out byteBuilder)))
                             break;
-                        rc = AttachTag((int)TagEnums.ActionListTag.EXTERNAL_REFERENCE, TagEnums.TagType.Explicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.ActionSpecifier.Method_Ref, TagEnums.TagType.Explicit, ref byteBuilder);
                         break;
                     default:
                         Trace(TraceType.Debug, "Invalid XML for direct action list.");
@@ -1715,12 +1715,12 @@ namespace Tokenizer
                 if (list.Count > 0)
                 {
                     rc = EncodeResponseCodeSpecifier(node, ref bytes, ref length);
-                    nTagValue = (int)TagEnums.ResolveStringTag.RESPONSE_CODES_Explicit;
+                    nTagValue = (int)TagEnums.ResponseCode.Resp_Code_List;
                 }
                 else
                 {
                     rc = EncodeReferenceSpecifier(node, ref bytes, ref length);
-                    nTagValue = (int)TagEnums.ResolveStringTag.STRING_CONST_REF_Explicit;
+                    nTagValue = (int)TagEnums.ResponseCode.Resp_Code_Reference;
                 }
                 if (Error.Ok == rc)
                 {
@@ -1786,7 +1786,7 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
-                    rc = AttachTag((int)TagEnums.ResolveStringTag.RESPONSE_CODES_TBL, TagEnums.TagType.Explicit, ref byteBuilder);
+                    rc = AttachTag((int)TagEnums.ApplicationTag.ResponseCodeSpecifier, TagEnums.TagType.Explicit, ref byteBuilder);
                     if (Error.Ok == rc)
                     {
                         encodedBytes = byteBuilder.ToByteArray();
@@ -1862,7 +1862,7 @@ namespace Tokenizer
                     byteBuilder.Append(builderType);
                     byteBuilder.Append(builder);
                     byteBuilder.Append(builder3);
-                    rc = AttachTag((int)TagEnums.Tag.ResponseCode, TagEnums.TagType.Explicit, ref byteBuilder);
+                    rc = AttachTag((int)TagEnums.ApplicationTag.ResponseCode, TagEnums.TagType.Explicit, ref byteBuilder);
                 }
             }
             catch (SystemException ex)
@@ -1892,7 +1892,7 @@ namespace Tokenizer
                 if (Error.Ok == (rc = EncodeStringSpecifier(node, ref bytes, ref length)))
                 {
                     byteBuilder.Append(bytes, length);
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.EditDisplayAttributes.DISPLAY_VALUE, TagEnums.TagType.Implicit, ref byteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.DisplayFormatSpecifier, TagEnums.TagType.Implicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
                         nOutLength = byteBuilder.ByteCount;
@@ -1919,7 +1919,7 @@ namespace Tokenizer
                 if (Error.Ok == (rc = EncodeStringSpecifier(node, ref bytes, ref length)))
                 {
                     byteBuilder.Append(bytes, length);
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.EditDisplayAttributes.EDIT_VALUE, TagEnums.TagType.Implicit, ref byteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.EditFormatSpecifier, TagEnums.TagType.Implicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
                         nOutLength = byteBuilder.ByteCount;
@@ -1940,7 +1940,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder;
-            if (Error.Ok == (rc = EncodeMinMaxValueSpecifier((int)TagEnums.VariableAttributes.MIN_VALUE, node, out byteBuilder)))
+            if (Error.Ok == (rc = EncodeMinMaxValueSpecifier((int)TagEnums.ApplicationTag.MinValSpecifier, node, out byteBuilder)))
             {
                 encodedBytes = byteBuilder.ToByteArray();
                 nOutLength = byteBuilder.ByteCount;
@@ -1952,7 +1952,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder;
-            if (Error.Ok == (rc = EncodeMinMaxValueSpecifier((int)TagEnums.VariableAttributes.MAX_VALUE, node, out byteBuilder)))
+            if (Error.Ok == (rc = EncodeMinMaxValueSpecifier((int)TagEnums.ApplicationTag.MaxValSpecifier, node, out byteBuilder)))
             {
                 encodedBytes = byteBuilder.ToByteArray();
                 nOutLength = byteBuilder.ByteCount;
@@ -2036,7 +2036,7 @@ namespace Tokenizer
                 if (Error.Ok == (rc = EncodeExpressionSpecifier(node, ref bytes, ref length)))
                 {
                     byteBuilder.Append(bytes, length);
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.VariableAttributes.SCALING_FACTOR, TagEnums.TagType.Implicit, ref byteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.VariableScalingSpecifier, TagEnums.TagType.Implicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
                         nOutLength = byteBuilder.ByteCount;
@@ -2074,7 +2074,7 @@ namespace Tokenizer
                     }
                 }
 
-                if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.EnumeratedTable, TagEnums.TagType.Explicit, ref byteBuilder)))
+                if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.EnumerationSpecifier, TagEnums.TagType.Explicit, ref byteBuilder)))
                 {
                     encodedBytes = byteBuilder.ToByteArray();
                     nOutLength = byteBuilder.ByteCount;
@@ -2179,15 +2179,15 @@ namespace Tokenizer
                     {
                         case "value":
                             rc = EncodeIntegerText(child.ChildNodes[0].InnerText, out tempBuilder);
-                            nodeEncodedTag = (int)TagEnums.DynamicAttribEnumCodes.VALUE;
+                            nodeEncodedTag = (int)TagEnums.Enumeration.Const_Value;
                             break;
                         case "description":
                             rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out tempBuilder);
-                            nodeEncodedTag = (int)TagEnums.DynamicAttribEnumCodes.DESC;
+                            nodeEncodedTag = (int)TagEnums.Enumeration.Description;
                             break;
                         case "help":
                             rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out tempBuilder);
-                            nodeEncodedTag = (int)TagEnums.DynamicAttribEnumCodes.HELP;
+                            nodeEncodedTag = (int)TagEnums.Enumeration.Help;
                             break;
                         case "class":
                              Boolean bIsLocal = false;
@@ -2196,12 +2196,12 @@ namespace Tokenizer
                                  break;
 
                              tempBuilder.Append(rgEncodedBytes, iEncodedLength);
-                             nodeEncodedTag = (int)TagEnums.DynamicAttribEnumCodes.CLASS;
+                             nodeEncodedTag = (int)TagEnums.Enumeration.Class;
                              break;
                         case "status_class":
                             uint nStatusVal = 0;
                             uint nTemp = 0;
-                            nodeEncodedTag = (int)TagEnums.DynamicAttribEnumCodes.STATUS_CLASS;
+                            nodeEncodedTag = (int)TagEnums.Enumeration.Status;
 
                             // A status_class with no children still emits its tag around an empty
                             // body.
@@ -2230,7 +2230,7 @@ namespace Tokenizer
                             break;
                         case "action":
                             rc = EncodeReference(child.ChildNodes[0], out tempBuilder);
-                            nodeEncodedTag = (int)TagEnums.DynamicAttribEnumCodes.ACTION;
+                            nodeEncodedTag = (int)TagEnums.Enumeration.Actions;
                             break;
                         default:
                             rc = Error.Fail;
@@ -2248,7 +2248,7 @@ namespace Tokenizer
                 
                 if (Error.Ok == rc)
                 {
-                    rc = AttachTag((int)TagEnums.Tag.Enumeration, TagEnums.TagType.Explicit, ref byteBuilder);
+                    rc = AttachTag((int)TagEnums.ApplicationTag.Enumeration, TagEnums.TagType.Explicit, ref byteBuilder);
                 }
             }
             catch (SystemException ex)
@@ -2270,7 +2270,7 @@ namespace Tokenizer
                 // Only the first child is encoded, as a reference, and marked REF_ARRAY_NAME.
                 if (Error.Ok == (rc = EncodeReference(node.ChildNodes[0], out byteBuilder)))
                 {
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.Command.REF_ARRAY_NAME, TagEnums.TagType.Implicit, ref byteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.ArrayNameSpecifier, TagEnums.TagType.Implicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
                         nOutLength = byteBuilder.ByteCount;
@@ -2436,7 +2436,7 @@ namespace Tokenizer
                     if (Error.Ok == (rc = UtilityBase.EncodeInteger(transID, ref data, ref length)))
                     {
                         byteBuilder.InsertAtBegin(data, length);
-                        if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.TransTab, TagEnums.TagType.Explicit, ref byteBuilder)))
+                        if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.TransactionSpecifier, TagEnums.TagType.Explicit, ref byteBuilder)))
                         {
                             encodedBytes = byteBuilder.ToByteArray();
                             nOutLength = byteBuilder.ByteCount;
@@ -2645,15 +2645,15 @@ namespace Tokenizer
                         break;
 
                     case "SEPARATOR":
-                        rc = AttachTag((int)TagEnums.Expression.DD_ITEM_SEPERATOR, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.Reference.separator_ref, TagEnums.TagType.Implicit, ref byteBuilder);
                         break;
 
                     case "COLUMNBREAK":
-                        rc = AttachTag((int)TagEnums.Expression.COLUMN_BREAK, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.Reference.columnbreak_ref, TagEnums.TagType.Implicit, ref byteBuilder);
                         break;
 
                     case "ROWBREAK":
-                        rc = AttachTag((int)TagEnums.Expression.ROW_BREAK, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.Reference.rowbreak_ref, TagEnums.TagType.Implicit, ref byteBuilder);
                         break;
 
                     case "integer":
@@ -2663,7 +2663,7 @@ namespace Tokenizer
                         // marked REF_WITH_PARENTHESIS.
                         if (Error.Ok != (rc = EncodeExpression(node, out byteBuilder)))
                             break;
-                        rc = AttachTag((int)TagEnums.Expression.REF_WITH_PARENTHESIS, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.Reference.reference_with_args, TagEnums.TagType.Implicit, ref byteBuilder);
                         break;
 
                     default:
@@ -2704,7 +2704,7 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.CommandAttribute.REF_LIST, TagEnums.TagType.Explicit, ref byteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.ReferenceListSpecifier, TagEnums.TagType.Explicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
                         nOutLength = byteBuilder.ByteCount;
@@ -2792,7 +2792,7 @@ namespace Tokenizer
 
                 if (Error.Ok == rc)
                 {
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.DataElementList, TagEnums.TagType.Explicit, ref byteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.DataFieldSpecifier, TagEnums.TagType.Explicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
                         nOutLength = byteBuilder.ByteCount;
@@ -3099,7 +3099,7 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.MenuItems, TagEnums.TagType.Explicit, ref byteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.MenuItemSpecifier, TagEnums.TagType.Explicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
                         nOutLength = byteBuilder.ByteCount;
@@ -3524,7 +3524,7 @@ namespace Tokenizer
                 byteBuilder.Append(helpBuilder);
             }
 
-            rc = AttachTag((int)TagEnums.CommandAttribute.LIST, TagEnums.TagType.Explicit, ref byteBuilder);
+            rc = AttachTag((int)TagEnums.ApplicationTag.Purpose, TagEnums.TagType.Explicit, ref byteBuilder);
 
             return rc;
         }
@@ -3642,7 +3642,7 @@ namespace Tokenizer
                                     if (Error.Ok == (rc = EncodeInteger((uint)encodedLength, ref encodedVal, ref encodedLength)))
                                     {
                                         tmpByteBuilder2.InsertAtBegin(encodedVal, encodedLength);
-                                        if (Error.Ok == (rc = AttachTag((int)TagEnums.MethodTypeSpecifier.IDEN, TagEnums.TagType.Implicit, ref tmpByteBuilder2)))
+                                        if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.NameString, TagEnums.TagType.Implicit, ref tmpByteBuilder2)))
                                         {
                                             tmpByteBuilder.Append(tmpByteBuilder2);
                                         }
@@ -3657,14 +3657,14 @@ namespace Tokenizer
                     {
                         break;
                     }
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.EachMethodParameter, TagEnums.TagType.Explicit, ref tmpByteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.MethodParameter, TagEnums.TagType.Explicit, ref tmpByteBuilder)))
                     {
                         byteBuilder.Append(tmpByteBuilder);
                     }
                 }
                 if (Error.Ok == rc)
                 {
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.AllMethodParameters, TagEnums.TagType.Explicit, ref byteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.MethodParameterSpecifier, TagEnums.TagType.Explicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
                         nOutLength = byteBuilder.ByteCount;
@@ -3731,7 +3731,7 @@ namespace Tokenizer
 
                 if (Error.Ok == rc)
                 {
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.Member,
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.MemberSpecifier,
                         TagEnums.TagType.Explicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
@@ -3811,7 +3811,7 @@ namespace Tokenizer
                     byteBuilder.Append(descBuilder);
                     byteBuilder.Append(helpBuilder);
 
-                    rc = AttachTag((int)TagEnums.Tag.MemberDefinition, TagEnums.TagType.Explicit, ref byteBuilder);
+                    rc = AttachTag((int)TagEnums.ApplicationTag.Member, TagEnums.TagType.Explicit, ref byteBuilder);
                 }
                 else
                 {
@@ -3891,7 +3891,7 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.Elements,
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.ElementSpecifier,
                         TagEnums.TagType.Explicit, ref byteBuilder)))
                     {
                         encodedBytes = byteBuilder.ToByteArray();
@@ -4011,7 +4011,7 @@ namespace Tokenizer
                     byteBuilder.Append(tmpBuilder2);
                     byteBuilder.Append(descBuilder);
                     byteBuilder.Append(helpBuilder);
-                    rc = AttachTag((int)TagEnums.Tag.ElementDef, TagEnums.TagType.Explicit, ref byteBuilder);
+                    rc = AttachTag((int)TagEnums.ApplicationTag.Element, TagEnums.TagType.Explicit, ref byteBuilder);
                 }
                 if (Error.Ok != rc)
                 {
@@ -4067,7 +4067,7 @@ namespace Tokenizer
                                         // The size value is tagged DISPLAY_SIZE before the DIRECT
                                         // wrapper is added.
                                         byteBuilder.Append(encodedBytes2, encodedLength2);
-                                        rc = AttachTag((int)TagEnums.CommandAttribute.DISPLAY_SIZE, TagEnums.TagType.Implicit, ref byteBuilder);
+                                        rc = AttachTag((int)TagEnums.ApplicationTag.DisplaySize, TagEnums.TagType.Implicit, ref byteBuilder);
                                     }
                                 }
                             }
@@ -4131,7 +4131,7 @@ namespace Tokenizer
                                         byteBuilder.Append(encodedBytes2, encodedLength2);
                                         // The chart type value is tagged TYPE before the DIRECT
                                         // wrapper is added.
-                                        rc = AttachTag((int)TagEnums.CommandAttribute.TYPE, TagEnums.TagType.Implicit, ref byteBuilder);
+                                        rc = AttachTag((int)TagEnums.ApplicationTag.ChartType, TagEnums.TagType.Implicit, ref byteBuilder);
                                     }
                                 }
                             }
@@ -4331,7 +4331,7 @@ namespace Tokenizer
                     if (Error.Ok == (rc = UtilityBase.EncodeInteger(unVal, ref encodedBytes, ref encodedLength)))
                     {
                         byteBuilder.Append(encodedBytes, encodedLength);
-                        rc = AttachTag((int)TagEnums.Tag.DataLineZ, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag((int)TagEnums.LineType.DATA, TagEnums.TagType.Implicit, ref byteBuilder);
                     }
                 }
                 else
@@ -4365,7 +4365,7 @@ namespace Tokenizer
                     if (Error.Ok == (rc = UtilityBase.EncodeInteger(nTagValue, ref rgEncodedBytes, ref iEncodedLength)))
                     {
                         byteBuilder.Append(rgEncodedBytes, iEncodedLength);
-                        if (Error.Ok == (rc = AttachTag((int)TagEnums.CommandAttribute.TYPE, TagEnums.TagType.Implicit, ref byteBuilder)))
+                        if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.WaveformTypeSpecifier, TagEnums.TagType.Implicit, ref byteBuilder)))
                         {
                             encodedBytes = byteBuilder.ToByteArray();
                             nOutLength = byteBuilder.ByteCount;
@@ -4398,7 +4398,7 @@ namespace Tokenizer
                     if (Error.Ok == (rc = UtilityBase.EncodeInteger(nTagValue, ref rgEncodedBytes, ref iEncodedLength)))
                     {
                         byteBuilder.Append(rgEncodedBytes, iEncodedLength);
-                        if (Error.Ok == (rc = AttachTag((int)TagEnums.CommandAttribute.ORIENTATION, TagEnums.TagType.Implicit, ref byteBuilder)))
+                        if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.OrientationSpecifier, TagEnums.TagType.Implicit, ref byteBuilder)))
                         {
                             encodedBytes = byteBuilder.ToByteArray();
                             nOutLength = byteBuilder.ByteCount;
@@ -4466,7 +4466,7 @@ namespace Tokenizer
                     }
                 }
 
-                if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.Vectors,
+                if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.VectorSpecifier,
                     TagEnums.TagType.Explicit, ref byteBuilder)))
                 {
                     encodedBytes = byteBuilder.ToByteArray();
@@ -4491,7 +4491,7 @@ namespace Tokenizer
             byteBuilderVector.Reset();
             if (Error.Ok == (rc = EncodeVector(node, ref byteBuilderVector)))
             {
-                if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.VectorListEntry, TagEnums.TagType.Explicit, ref byteBuilderVector)))
+                if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.VectorList, TagEnums.TagType.Explicit, ref byteBuilderVector)))
                 {
                     byteBuilder.Append(byteBuilderVector);
                 }
@@ -4539,7 +4539,7 @@ namespace Tokenizer
 
                     if (Error.Ok == rc)
                     {
-                        if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.Vector, TagEnums.TagType.Explicit, ref byteBuilder)))
+                        if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.Vector, TagEnums.TagType.Explicit, ref byteBuilder)))
                         {
                             byteBuilder.InsertAtBegin(stringBuilder.ToByteArray(), stringBuilder.ByteCount);
                         }
@@ -4607,7 +4607,7 @@ namespace Tokenizer
                         return rc;
                     }
                 }
-                if (Error.Ok == (rc = AttachTag((int)TagEnums.Tag.RoleList, TagEnums.TagType.Explicit, ref byteBuilder)))
+                if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.RoleSpecifier, TagEnums.TagType.Explicit, ref byteBuilder)))
                 {
                     encodedBytes = byteBuilder.ToByteArray();
                     nOutLength =byteBuilder.ByteCount;

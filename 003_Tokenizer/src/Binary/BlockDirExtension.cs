@@ -1,5 +1,5 @@
 using System.Text;
-using Binary.StaticObjects;
+using Tokenizer;
 
 namespace Binary
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Binary.StaticObjects;
+using Tokenizer;
 
 namespace Binary
 {
