@@ -276,12 +276,11 @@ namespace Tokenizer
 			Error nErr = Error.Ok;
 
 			char [] achDelimiter = { ' ', '\t' };
-			string [] sArray = { "\r\n" };
+			string [] sArray = { "\r\n", "\n" };
 
 			try
 			{
-				// Lines are split only on CRLF. A file with LF-only line ends reads as one line,
-				// and only its first symbol is taken.
+				// Lines are split on CRLF or LF, so a file written with either line end reads back.
 				string [] sLines = sBuffer.Split ( sArray, StringSplitOptions.RemoveEmptyEntries );
 
 				if ( sLines.Length > 0 )
