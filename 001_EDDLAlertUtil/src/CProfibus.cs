@@ -263,7 +263,7 @@ namespace EDDLAlertUtil
 
                     int rownum = ret.Rows.Add();
                     // Rows loaded from the document start checked, so saving again keeps them.
-                    ret.Rows[rownum].Cells[0].Value = 1;
+                    ret.Rows[rownum].Cells[0].Value = true;
 
                     ret.Rows[rownum].Cells[1].Value = sVal;
                     // For bit-enumerated variables the value is the bit mask and must not be
@@ -372,7 +372,7 @@ namespace EDDLAlertUtil
 
                     int nRowNum = ret.Rows.Add();
 
-                    ret.Rows[nRowNum].Cells[0].Value = 1;
+                    ret.Rows[nRowNum].Cells[0].Value = true;
                     ret.Rows[nRowNum].Cells[1].ReadOnly = true;
                     ret.Rows[nRowNum].Cells[1].Value = newValue;
 
@@ -386,7 +386,7 @@ namespace EDDLAlertUtil
             {
                 int nRowNum = ret.Rows.Add();
 
-                ret.Rows[nRowNum].Cells[0].Value = 1;
+                ret.Rows[nRowNum].Cells[0].Value = true;
                 ret.Rows[nRowNum].Cells[1].ReadOnly = false;
                 // A non-bit variable starts with a single editable alert of value 0.
                 ret.Rows[nRowNum].Cells[1].Value = newValue;
@@ -434,7 +434,7 @@ namespace EDDLAlertUtil
                 }
 
                 // Only checked rows are written. For non-bit variables every row is created with
-                // the check value 1.
+                // the check value true.
                 if (chked)
                 {
                     sbXPath = new StringBuilder();
@@ -456,8 +456,9 @@ namespace EDDLAlertUtil
                     nodeAlrmStr.InnerText = dataGridViewRow.Cells[2].Value == null ? "" : dataGridViewRow.Cells[2].Value.ToString();
 
                     // This is the reverse of the mapping in PutXmlAlerts2Grid. A display value
-                    // outside these four leaves the Severity element empty.
-                    switch (dataGridViewRow.Cells[3].Value.ToString())
+                    // outside these four, or none as on a bit row PutXmlAlerts2Grid added, leaves
+                    // the Severity element empty.
+                    switch (dataGridViewRow.Cells[3].Value == null ? "" : dataGridViewRow.Cells[3].Value.ToString())
                     {
                         case VALUE_ALERT_DEFAULT_ID:
                             nodeSeverity.InnerText = "ALERT_ABNORM_ID";
@@ -580,7 +581,7 @@ namespace EDDLAlertUtil
                 }
                 int nRowNum = grdAlerts.Rows.Add();
 
-                grdAlerts.Rows[nRowNum].Cells[0].Value = 1;
+                grdAlerts.Rows[nRowNum].Cells[0].Value = true;
                 grdAlerts.Rows[nRowNum].Cells[1].Value = uNewId;
                 grdAlerts.Rows[nRowNum].Cells[1].ReadOnly = false;
                 grdAlerts.Rows[nRowNum].Cells[2].Value = "NONE";
