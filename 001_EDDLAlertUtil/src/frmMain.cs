@@ -50,9 +50,7 @@ namespace EDDLAlertUtil
         // alerts.
         internal void AddVariable(Form dlg)
         {
-            DataGridViewRow oRow = new DataGridViewRow();
-            oRow.CreateCells(grdVars);
-            m_oProfibus.MakeVariable(dlg, oRow);
+            DataGridViewRow oRow = m_oProfibus.MakeVariable(dlg, grdVars.Rows[grdVars.Rows.Add()]);
 
             XmlNode oVar = m_xmlDoc.CreateElement("Variable");
             foreach (string sNode in new string[] { "Name", "Size", "Type", "Label", "AlertList" })
@@ -65,7 +63,7 @@ namespace EDDLAlertUtil
             }
             m_xmlDoc.DocumentElement.SelectSingleNode("VariableList").AppendChild(oVar);
 
-            grdVars.CurrentCell = grdVars.Rows[grdVars.Rows.Add(oRow)].Cells[0];
+            grdVars.CurrentCell = oRow.Cells[0];
             m_oProfibus.MakeAlertList((string)oRow.Cells[1].Value, (string)oRow.Cells[2].Value, grdAlerts);
             m_oProfibus.SaveAlerts(grdAlerts, (string)oRow.Cells[0].Value, m_xmlDoc);
         }
