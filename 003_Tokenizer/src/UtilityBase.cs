@@ -904,7 +904,7 @@ namespace Tokenizer
 							break;
 
 						case AxisAttrib.Validity:
-							listHandlers[i] = ReservedSpecifier;
+							listHandlers[i] = BooleanSpecifier;
 							break;
 
                         case AxisAttrib.Min_Value:
