@@ -380,8 +380,9 @@ namespace WelviVan
                     psi.RedirectStandardOutput = false;
                     psi.UseShellExecute = false;
                     // Relative include paths and the trace file name are resolved by the converter
-                    // against the source folder.
-                    psi.WorkingDirectory = m_sSourceDir;
+                    // against the source folder. Its trailing backslash is left off, since the
+                    // child does not start in a folder named with one under Mono.
+                    psi.WorkingDirectory = m_sSourceDir.TrimEnd('\\');
                     System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi);
                     if (p == null)
                     {
