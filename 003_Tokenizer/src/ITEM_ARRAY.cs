@@ -94,7 +94,7 @@ namespace Tokenizer
                             spec[index] = StringSpecifier;
                             break;
                         case ReferenceArrayAttrib.Validity:
-                            spec[index] = ReservedSpecifier;
+                            spec[index] = BooleanSpecifier;
                             break;
                         case ReferenceArrayAttrib.ReservedDebug:
                             spec[index] = ReservedDebugSpecifier;
