@@ -1495,11 +1495,11 @@ namespace Tokenizer
                                         // Example: if 5 member entries already exist, this
                                         // record's members start at 5.
                                         param.m_ulParamMemOffset = (uint)m_listParameterMember.Count;
-                                        System.Collections.IEnumerator dict = htMembers.GetKeys().GetEnumerator();
+                                        System.Collections.IEnumerator dict = ((RECORD)y).MemberList.GetEnumerator();
                                         MEMBER m = null;
                                         while (dict.MoveNext())
                                         {
-                                            m = htMembers.Get(dict.Current as string);
+                                            m = dict.Current as MEMBER;
                                             ParameterMember pm = new ParameterMember();
                                             ItemObject ioTemp;
                                             // find the item object of the item object reference
