@@ -12,7 +12,7 @@ namespace Tokenizer
         /// The integer values are the attribute tags and index the handler table, so Type is tag 4
         /// and Number_of_Elements is tag 5.
         /// </summary>
-        public enum ValueArrayAttrib { ResponseCodes, Label, Help, Reserved, Type, Number_of_Elements, Reserved_Debug };   // enumerations of ARRAY atrributes as defined by the EDD Standard. 
+        public enum ValueArrayAttrib { Response_Codes, Label, Help, Reserved, Type, Number_of_Elements, Reserved_Debug };   // enumerations of ARRAY atrributes as defined by the EDD Standard. 
 
         //*************
         // Constructor
@@ -87,7 +87,7 @@ namespace Tokenizer
                         case (int)ValueArrayAttrib.Reserved:
                             listSpecHandlers[i] = this.ReservedSpecifier;
                             break;
-                        case (int)ValueArrayAttrib.ResponseCodes:
+                        case (int)ValueArrayAttrib.Response_Codes:
                             listSpecHandlers[i] = this.ResponseCodes;
                             break;
                         case (int)ValueArrayAttrib.Reserved_Debug:
