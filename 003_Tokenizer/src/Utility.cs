@@ -3265,7 +3265,7 @@ namespace Tokenizer
                                                 rc = AttachTag((int)styleValue, TagEnums.TagType.Implicit, ref byteBuilder);
                                                 break;
                                             case TagEnums.MenuStyle.App_Specific:
-                                                if (Error.Ok != (rc = EncodeDIRECTStringSpecifier(node.ChildNodes[0], out byteBuilder)))
+                                                if (Error.Ok != (rc = EncodeDIRECTStringSpecifier(node.ChildNodes[0].FirstChild, out byteBuilder)))
                                                     break;
                                                 rc = AttachTag((int)styleValue, TagEnums.TagType.Implicit, ref byteBuilder);
                                                 break;
