@@ -23,7 +23,9 @@ namespace Tests
             Assert.DoesNotContain("WARNING", trace);
             foreach (string ext in new[] { "pbo", "tbl", "lit", "dct" })
                 Assert.True(File.Exists(Path.Combine(outDir, "1A_4A3_1_1." + ext)), ext);
-            foreach (string kind in new[] { "Variable", "Method", "Refresh", "Unit", "Write_As_One", "Response_Codes", "Command" })
+            foreach (string kind in new[] { "Variable", "Method", "Refresh", "Unit", "Write_As_One", "Response_Codes", "Command",
+                "Menu", "Edit_Display", "Array", "Item_Array", "Collection", "Record", "File", "List", "Grid",
+                "Chart", "Graph", "Axis", "Waveform", "Source", "Image", "Block", "Connection" })
                 Assert.NotEmpty(Directory.GetFiles(Path.Combine(outDir, kind), "*.bin", SearchOption.AllDirectories));
         }
 
