@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
     // Tokenizes one small description with -T once; each test reads the outputs of one mended rule.
-    public class PartBRun
+    public class RuleRun
     {
         const string Xml = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <EDDL><description>
@@ -23,11 +23,12 @@ namespace Tests
 <element_index><integer>0</integer></element_index><element_reference><reference ref=""b_level""/></element_reference></element></ELEMENTS></ARRAY>
 <MENU id=""b_menu""><LABEL><string>Menu</string></LABEL><STYLE><APP_SPECIFIC><string>b_table</string></APP_SPECIFIC></STYLE>
 <ITEMS><menu_item><reference ref=""b_items""/></menu_item></ITEMS></MENU>
+<AXIS id=""c_axis""><LABEL><string>Level</string></LABEL><VALIDITY><FALSE/></VALIDITY><SCALING><LINEAR/></SCALING></AXIS>
 </description></EDDL>";
 
         public readonly string Output, Dir;
 
-        public PartBRun()
+        public RuleRun()
         {
             string dir = Run.NewFolder();
             File.WriteAllText(Path.Combine(dir, "b.xml"), Xml);
@@ -43,10 +44,10 @@ namespace Tests
         }
     }
 
-    public class TokenizerPartBTests : IClassFixture<PartBRun>
+    public class TokenizerRuleTests : IClassFixture<RuleRun>
     {
-        readonly PartBRun r;
-        public TokenizerPartBTests(PartBRun run) { r = run; }
+        readonly RuleRun r;
+        public TokenizerRuleTests(RuleRun run) { r = run; }
 
         [Fact]
         public void RunHasNoErrorOrWarning()
@@ -56,9 +57,10 @@ namespace Tests
         }
 
         [Fact]
-        public void ItemArrayValidityIsEncodedAsBoolean()
+        public void ValidityIsEncodedAsBoolean()
         {
             Assert.Equal("82 01 01", r.Attribute("Item_Array", 5, "ITEM_ARRAY_VALIDITY"));
+            Assert.Equal("82 01 00", r.Attribute("Axis", 7, "AXIS_VALIDITY"));
         }
 
         [Fact]
