@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -20,10 +19,7 @@ namespace Tests
 
         static string WelviVan(string args, string dir)
         {
-            string output;
-            Run.Mono(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WelviVan.exe"),
-                "-S \"" + dir + "\" -d dict.txt -a " + args, dir, out output, Bin);
-            return output;
+            return Run.WelviVan("-S \"" + dir + "\" -d dict.txt -a " + args, dir, Bin);
         }
 
         [Fact]

@@ -49,10 +49,10 @@ namespace Tests
             }
         }
 
-        public static string WelviVan(string args, string folder)
+        public static string WelviVan(string args, string folder, string path = null)
         {
             string output;
-            Mono(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WelviVan.exe"), args, folder, out output);
+            Mono(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WelviVan.exe"), args, folder, out output, path);
             return output;
         }
     }
