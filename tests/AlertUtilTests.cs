@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using EDDLAlertUtil;
@@ -54,6 +55,20 @@ namespace Tests
                 Assert.Equal("0,1", Column(f.grdAlerts, 1));
                 Assert.Equal("NONE,Sensor failure", Column(f.grdAlerts, 2));
                 Select(f.grdVars, 1);
+                Assert.Equal("1,4,2,8,16,32,64,128", Column(f.grdAlerts, 1));
+            }
+        }
+
+        [Fact]
+        public void ClickOnAVariablesRowHeaderListsItsAlerts()
+        {
+            using (var f = Open())
+            {
+                var row = f.grdVars.GetRowDisplayRectangle(1, false);
+                var click = new MouseEventArgs(MouseButtons.Left, 1, f.grdVars.RowHeadersWidth / 2, row.Top + row.Height / 2, 0);
+                foreach (string m in new[] { "OnMouseDown", "OnMouseClick", "OnMouseUp" })
+                    typeof(DataGridView).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f.grdVars, new object[] { click });
+                Assert.True(f.grdVars.Rows[1].Selected);
                 Assert.Equal("1,4,2,8,16,32,64,128", Column(f.grdAlerts, 1));
             }
         }
@@ -139,6 +154,24 @@ namespace Tests
                 f.grdAlerts[0, 2].Value = true;    // missing bit 2 taken in
                 f.btnApply.PerformClick();
                 Assert.Equal("4,2", Get(Saved(f), "diagnosis", "AlertList/Alert/Value"));
+            }
+        }
+
+        [Fact]
+        public void SeverityPickedInTheGridIsAppliedAndSaved()
+        {
+            using (var f = Open())
+            {
+                foreach (var v in new[] { Tuple.Create(0, "device_status"), Tuple.Create(1, "diagnosis") })
+                {
+                    Select(f.grdVars, v.Item1);
+                    f.grdAlerts.CurrentCell = f.grdAlerts[3, 1];
+                    Assert.True(f.grdAlerts.BeginEdit(true));
+                    ((ComboBox)f.grdAlerts.EditingControl).SelectedItem = "Maintenance";
+                    f.grdAlerts.EndEdit();
+                    f.btnApply.PerformClick();
+                    Assert.Equal("ALERT_MAINT_ID", Get(Saved(f), v.Item2, "AlertList/Alert[2]/Severity"));
+                }
             }
         }
 

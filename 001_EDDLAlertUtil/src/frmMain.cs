@@ -18,6 +18,9 @@ namespace EDDLAlertUtil
         public frmMain()
         {
             InitializeComponent();
+            // Mono creates a missing BindingContext in a combo cell's first BeginEdit; the grids'
+            // BindingContextChanged would then refill grdAlerts under the cell being edited.
+            BindingContext = new BindingContext();
             NewFile();
         }
 
@@ -137,7 +140,12 @@ namespace EDDLAlertUtil
 
         private void grdVars_SelectionChanged(object sender, EventArgs e)
         {
-            ShowAlerts();
+            // Mono highlights a row on a click on its header but leaves the current row behind;
+            // the current row follows the highlight, and that change shows its alerts.
+            if (grdVars.SelectedRows.Count == 1 && grdVars.SelectedRows[0] != grdVars.CurrentRow)
+                grdVars.CurrentCell = grdVars.SelectedRows[0].Cells[0];
+            else
+                ShowAlerts();
         }
 
         private void grdVars_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
