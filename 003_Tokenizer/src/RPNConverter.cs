@@ -73,7 +73,7 @@ namespace Tokenizer
                 expression = expression.Trim();
                 // A leading '.' counts as a number, so ".5" becomes a floating constant rather
                 // than an operator.
-                if (Char.IsNumber(expression[0]) || expression[0] == '.')
+                if (Char.IsDigit(expression[0]) || expression[0] == '.')
                     ConsumeNumber(ref expression);
                 else if (Char.IsLetter(expression[0]))
                     ConsumeIdentifier(ref expression);
@@ -149,9 +149,8 @@ namespace Tokenizer
                         else if (sym.m_strSymbol == ")")
                         {
                             // A ")" with an empty stack is ignored, so unbalanced closers do not
-                            // throw. The inner loop does pop until it finds "(", though, so a ")"
-                            // without a matching "(" while operators are pending will empty the
-                            // stack and throw.
+                            // throw. The inner loop pops until it finds "(", so a ")" without a
+                            // matching "(" emits the pending operators and stops at the empty stack.
                             if (opstack.Count > 0)
                             {
                                 Symbol topSym = (Symbol)opstack.Pop();
@@ -159,6 +158,8 @@ namespace Tokenizer
                                 while (topSym.m_strSymbol != "(")
                                 {
                                     m_aRPNElements.Add(topSym);
+                                    if (opstack.Count == 0)
+                                        break;
                                     topSym = (Symbol)opstack.Pop();
                                 }
                             }
@@ -229,9 +230,7 @@ namespace Tokenizer
                 if (aSym.m_eSymbolType == Type.Unused || aSym.m_eExpType == TagEnums.Expression.UNDEFINED)
                 {
                     m_aRPNElements.RemoveAt(i); 
-                    // Setting i to 0 restarts the loop body at index 1 after i++, so a removable
-                    // symbol sitting at index 0 after the shift would not be revisited.
-                    i = 0; /// once removed - need to reset the enum since indexes would have shifted
+                    i--; /// once removed - need to step back since indexes would have shifted
                 }
             }
         }
@@ -540,13 +539,13 @@ namespace Tokenizer
                                 break;
                         }
 
-                        // '+' and '-' are accepted only after the constant has already been marked
-                        // floating, so "1e-3" is one token. Once a '.' is seen, a later "-" is
-                        // absorbed too, so "1.5-2" becomes the single value "1.5-2".
+                        // '+' and '-' are accepted only right after the exponent's 'e', so "1e-3"
+                        // is one token, while "1.5-2" is the value 1.5 followed by a subtraction.
                         if (Char.IsDigit(currChar))
                             strBuilder.Append(currChar);
                         else if (constType == TagEnums.Expression.FloatingConstant
-                            && (currChar == '.' || currChar == 'e' || currChar == 'E' || currChar == '-' || currChar == '+'))
+                            && (currChar == '.' || currChar == 'e' || currChar == 'E'
+                            || ((currChar == '-' || currChar == '+') && Char.ToUpper(exprString[currIndex - 1]) == 'E')))
                         {
                             strBuilder.Append(currChar);
                         }
@@ -632,7 +631,7 @@ namespace Tokenizer
                         strBuilder.Append(exprString[currIndex++]);
                     }
                     // Steps past the closing quote or ']'. On unterminated input currIndex goes
-                    // past the length, so the guard below leaves the text unchanged.
+                    // past the length, and the guard below then takes the whole text.
                     currIndex++;
                 }
                 else if (exprString[0] == '[') 
@@ -654,10 +653,12 @@ namespace Tokenizer
                     Symbol tmpSymbol = new Symbol(strBuilder.ToString(), symType, TagEnums.Expression.StringConstant);
                     m_aExpression.Add(tmpSymbol);
                 }
-                // If currIndex is past the end, exprString is not shortened. The string case does
-                // not advance, and the same text is read again on the next pass of Parse.
+                // If currIndex is past the end, the string or reference ran to the end of the
+                // text, so nothing is left.
                 if (exprString.Length >= currIndex)
                     exprString = exprString.Substring(currIndex);
+                else
+                    exprString = "";
             }
             catch
             {
