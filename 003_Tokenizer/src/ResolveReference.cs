@@ -41,9 +41,12 @@ namespace Tokenizer
             // If any segment fails to resolve, the error is returned and the ID list stays empty.
             if ((eError = CreateTokens(exprStr, out listRefTokens)) == Error.Ok)
             {
-                for (int i = 0; i < listRefTokens.Count; i++)
+                for (int i = 0; i < listRefTokens.Count && eError == Error.Ok; i++)
                 {
                      Token aToken = listRefTokens[i];
+                     // Selectors carry no symbol data and add nothing.
+                     if (aToken.m_IsSelector)
+                         continue;
                      // Collections add nothing by themselves. Their members are handled through
                      // the Member branch of the next token.
                      if (aToken.m_symData.Type == ItemObject.ItemType.Variable)
@@ -69,8 +72,8 @@ namespace Tokenizer
 
                             List<uint> critParamsIdIndex;
                             // A failure in the recursive call is stored in eError, and the loop
-                            // still carries on with the remaining tokens.
-                            if ((eError = GetCriticalParameters(aToken.m_iIdxExpression, out critParamsIdIndex)) == Error.Ok)
+                            // stops there. An array named without an index has no index to resolve.
+                            if (aToken.m_iIdxExpression != null && (eError = GetCriticalParameters(aToken.m_iIdxExpression, out critParamsIdIndex)) == Error.Ok)
                             {
                                 foreach (uint symID in critParamsIdIndex)
                                 {
@@ -98,7 +101,7 @@ namespace Tokenizer
                             }
 
                             List<uint> critParamsIdIndex;
-                            if ((eError = GetCriticalParameters(aToken.m_iIdxExpression, out critParamsIdIndex)) == Error.Ok)
+                            if (aToken.m_iIdxExpression != null && (eError = GetCriticalParameters(aToken.m_iIdxExpression, out critParamsIdIndex)) == Error.Ok)
                             {
                                 foreach (uint symID in critParamsIdIndex)
                                 {
@@ -113,7 +116,7 @@ namespace Tokenizer
                             // least 1 here.
                             Token prevToken = listRefTokens[i - 1];
                             // if the top level is collection - find the member reference and add it if it is parameter
-                            if (prevToken.m_symData.Type != ItemObject.ItemType.Member)
+                            if (!prevToken.m_IsSelector && prevToken.m_symData.Type != ItemObject.ItemType.Member)
                             {
                                 ItemObject aItem = Base.m_Tokenizer.ItemMgr.GetItemBySymbolID(prevToken.m_symData.ID);
                                 if (prevToken.m_symData.Type == ItemObject.ItemType.Collection)
@@ -155,9 +158,9 @@ namespace Tokenizer
                     Token aToken = new Token(strTxt, null, null, false);
 
                     // The checks are tried in order: [index], then (index), then a plain name.
-                    // Segments that start with a digit match none of them and are skipped without
-                    // error.
-                    bool bRet = CheckForArray(strTxt, ref aToken) || CheckForEnum(strTxt, ref aToken) || CheckForItemReference(strTxt, ref aToken);
+                    // Empty segments and segments that start with a digit match none of them and
+                    // are skipped without error.
+                    bool bRet = strTxt.Length > 0 && (CheckForArray(strTxt, ref aToken) || CheckForEnum(strTxt, ref aToken) || CheckForItemReference(strTxt, ref aToken));
                     if (bRet)
                     {
                         if (i == 0)
@@ -180,11 +183,11 @@ namespace Tokenizer
         private bool CheckForArray(string itemStr, ref Token token)
         {
             bool bRet = false;
-            // LastIndexOf is used, so with nested brackets the name runs up to the innermost '['.
-            // An empty segment throws IndexOutOfRangeException on itemStr[itemStr.Length - 1].
+            // The name runs up to the first '[', so with nested brackets the inner ones belong to
+            // the index.
             if (itemStr[itemStr.Length - 1] == ']' && itemStr.Contains("["))
             {
-                int bracStart = itemStr.LastIndexOf('[');
+                int bracStart = itemStr.IndexOf('[');
                 int bracEnd = itemStr.LastIndexOf(']');
 
                 token.m_strName = itemStr.Substring(0, bracStart);
@@ -200,7 +203,7 @@ namespace Tokenizer
             bool bRet = false;
             if (itemStr[itemStr.Length - 1] == ')' && itemStr.Contains("("))
             {
-                int bracStart = itemStr.LastIndexOf('(');
+                int bracStart = itemStr.IndexOf('(');
                 int bracEnd = itemStr.LastIndexOf(')');
 
                 token.m_strName = itemStr.Substring(0, bracStart);
