@@ -45,10 +45,9 @@ namespace Tokenizer
                             break;
                         case StringType.Dictionary:
                             XmlDocument docDictionary = new XmlDocument();
-                            // The symbol is placed inside the attribute without escaping, so a
-                            // quote or a less-than sign in it makes LoadXml throw, and this method
-                            // does not catch that.
-                            string dictString = "<string dictref=\"" + element.m_strSymbol + "\" />";
+                            // The symbol is escaped, so a quote, ampersand or less-than sign in it
+                            // reaches the attribute as it was written.
+                            string dictString = "<string dictref=\"" + System.Security.SecurityElement.Escape(element.m_strSymbol) + "\" />";
                             docDictionary.LoadXml(dictString);
                             XmlNode nodeDictionary = docDictionary.ChildNodes[0];
                             
@@ -59,7 +58,7 @@ namespace Tokenizer
                             break;
                         case StringType.Reference:
                             XmlDocument docReference = new XmlDocument();
-                            string refString = "<reference ref=\"" + element.m_strSymbol + "\" />";
+                            string refString = "<reference ref=\"" + System.Security.SecurityElement.Escape(element.m_strSymbol) + "\" />";
                             docReference.LoadXml(refString);
                             XmlNode nodeReference = docReference.ChildNodes[0];
                             
