@@ -29,5 +29,17 @@ namespace Tests
             Assert.Contains(File.ReadAllLines(Path.Combine(outDir, "Symbols.txt")), l => l.StartsWith("variable\tpressure\t"));
             Assert.DoesNotContain("ERROR", output);
         }
+
+        [Fact]
+        public void HelpAndNoArgumentsShowTheHelpAndStop()
+        {
+            string dir = Run.NewFolder();
+            foreach (string args in new[] { "-h", "" })
+            {
+                string output = Run.WelviVan(args, dir);
+                Assert.Contains("Help Options", output);
+                Assert.DoesNotContain("ERROR", output);
+            }
+        }
     }
 }

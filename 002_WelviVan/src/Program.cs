@@ -183,6 +183,9 @@ namespace WelviVan
                             break;
                     }
 
+                    if (args.Length == 0) //no arguments - show the help text
+                        listSwitches.Add("-h");
+
                     //assign switch values
                     if (bSuccessful && listSwitches.Count > 0)
                     {
@@ -204,8 +207,9 @@ namespace WelviVan
                                     break;
                                 case 'h': //help
                                     HelpOut();
-                                    // Returns at once, so switches after -h are not assigned.
-                                    return true;
+                                    // Returns false at once, so switches after -h are not assigned
+                                    // and Process runs no further step.
+                                    return false;
                                 case 'd': //dict file
                                     m_listDictFile.Add(listValues[i]);
                                     break;
@@ -254,8 +258,6 @@ namespace WelviVan
                     m_sLastError = "ERROR: Invalid command line syntax: " + e.Message;
                     bSuccessful = false;
                 }
-                if (!bSuccessful)
-                    PrintLastError();
                 return bSuccessful;
             }
 
