@@ -140,6 +140,23 @@ namespace Tests
         }
 
         [Fact]
+        public void RenamingAVariableNotFoundUnderItsNameKeepsTheOthers()
+        {
+            using (var f = Open())
+            using (var dlg = new frmVariable())
+            {
+                dlg.txtName.Text = "level ";   // found by its trimmed name only
+                f.AddVariable(dlg);
+                f.grdVars.CurrentCell = f.grdVars[0, 2];
+                f.grdVars.BeginEdit(true);
+                f.grdVars.EditingControl.Text = "tank";
+                f.grdVars.EndEdit();
+                Assert.Equal("device_status,diagnosis,tank", Column(f.grdVars, 0));
+                Assert.Equal("0,1", Get(Saved(f), "device_status", "AlertList/Alert/Value"));
+            }
+        }
+
+        [Fact]
         public void BitEnumListsMissingBitsUncheckedAndSavesOnlyCheckedRows()
         {
             using (var f = Open())

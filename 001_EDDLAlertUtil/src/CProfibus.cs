@@ -124,7 +124,7 @@ namespace EDDLAlertUtil
             strFullXPath = sb.ToString();
 
             childNodes = XmlDoc.SelectNodes(strFullXPath);
-            if (childNodes != null)
+            if (childNodes.Count > 0)
             {
                 // Child 0 of a Variable is its Name element, the same position
                 // PutXmlVariables2Grid reads as the name.
