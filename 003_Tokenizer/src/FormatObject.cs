@@ -12,11 +12,12 @@ namespace Tokenizer
 		{}
 
 		/// <summary>
-		/// Fixed part first, then extension. GetBytes on this object does not reset its own buffer,
-		/// so each call appends another copy of both parts.
+		/// Fixed part first, then extension. The buffer is reset first, so each call gives the same
+		/// bytes.
 		/// </summary>
 		public override byte[] GetBytes()
 		{
+			m_Buffer.Reset();
 			Append(m_Fixed.GetBytes());
 			Append(m_Ext.GetBytes());
 
