@@ -130,8 +130,8 @@ namespace Tokenizer
 						}
 						else
 						{
-							// If this returns early, m_LeftElements keeps a partly filled list,
-							// and the next call returns that list as if it were finished.
+							// The partly filled list is dropped, so the next call builds it again.
+							m_LeftElements = null;
 							return Error.Fail;
 						}
 					}
@@ -148,6 +148,7 @@ namespace Tokenizer
 			catch (SystemException ex)
 			{
 				Base.Trace(TraceType.Error, ex.Message);
+				m_LeftElements = null;
 				return Error.Fail;
 			}
 
@@ -190,6 +191,7 @@ namespace Tokenizer
                            }
                            else
                            {
+                               m_RightElements = null;
                                return Error.Fail;
                            }
                         }
@@ -204,6 +206,7 @@ namespace Tokenizer
             catch (Exception ex)
             {
                 Base.Trace(TraceType.Error, ex.Message);
+                m_RightElements = null;
                 return Error.Fail;
             }
 
