@@ -60,8 +60,8 @@ namespace Tokenizer
         List<RelationElement> m_listElements;
         /// <summary>
         /// Parses every nested reference node once and caches the result. If any node fails to
-        /// parse, Fail is returned and the partly filled cache is kept, so later calls return that
-        /// partial list with Ok.
+        /// parse, Fail is returned and the partly filled cache is dropped, so later calls parse
+        /// again.
         /// </summary>
         public Error GetReferenceList(out List<RelationElement> listOut)
         {
@@ -80,6 +80,7 @@ namespace Tokenizer
                     }
                     else
                     {
+                        m_listElements = null;
                         return Error.Fail;
                     }
                 }
