@@ -68,7 +68,7 @@ namespace Tokenizer
 
         /// <summary>
         /// Builds the list only on the first call and caches it. Later calls return the same list
-        /// instance, even when the first build failed partway through.
+        /// instance; a build that failed partway through is dropped and runs again.
         /// </summary>
         public Error GetLeftRelation(out List<RelationElement> sLeft)
         {
@@ -97,8 +97,7 @@ namespace Tokenizer
                             }
                             else
                             {
-                                // An early return here leaves m_LeftElements partly filled and
-                                // non-null, so the next call returns that partial list with Ok.
+                                m_LeftElements = null;
                                 return Error.Fail;
                             }
                         }
@@ -111,6 +110,7 @@ namespace Tokenizer
             catch (SystemException ex)
             {
                 Trace(TraceType.Debug, "Failed to set left relations for REFRESH: " + m_sName + " : " + ex.Message);
+                m_LeftElements = null;
                 return Error.Fail;
             }
 
@@ -119,8 +119,7 @@ namespace Tokenizer
 
         List<RelationElement> m_RightElements;
         /// <summary>
-        /// Mirror of GetLeftRelation, using the effected_parameter element. It has the same
-        /// caching, and the same partial-list behaviour after a failure.
+        /// Mirror of GetLeftRelation, using the effected_parameter element, with the same caching.
         /// </summary>
         public Error GetRightRelation(out List<RelationElement> listOut)
         {
@@ -147,6 +146,7 @@ namespace Tokenizer
                             }
                             else
                             {
+                                m_RightElements = null;
                                 return Error.Fail;
                             }
                         }
@@ -158,6 +158,7 @@ namespace Tokenizer
             catch
             {
                 Trace(TraceType.Debug, "Failed to set right relations for REFRESH: " + m_sName);
+                m_RightElements = null;
                 return Error.Fail;
             }
             return eRetVal;
