@@ -135,6 +135,7 @@ namespace Tokenizer
             catch (System.SystemException se)
             {
                 m_sLastError = "Process failure: " + se.Message;
+                err = Error.Fail;
             }
 
             return err;
@@ -472,8 +473,7 @@ namespace Tokenizer
                     #region generate buffer
                     try
                     {
-                        // Append errors caught here set the last error, but Process still returns
-                        // Ok.
+                        // Append errors caught here set the last error and Process returns Fail.
                         Append(m_Format.GetBytes());
                         Append(m_DeviceDir.GetBytes());
                         Append(m_BlockDir.GetBytes());
@@ -482,6 +482,7 @@ namespace Tokenizer
                     catch (System.SystemException se)
                     {
                         m_sLastError = "Failed to append to buffer: " + se.Message;
+                        goto out_err;
                     }
 
                     #endregion
