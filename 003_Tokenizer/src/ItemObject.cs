@@ -301,7 +301,7 @@ namespace Tokenizer
 			catch(SystemException e)
 			{
 				Base.Trace(TraceType.Error, e.Message);
-				return err;
+				return Error.Fail;
 			}
 
             return err;
@@ -736,9 +736,6 @@ namespace Tokenizer
 		}
 
 
-		/// <summary>
-		/// This always returns Ok, even when the factory or the encoding fails.
-		/// </summary>
 		public Error AccessSpecifier(ItemObject io, short iTag, XmlNode node)
 		{
 			DDItemObject.ItemAttribute attrib;
@@ -750,7 +747,7 @@ namespace Tokenizer
 				err = Tokenizer.Utility.EncodeAccessSpecifier(node, ref attrib.m_Buffer, ref attrib.m_iLength);
 			}
 			
-			return Error.Ok;
+			return err;
 		}
 
 
