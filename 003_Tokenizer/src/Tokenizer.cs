@@ -266,7 +266,7 @@ namespace Tokenizer
                 m_sLastError = e.Message;
                 // Keeps the failing subsystem's code when one is known, otherwise records a
                 // generic failure.
-                m_nLastError = (eRet != Error.Ok) ? eRet : Error.Fail;
+                m_nLastError = eRet = (eRet != Error.Ok) ? eRet : Error.Fail;
                 Trace(TraceType.Error, m_sLastError);
             }
 
@@ -303,7 +303,7 @@ namespace Tokenizer
             catch (SystemException e)
             {
                 m_sLastError = e.Message;
-                m_nLastError = (eRet != Error.Ok) ? eRet : Error.Fail;
+                m_nLastError = eRet = (eRet != Error.Ok) ? eRet : Error.Fail;
                 Trace(TraceType.Error, m_sLastError);
             }
             
@@ -356,7 +356,7 @@ namespace Tokenizer
                 catch (SystemException e)
                 {
                     m_sLastError = e.Message;
-                    m_nLastError = (eRet != Error.Ok) ? eRet : Error.Fail;
+                    m_nLastError = eRet = (eRet != Error.Ok) ? eRet : Error.Fail;
                     Trace(TraceType.Error, m_sLastError);
                 }
                 finally
