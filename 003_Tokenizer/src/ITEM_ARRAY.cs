@@ -218,9 +218,11 @@ namespace Tokenizer
                     foreach (XmlNode element in elements)
                     {
                         ie = new ELEMENT();
-                        // The return value is ignored, so an element that failed to read is still
-                        // added with index 0 and a null reference.
-                        ie.InitializeElement(element);
+                        // An element that fails to read ends the list with its error.
+                        if ((err = ie.InitializeElement(element)) != Error.Ok)
+                        {
+                            return err;
+                        }
                         m_listElements.Add(ie);
                     }
                 }
@@ -264,13 +266,13 @@ namespace Tokenizer
                     string index = node.SelectSingleNode("element_index/integer").InnerText;
                     m_iElemIndex = Convert.ToInt32(index);
                     m_sRef = node.SelectSingleNode("element_reference/reference/@ref").InnerXml;
+                    return Error.Ok;
                 }
                 catch (SystemException e)
                 {
                     Base.Trace(TraceType.Error, e.Message);
                 }
 
-                // Every path returns Fail, including a successful read.
                 return Error.Fail;
             }
         }
