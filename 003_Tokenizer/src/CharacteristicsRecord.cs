@@ -49,9 +49,7 @@ namespace Tokenizer
                             continue;
                         }
                         Trace(TraceType.Error, "Failed to create symbol for: " + node.FirstChild.Attributes["ref"].InnerText);
-                        // After a failure the loop stops, but eRetVal is overwritten by
-                        // ProcessItem below, so this failure is only traced.
-                        break;
+                        return eRetVal;
                     }
                     // The index is taken before ProcessItem, so even a failed record uses up an
                     // object index.
