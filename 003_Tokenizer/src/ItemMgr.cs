@@ -170,6 +170,7 @@ namespace Tokenizer
             catch (SystemException ex)
             {
                 Trace(TraceType.Warning, "Item type not supported: " + szTypeName + " - " + ex.Message);
+                eRetVal = Error.Fail;
             }
 
 
