@@ -337,11 +337,11 @@ namespace Tokenizer
                 if (Error.Ok == rc)
                     rc = AttachTag((int)TagEnums.Expression.Block, TagEnums.TagType.Explicit, ref byteBuilder);
 
-                rc = CreateReferenceNodeAndEncode(refText, out refNodeBuilder, false);
-                if (Error.Ok == rc)
+                if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(refText, out refNodeBuilder, false)))
                     byteBuilder.Append(refNodeBuilder);
 
-                rc = AttachTag((int)TagEnums.Expression.VarValueRef, TagEnums.TagType.Implicit, ref byteBuilder);
+                if (Error.Ok == rc)
+                    rc = AttachTag((int)TagEnums.Expression.VarValueRef, TagEnums.TagType.Implicit, ref byteBuilder);
             }
             catch (Exception ex)
             {
@@ -442,7 +442,7 @@ namespace Tokenizer
 
                     // bIsMember makes the name resolve in the member namespace, matching the
                     // lookup done above.
-                    if (Error.Ok == (rc = CreateReferenceNodeAndEncode(itemName, out byteBuild_index, bIsMember)))
+                    if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(itemName, out byteBuild_index, bIsMember)))
                         byteBuilder.Append(byteBuild_index);
 
                     if (tokens.Length > 1)
@@ -450,13 +450,13 @@ namespace Tokenizer
                         // The parent path is everything before the last '.', for example
                         // "REC.ARR[2]" gives "REC".
                         string refItem = refText.Substring(0, refText.LastIndexOf('.'));
-                        if (Error.Ok == (rc = CreateReferenceNodeAndEncode(refItem, out byteBuild_index, false)))
+                        if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(refItem, out byteBuild_index, false)))
                             byteBuilder.Append(byteBuild_index);
                     }
                     
                     // The opcode comes from symData.Type, not from the SubType used when choosing
                     // the index form.
-                    if (Error.Ok == (rc = this.GetIndirectReferenceTag(symData.Type, out opCode)))
+                    if (Error.Ok == rc && Error.Ok == (rc = this.GetIndirectReferenceTag(symData.Type, out opCode)))
                         rc = AttachTag(opCode, TagEnums.TagType.Implicit, ref byteBuilder); // "indirect reference"
                 }
             }
@@ -4463,6 +4463,10 @@ namespace Tokenizer
                         {
                             byteBuilder.Append(byteBuilder2);
                         }
+                    }
+                    if (Error.Ok != rc)
+                    {
+                        return rc;
                     }
                 }
 
