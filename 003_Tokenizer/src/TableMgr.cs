@@ -3584,13 +3584,11 @@ namespace Tokenizer
 
                             parElem.m_ulParamSubIdx = (ulong) relElem.Index;
                             m_listParameterElement.Add(parElem);                          
+                            // Only a new element entry raises the element count.
+                            param.m_ulElemCount++;
                         }
 
                         iRelOffset = (int) parElem.m_ulRelOffset;
-
-                        // The element count goes up on every call, even when the element already
-                        // existed from an earlier relation.
-                        param.m_ulElemCount++;
                         break;
                     case ItemObject.ItemType.Member:
                         // get the parameter table member entry
@@ -3732,9 +3730,9 @@ namespace Tokenizer
 
                                 r = GetRelationEntry(index);
 
-                                // The first unit or refresh to touch this relation fixes its
-                                // update offset. Later ones append more updates and raise the
-                                // count from there.
+                                // The first unit or refresh to touch this relation sets its
+                                // update offset. Later ones add more updates behind its earlier
+                                // ones and raise the count from there.
                                 if (r.m_ulUpdateOffset == 0xFFFFFFFF)
                                 {
                                     r.m_ulUpdateOffset = (uint) m_listUpdate.Count;
@@ -3743,7 +3741,7 @@ namespace Tokenizer
                                 foreach (RelationElement ee in relationsR)
                                 {
                                     // add all the update entries for each relation to the table
-                                    AddEntryToUpdateTable(ee);
+                                    AddEntryToUpdateTable(ee, r);
                                     // One update is added per right-side element. Example: a
                                     // relation with 3 right-side elements adds 3 updates and
                                     // raises the count by 3.
@@ -3854,7 +3852,7 @@ namespace Tokenizer
 
             return Error.Fail;
         }
-        private Error AddEntryToUpdateTable(RelationElement elemR)
+        private Error AddEntryToUpdateTable(RelationElement elemR, Relation r)
         {
             Update u = new Update();
             ItemObject iObj;
@@ -3903,10 +3901,15 @@ namespace Tokenizer
                     }
                     break;
             }
-            // Updates are appended in call order. A relation's updates therefore stay contiguous
-            // only while no other relation appends between them.
-            u.m_ulOffset = (ulong) m_listUpdate.Count;
-            m_listUpdate.Add(u);
+            // The update goes right after the relation's earlier ones, so they stay contiguous
+            // even when another relation added updates in between; those move up by one.
+            int at = (int) (r.m_ulUpdateOffset + r.m_ulUpdateCount);
+            m_listUpdate.Insert(at, u);
+            foreach (Relation o in m_listRelation)
+                if (o != r && o.m_ulUpdateOffset != 0xFFFFFFFF && o.m_ulUpdateOffset >= at)
+                    o.m_ulUpdateOffset++;
+            for (int i = at; i < m_listUpdate.Count; i++)
+                m_listUpdate[i].m_ulOffset = (ulong) i;
 
             return Error.Ok;
         }
