@@ -1583,9 +1583,7 @@ namespace Tokenizer
                 foreach (XmlNode child in node.ChildNodes)
                 {
                     ByteBuilder tmpByteBuilder = new ByteBuilder();
-                    // A child whose Fail result is skipped here is left out of the output. The
-                    // loop still continues, and rc from the last child decides whether the list is
-                    // emitted.
+                    // The first child that fails stops the loop, and the list is not emitted.
                     if (Error.Fail != (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Specifier),
                         child.Name, out nTagValue)))
                     {
@@ -1625,6 +1623,10 @@ namespace Tokenizer
                                 byteBuilderFinal.Append(tmpByteBuilder);
                             }
                         }
+                    }
+                    if (Error.Ok != rc)
+                    {
+                        break;
                     }
                 }
                 if (Error.Ok == rc)
@@ -1782,6 +1784,10 @@ namespace Tokenizer
                                 byteBuilder.Append(byteBuilderResCodes);
                             }
                         }
+                    }
+                    if (Error.Ok != rc)
+                    {
+                        break;
                     }
                 }
                 if (Error.Ok == rc)
@@ -3691,8 +3697,8 @@ namespace Tokenizer
             {
                 foreach (XmlNode child in node.ChildNodes)
                 {
-                    // A child that fails with Error.Fail is passed over, but rc then fails the
-                    // check below and the member list is not emitted.
+                    // The first child that fails stops the loop, and the member list is not
+                    // emitted.
                     if (Error.Fail != (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Specifier),
                         child.Name, out nTagValue)))
                     {
@@ -3726,6 +3732,10 @@ namespace Tokenizer
                         {
                             byteBuilder.Append(byteBuilder2);
                         }
+                    }
+                    if (Error.Ok != rc)
+                    {
+                        break;
                     }
                 }
 
