@@ -1143,8 +1143,7 @@ namespace Tokenizer
             {
                 Trace(TraceType.Error, e.Message);
             }
-            // Exceptions during encoding are traced, and the method then returns Ok.
-            return Error.Ok;
+            return Error.Fail;
         }
 
         private Error SetUpdateBuffer()
@@ -1195,7 +1194,7 @@ namespace Tokenizer
             {
                 Trace(TraceType.Error, e.Message);
             }
-            return Error.Ok;
+            return Error.Fail;
         }
 
         private Error SetParamCommandBuffer()
@@ -1284,7 +1283,7 @@ namespace Tokenizer
             {
                 Trace(TraceType.Error, e.Message);
             }
-            return Error.Ok;
+            return Error.Fail;
         }
 
         private Error SetCriticalParameterBuffer()
