@@ -710,6 +710,7 @@ namespace Tokenizer
                     }
 
                     Trace(TraceType.Error, "Failed to encode Block Item Name - name/item offset: " + bin.m_io.Name);
+                    break;
                 }
 
                 return err;
@@ -780,6 +781,7 @@ namespace Tokenizer
                     }
 
                     Trace(TraceType.Error, "Failed to encode block item name offset in parameter table.");
+                    break;
                 }
 
                 return err;

@@ -1987,9 +1987,9 @@ namespace Tokenizer
                     int minmaxsize = VARIABLE.VariableAttrib.Min_Value.ToString().Length;
                     if (child.Name.Length > minmaxsize)
                     {
-                        // Only the last character is read as the index, so "MIN_VALUE2" gives 2. A
-                        // name with no suffix gives index 1.
-                        unTag = Convert.ToUInt32(child.Name[child.Name.Length - 1].ToString());
+                        // The suffix is read as the index, so "MIN_VALUE12" gives 12. A name with
+                        // no suffix gives index 1.
+                        unTag = Convert.ToUInt32(child.Name.Substring(minmaxsize));
                     }
                     else
                     {
