@@ -337,11 +337,11 @@ namespace Tokenizer
                 if (Error.Ok == rc)
                     rc = AttachTag((int)TagEnums.Expression.Block, TagEnums.TagType.Explicit, ref byteBuilder);
 
-                rc = CreateReferenceNodeAndEncode(refText, out refNodeBuilder, false);
-                if (Error.Ok == rc)
+                if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(refText, out refNodeBuilder, false)))
                     byteBuilder.Append(refNodeBuilder);
 
-                rc = AttachTag((int)TagEnums.Expression.VarValueRef, TagEnums.TagType.Implicit, ref byteBuilder);
+                if (Error.Ok == rc)
+                    rc = AttachTag((int)TagEnums.Expression.VarValueRef, TagEnums.TagType.Implicit, ref byteBuilder);
             }
             catch (Exception ex)
             {
@@ -442,7 +442,7 @@ namespace Tokenizer
 
                     // bIsMember makes the name resolve in the member namespace, matching the
                     // lookup done above.
-                    if (Error.Ok == (rc = CreateReferenceNodeAndEncode(itemName, out byteBuild_index, bIsMember)))
+                    if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(itemName, out byteBuild_index, bIsMember)))
                         byteBuilder.Append(byteBuild_index);
 
                     if (tokens.Length > 1)
@@ -450,13 +450,13 @@ namespace Tokenizer
                         // The parent path is everything before the last '.', for example
                         // "REC.ARR[2]" gives "REC".
                         string refItem = refText.Substring(0, refText.LastIndexOf('.'));
-                        if (Error.Ok == (rc = CreateReferenceNodeAndEncode(refItem, out byteBuild_index, false)))
+                        if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(refItem, out byteBuild_index, false)))
                             byteBuilder.Append(byteBuild_index);
                     }
                     
                     // The opcode comes from symData.Type, not from the SubType used when choosing
                     // the index form.
-                    if (Error.Ok == (rc = this.GetIndirectReferenceTag(symData.Type, out opCode)))
+                    if (Error.Ok == rc && Error.Ok == (rc = this.GetIndirectReferenceTag(symData.Type, out opCode)))
                         rc = AttachTag(opCode, TagEnums.TagType.Implicit, ref byteBuilder); // "indirect reference"
                 }
             }
@@ -1583,9 +1583,7 @@ namespace Tokenizer
                 foreach (XmlNode child in node.ChildNodes)
                 {
                     ByteBuilder tmpByteBuilder = new ByteBuilder();
-                    // A child whose Fail result is skipped here is left out of the output. The
-                    // loop still continues, and rc from the last child decides whether the list is
-                    // emitted.
+                    // The first child that fails stops the loop, and the list is not emitted.
                     if (Error.Fail != (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Specifier),
                         child.Name, out nTagValue)))
                     {
@@ -1625,6 +1623,10 @@ namespace Tokenizer
                                 byteBuilderFinal.Append(tmpByteBuilder);
                             }
                         }
+                    }
+                    if (Error.Ok != rc)
+                    {
+                        break;
                     }
                 }
                 if (Error.Ok == rc)
@@ -1782,6 +1784,10 @@ namespace Tokenizer
                                 byteBuilder.Append(byteBuilderResCodes);
                             }
                         }
+                    }
+                    if (Error.Ok != rc)
+                    {
+                        break;
                     }
                 }
                 if (Error.Ok == rc)
@@ -1981,9 +1987,9 @@ namespace Tokenizer
                     int minmaxsize = VARIABLE.VariableAttrib.Min_Value.ToString().Length;
                     if (child.Name.Length > minmaxsize)
                     {
-                        // Only the last character is read as the index, so "MIN_VALUE2" gives 2. A
-                        // name with no suffix gives index 1.
-                        unTag = Convert.ToUInt32(child.Name[child.Name.Length - 1].ToString());
+                        // The suffix is read as the index, so "MIN_VALUE12" gives 12. A name with
+                        // no suffix gives index 1.
+                        unTag = Convert.ToUInt32(child.Name.Substring(minmaxsize));
                     }
                     else
                     {
@@ -3691,8 +3697,8 @@ namespace Tokenizer
             {
                 foreach (XmlNode child in node.ChildNodes)
                 {
-                    // A child that fails with Error.Fail is passed over, but rc then fails the
-                    // check below and the member list is not emitted.
+                    // The first child that fails stops the loop, and the member list is not
+                    // emitted.
                     if (Error.Fail != (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Specifier),
                         child.Name, out nTagValue)))
                     {
@@ -3726,6 +3732,10 @@ namespace Tokenizer
                         {
                             byteBuilder.Append(byteBuilder2);
                         }
+                    }
+                    if (Error.Ok != rc)
+                    {
+                        break;
                     }
                 }
 
@@ -4463,6 +4473,10 @@ namespace Tokenizer
                         {
                             byteBuilder.Append(byteBuilder2);
                         }
+                    }
+                    if (Error.Ok != rc)
+                    {
+                        return rc;
                     }
                 }
 
