@@ -1054,10 +1054,12 @@ namespace Tokenizer
 					case ItemObject.ItemType.Collection:
 					case ItemObject.ItemType.Member:
 
-						sd.SubTypeName = GetSubTypeNameForSymbolText ( list [ 2 ], ( ItemObject.ItemType ) nItemType, htItemTypeXRef );
+						// A line written with an empty subtype column has three tokens and reads back
+						// with subtype 0.
+						sd.SubTypeName = list.Count > 3 ? GetSubTypeNameForSymbolText ( list [ 2 ], ( ItemObject.ItemType ) nItemType, htItemTypeXRef ) : "";
 						GetSubTypeValue ( sd.Type, sd.SubTypeName, out ul );
 						sd.SubType = ( short ) ul;
-						sd.ID = Convert.ToUInt32 ( list [ 3 ] );
+						sd.ID = Convert.ToUInt32 ( list [ list.Count > 3 ? 3 : 2 ] );
 
 						break;
 					default:
@@ -1333,7 +1335,7 @@ namespace Tokenizer
 			else
 			{
 				// Only collections get the placeholder. Item-array and member lines with subtype 0
-				// get an empty third column, so they read back with three columns and throw.
+				// get an empty third column, so they read back with three columns and subtype 0.
 				if ( subType != 0 )
 				{
 					sSymbolText = ( string ) m_htSymbolsTextXRef [ ( ItemObject.ItemType ) subType ];
