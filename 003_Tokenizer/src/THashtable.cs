@@ -70,12 +70,11 @@ namespace Tokenizer
 
         public void RemoveAll()
         {
-            // This locks the wrapper, not the table, so it does not block callers holding the
-            // table lock. Replacing the table also changes the object the other methods lock on.
-            lock (this)
+            // The table is cleared in place under its own lock, so every method locks the same
+            // object.
+            lock (m_ht)
             {
-                m_ht = null;
-                m_ht = new Hashtable();
+                m_ht.Clear();
             }
         }
 
