@@ -255,9 +255,8 @@ namespace Tokenizer
 
 				fsSourceFile.Read ( baFileBuffer, 0, ( int ) fsSourceFile.Length );
 
-				// The file is decoded as ASCII but written as UTF-8 in WriteSymbolFile. Names
-				// outside ASCII would not read back the same.
-				string sBuffer = Encoding.ASCII.GetString ( baFileBuffer, 0, ( int ) fsSourceFile.Length );
+				// The file is decoded as UTF-8, as WriteSymbolFile writes it.
+				string sBuffer = Encoding.UTF8.GetString ( baFileBuffer, 0, ( int ) fsSourceFile.Length );
 
 				nError = ProcessFileSymbols ( sBuffer );
 
@@ -502,9 +501,8 @@ namespace Tokenizer
 
 											try
 											{
-												// A member missing from the file passes this check
-												// without error. Only a member that is present but
-												// has the wrong type or item type fails.
+												// A member missing from the file, or present with the
+												// wrong type or item type, fails.
 												if ( m_htSymbolsByMemberName [ sName ] != null )
 												{
 													SymbolData sd;
@@ -528,6 +526,12 @@ namespace Tokenizer
 														goto exit;
 
 													}
+												}
+												else
+												{
+													Trace ( TraceType.Error, sName + " - symbol not found" );
+													nError = Error.NotFound;
+													goto exit;
 												}
 												continue;
 											}
@@ -915,7 +919,8 @@ namespace Tokenizer
 						sbBuffer.AppendLine ();
 
 
-						fsSymbolFile.Write ( Encoding.UTF8.GetBytes ( sbBuffer.ToString () ), 0, sbBuffer.Length );
+						byte [] baLine = Encoding.UTF8.GetBytes ( sbBuffer.ToString () );
+						fsSymbolFile.Write ( baLine, 0, baLine.Length );
 
 						sbBuffer.Remove ( 0, sbBuffer.Length );
 
