@@ -238,7 +238,7 @@ namespace Tokenizer
 				if ( nError == Error.Ok )
 				{
 					// Handle symbols for items that the tokenizer creates in run time.
-					InitSymbolsForGeneratedItems ();
+					nError = InitSymbolsForGeneratedItems ();
 				}
 			}
 			return nError;
@@ -307,14 +307,15 @@ namespace Tokenizer
 								if ( nErr == Error.InvalidData )
 								{
 									// Skipped lines reset the status to Ok, so a comment on the
-									// last line does not fail the whole file. A parse error on the
-									// last line still leaves Fail as the result.
+									// last line does not fail the whole file. A parse error is
+									// traced and skipped on any line.
 									nErr = Error.Ok; // This exception is made for lines that contain comment for example.
 
 								}
 								else
 								{
 									Trace ( TraceType.Error, "Parse error: " + sLine );
+									nErr = Error.Ok;
 								}
 							}
 						}
@@ -855,7 +856,7 @@ namespace Tokenizer
 			Hashtable htTextXRef;
 			bool bCreateFile;
 			StringBuilder sbBuffer;
-			FileStream fsSymbolFile;
+			FileStream fsSymbolFile = null;
 			IDictionaryEnumerator enumItems;
 			SymbolData sdSymbol;
 			float fProgress;
@@ -940,6 +941,10 @@ namespace Tokenizer
 			catch ( SystemException ex )
 			{
 				Trace ( TraceType.Error, "Error in writing symbol file. " + ex.Message );
+				if ( fsSymbolFile != null )
+				{
+					fsSymbolFile.Close ();
+				}
 				goto cleanup;
 			}
 
