@@ -57,6 +57,7 @@ namespace Tokenizer
         {
             Trace(TraceType.Debug, "enter");
 
+            System.IO.FileStream fileStream = null;
             try
             {
                 // There is one progress step per static item plus two more: one after Process and
@@ -64,7 +65,6 @@ namespace Tokenizer
                 SetProgressParms(m_Binary.Static.Item.Count + 2, 5);
                 m_fComplete = 0;
 
-                System.IO.FileStream fileStream;
                 // The binary needs the tokenizer before Process runs.
                 m_Binary.Tokenizer = this.Tokenizer;
                 if (m_Binary.Process() == 0)
@@ -104,6 +104,8 @@ namespace Tokenizer
             {
                 // Only SystemException is caught here; it ends in the Fail return below.
                 Trace(TraceType.Error, e.Message);
+                if (fileStream != null)
+                    fileStream.Close();
             }
             Trace(TraceType.Debug, "exit");
             return Error.Fail;
@@ -194,12 +196,13 @@ namespace Tokenizer
         /// <param name="a">Binary output</param>
         void WriteFile(string sDir, string sPrefix, string sAttrib, Binary.StaticObjects.DDItemObject.ItemAttribute a)
         {
+            System.IO.FileStream fileStream = null;
             try
             {
                 // The item ID is taken as the last 8 characters of the directory, which
                 // OutputItemData pads to exactly 8 hex digits.
                 string                  sItemID = sDir.Substring(sDir.Length - 8);
-                System.IO.FileStream    fileStream = new System.IO.FileStream(sDir + @"\" + sPrefix + sAttrib.ToUpper() + ".bin", System.IO.FileMode.Create);
+                fileStream = new System.IO.FileStream(sDir + @"\" + sPrefix + sAttrib.ToUpper() + ".bin", System.IO.FileMode.Create);
                 StringBuilder           buf = new StringBuilder();
 
                 buf.Append(sItemID);
@@ -231,6 +234,8 @@ namespace Tokenizer
             catch (SystemException e)
             {
                 Trace(TraceType.Error, e.Message);
+                if (fileStream != null)
+                    fileStream.Close();
                 return;
             }
         }

@@ -205,6 +205,7 @@ namespace Tokenizer
         private Error WriteDictionaryStrFile()
         {
             Error err = Error.Ok;
+            FileStream lit = null;
             try
             {
                 string sDevOut = this.Tokenizer.OutputDir +
@@ -214,7 +215,7 @@ namespace Tokenizer
                 // assumed to end in a three-character extension.
                 sDevOut = sDevOut.Substring(0,sDevOut.Length - 3) + "dct";
 
-                FileStream lit = new FileStream(sDevOut, FileMode.Create);
+                lit = new FileStream(sDevOut, FileMode.Create);
                 float wt = 0;
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 this.SetProgressParms(m_listDictIDs.Count, 5);
@@ -253,6 +254,8 @@ namespace Tokenizer
             {
                 Base.Trace(TraceType.Error, "Failed to generate .dct file." + e.Message);
                 err = Error.Fail;
+                if (lit != null)
+                    lit.Close();
             }
             return err;
 
@@ -264,6 +267,7 @@ namespace Tokenizer
         private Error WriteLiteralStrFile()
         {
             Error err = Error.Ok;
+            FileStream lit = null;
             try
             {
                 string sDevOut = this.Tokenizer.OutputDir +
@@ -271,7 +275,7 @@ namespace Tokenizer
 
                 sDevOut = sDevOut.Substring(0, sDevOut.Length - 3) + "lit";
 
-                FileStream lit = new FileStream(sDevOut, FileMode.Create);
+                lit = new FileStream(sDevOut, FileMode.Create);
                 float wt = 0;
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 this.SetProgressParms(m_listLitIDs.Count, 5);
@@ -298,6 +302,8 @@ namespace Tokenizer
             {
                 Base.Trace(TraceType.Error, "Failed to generate .lit file." + e.Message);
                 err = Error.Fail;
+                if (lit != null)
+                    lit.Close();
             }
             return err;
         }
