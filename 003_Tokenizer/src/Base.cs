@@ -57,14 +57,14 @@ namespace Tokenizer
                 String sFullName = System.Environment.StackTrace;
                 String sMethodName = "Unknown";
                 // The 20 added here is the length of "Tokenizer.Base.Trace", so iStart points just
-                // past that frame name.
+                // past that frame name; a name that is not found gives 19.
                 int iStart = sFullName.IndexOf("Tokenizer.Base.Trace") + 20;
-                if(iStart > -1)
+                if(iStart > 19)
                 {
                     // Skips past the next "at " to the start of the caller's frame, whose text
-                    // then runs up to any " in" file suffix.
+                    // then runs to the end of its line or up to any " in" file suffix.
                     iStart += sFullName.Substring(iStart).IndexOf("at") + 3;
-                    sMethodName = sFullName.Substring(iStart);
+                    sMethodName = sFullName.Substring(iStart).Split('\r', '\n')[0];
                     if (sMethodName.IndexOf(" in") != -1)
                     {
                         sMethodName = sMethodName.Substring(0, sMethodName.IndexOf(" in"));
