@@ -591,14 +591,16 @@ namespace Tokenizer
 		{
 			Trace ( TraceType.Debug, "enter" );
 
+			Error nError = Error.Ok;
+
 			if ( this.Tokenizer.AddSymbols )
 			{
-				WriteSymbolFile ();
+				nError = WriteSymbolFile ();
 			}
 
 			Trace ( TraceType.Debug, "exit" );
 
-			return base.Process ();
+			return nError == Error.Ok ? base.Process () : nError;
 		}
 
 		public Error GetMemberID ( string sName, out uint ulID )
