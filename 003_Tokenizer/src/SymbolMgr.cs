@@ -238,7 +238,7 @@ namespace Tokenizer
 				if ( nError == Error.Ok )
 				{
 					// Handle symbols for items that the tokenizer creates in run time.
-					InitSymbolsForGeneratedItems ();
+					nError = InitSymbolsForGeneratedItems ();
 				}
 			}
 			return nError;
@@ -255,9 +255,8 @@ namespace Tokenizer
 
 				fsSourceFile.Read ( baFileBuffer, 0, ( int ) fsSourceFile.Length );
 
-				// The file is decoded as ASCII but written as UTF-8 in WriteSymbolFile. Names
-				// outside ASCII would not read back the same.
-				string sBuffer = Encoding.ASCII.GetString ( baFileBuffer, 0, ( int ) fsSourceFile.Length );
+				// The file is decoded as UTF-8, as WriteSymbolFile writes it.
+				string sBuffer = Encoding.UTF8.GetString ( baFileBuffer, 0, ( int ) fsSourceFile.Length );
 
 				nError = ProcessFileSymbols ( sBuffer );
 
@@ -308,14 +307,15 @@ namespace Tokenizer
 								if ( nErr == Error.InvalidData )
 								{
 									// Skipped lines reset the status to Ok, so a comment on the
-									// last line does not fail the whole file. A parse error on the
-									// last line still leaves Fail as the result.
+									// last line does not fail the whole file. A parse error is
+									// traced and skipped on any line.
 									nErr = Error.Ok; // This exception is made for lines that contain comment for example.
 
 								}
 								else
 								{
 									Trace ( TraceType.Error, "Parse error: " + sLine );
+									nErr = Error.Ok;
 								}
 							}
 						}
@@ -502,9 +502,8 @@ namespace Tokenizer
 
 											try
 											{
-												// A member missing from the file passes this check
-												// without error. Only a member that is present but
-												// has the wrong type or item type fails.
+												// A member missing from the file, or present with the
+												// wrong type or item type, fails.
 												if ( m_htSymbolsByMemberName [ sName ] != null )
 												{
 													SymbolData sd;
@@ -528,6 +527,12 @@ namespace Tokenizer
 														goto exit;
 
 													}
+												}
+												else
+												{
+													Trace ( TraceType.Error, sName + " - symbol not found" );
+													nError = Error.NotFound;
+													goto exit;
 												}
 												continue;
 											}
@@ -586,14 +591,16 @@ namespace Tokenizer
 		{
 			Trace ( TraceType.Debug, "enter" );
 
+			Error nError = Error.Ok;
+
 			if ( this.Tokenizer.AddSymbols )
 			{
-				WriteSymbolFile ();
+				nError = WriteSymbolFile ();
 			}
 
 			Trace ( TraceType.Debug, "exit" );
 
-			return base.Process ();
+			return nError == Error.Ok ? base.Process () : nError;
 		}
 
 		public Error GetMemberID ( string sName, out uint ulID )
@@ -851,7 +858,7 @@ namespace Tokenizer
 			Hashtable htTextXRef;
 			bool bCreateFile;
 			StringBuilder sbBuffer;
-			FileStream fsSymbolFile;
+			FileStream fsSymbolFile = null;
 			IDictionaryEnumerator enumItems;
 			SymbolData sdSymbol;
 			float fProgress;
@@ -915,7 +922,8 @@ namespace Tokenizer
 						sbBuffer.AppendLine ();
 
 
-						fsSymbolFile.Write ( Encoding.UTF8.GetBytes ( sbBuffer.ToString () ), 0, sbBuffer.Length );
+						byte [] baLine = Encoding.UTF8.GetBytes ( sbBuffer.ToString () );
+						fsSymbolFile.Write ( baLine, 0, baLine.Length );
 
 						sbBuffer.Remove ( 0, sbBuffer.Length );
 
@@ -935,6 +943,10 @@ namespace Tokenizer
 			catch ( SystemException ex )
 			{
 				Trace ( TraceType.Error, "Error in writing symbol file. " + ex.Message );
+				if ( fsSymbolFile != null )
+				{
+					fsSymbolFile.Close ();
+				}
 				goto cleanup;
 			}
 
@@ -1054,10 +1066,12 @@ namespace Tokenizer
 					case ItemObject.ItemType.Collection:
 					case ItemObject.ItemType.Member:
 
-						sd.SubTypeName = GetSubTypeNameForSymbolText ( list [ 2 ], ( ItemObject.ItemType ) nItemType, htItemTypeXRef );
+						// A line written with an empty subtype column has three tokens and reads back
+						// with subtype 0.
+						sd.SubTypeName = list.Count > 3 ? GetSubTypeNameForSymbolText ( list [ 2 ], ( ItemObject.ItemType ) nItemType, htItemTypeXRef ) : "";
 						GetSubTypeValue ( sd.Type, sd.SubTypeName, out ul );
 						sd.SubType = ( short ) ul;
-						sd.ID = Convert.ToUInt32 ( list [ 3 ] );
+						sd.ID = Convert.ToUInt32 ( list [ list.Count > 3 ? 3 : 2 ] );
 
 						break;
 					default:
@@ -1333,7 +1347,7 @@ namespace Tokenizer
 			else
 			{
 				// Only collections get the placeholder. Item-array and member lines with subtype 0
-				// get an empty third column, so they read back with three columns and throw.
+				// get an empty third column, so they read back with three columns and subtype 0.
 				if ( subType != 0 )
 				{
 					sSymbolText = ( string ) m_htSymbolsTextXRef [ ( ItemObject.ItemType ) subType ];
