@@ -46,6 +46,15 @@ namespace Tests
 
         static void Select(DataGridView g, int row) { g.CurrentCell = g[1, row]; }
 
+        // Types text into a cell through the grid's editing control, as a user does.
+        static void Edit(DataGridView g, int col, int row, string text)
+        {
+            g.CurrentCell = g[col, row];
+            g.BeginEdit(true);
+            g.EditingControl.Text = text;
+            g.EndEdit();
+        }
+
         [Fact]
         public void OpenListsVariablesAndSelectingOneListsItsAlerts()
         {
@@ -122,12 +131,7 @@ namespace Tests
             {
                 string[] text = { "status", "2", "unsigned", "Status" };
                 for (int col = 0; col < 4; col++)
-                {
-                    f.grdVars.CurrentCell = f.grdVars[col, 0];
-                    f.grdVars.BeginEdit(true);
-                    f.grdVars.EditingControl.Text = text[col];
-                    f.grdVars.EndEdit();
-                }
+                    Edit(f.grdVars, col, 0, text[col]);
                 f.btnSave.PerformClick();
                 using (var again = new frmMain())
                 {
@@ -147,10 +151,7 @@ namespace Tests
             {
                 dlg.txtName.Text = "level ";   // found by its trimmed name only
                 f.AddVariable(dlg);
-                f.grdVars.CurrentCell = f.grdVars[0, 2];
-                f.grdVars.BeginEdit(true);
-                f.grdVars.EditingControl.Text = "tank";
-                f.grdVars.EndEdit();
+                Edit(f.grdVars, 0, 2, "tank");
                 Assert.Equal("device_status,diagnosis,tank", Column(f.grdVars, 0));
                 Assert.Equal("0,1", Get(Saved(f), "device_status", "AlertList/Alert/Value"));
             }

@@ -36,11 +36,7 @@ namespace Tests
         [Fact]
         public void ArrayAndItemArrayNamedWithoutIndexInAMenuConditionAreTokenized()
         {
-            const string xml = @"<?xml version=""1.0"" encoding=""utf-8""?>
-<EDDL><description>
-<MANUFACTURER><integer>26</integer></MANUFACTURER><DEVICE_TYPE><integer>0x4A3</integer></DEVICE_TYPE>
-<DEVICE_REVISION><integer>1</integer></DEVICE_REVISION><DD_REVISION><integer>1</integer></DD_REVISION>
-<VARIABLE id=""b_level""><LABEL><string>Level</string></LABEL><CLASS><DYNAMIC/></CLASS><TYPE><FLOAT/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
+            string xml = Run.Description("0x4A3", @"<VARIABLE id=""b_level""><LABEL><string>Level</string></LABEL><CLASS><DYNAMIC/></CLASS><TYPE><FLOAT/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
 <ARRAY id=""b_values""><TYPE><reference ref=""b_level""/></TYPE><NUMBER_OF_ELEMENTS><integer>3</integer></NUMBER_OF_ELEMENTS></ARRAY>
 <ARRAY id=""b_items""><of_type><VARIABLE/></of_type><ELEMENTS><element><element_index><integer>0</integer></element_index>
 <element_reference><reference ref=""b_level""/></element_reference></element></ELEMENTS></ARRAY>
@@ -48,7 +44,7 @@ namespace Tests
 <ITEMS><IF expr=""b_values &gt; 2""><menu_item><reference ref=""b_level""/></menu_item></IF></ITEMS></MENU>
 <MENU id=""c_menu""><LABEL><string>Items</string></LABEL><STYLE><GROUP/></STYLE>
 <ITEMS><IF expr=""b_items &gt; 2""><menu_item><reference ref=""b_level""/></menu_item></IF></ITEMS></MENU>
-</description></EDDL>";
+");
             string dir = Run.NewFolder();
             File.WriteAllText(Path.Combine(dir, "e.xml"), xml);
             string output = Run.WelviVan("-S \"" + dir + "\" -X e.xml -a -T -W 1", dir);

@@ -10,17 +10,13 @@ namespace Tests
     // The item objects' own rules, called on a tokenizer set up in this process, and one run.
     public class ItemTests
     {
-        const string Head = @"<?xml version=""1.0"" encoding=""utf-8""?>
-<EDDL><description>
-<MANUFACTURER><integer>26</integer></MANUFACTURER><DEVICE_TYPE><integer>0x4A4</integer></DEVICE_TYPE>
-<DEVICE_REVISION><integer>1</integer></DEVICE_REVISION><DD_REVISION><integer>1</integer></DD_REVISION>
-<VARIABLE id=""level""><LABEL><string>Level</string></LABEL><CLASS><DYNAMIC/></CLASS><TYPE><FLOAT/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
+        const string Level = @"<VARIABLE id=""level""><LABEL><string>Level</string></LABEL><CLASS><DYNAMIC/></CLASS><TYPE><FLOAT/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
 ";
 
         static string Write(string dir, string items)
         {
             string path = Path.Combine(dir, "i.xml");
-            File.WriteAllText(path, Head + items + "</description></EDDL>");
+            File.WriteAllText(path, Run.Description("0x4A4", Level + items));
             return path;
         }
 

@@ -20,6 +20,16 @@ namespace Tests
 
         public static string Samples { get { return Path.Combine(Repo, "samples"); } }
 
+        // An XML description of maker 26's device deviceType, revision 1, holding items.
+        public static string Description(string deviceType, string items)
+        {
+            return @"<?xml version=""1.0"" encoding=""utf-8""?>
+<EDDL><description>
+<MANUFACTURER><integer>26</integer></MANUFACTURER><DEVICE_TYPE><integer>" + deviceType + @"</integer></DEVICE_TYPE>
+<DEVICE_REVISION><integer>1</integer></DEVICE_REVISION><DD_REVISION><integer>1</integer></DD_REVISION>
+" + items + "</description></EDDL>";
+        }
+
         public static string NewFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "eddl-" + Guid.NewGuid().ToString("N"));

@@ -8,11 +8,7 @@ namespace Tests
     // array elements are causes of two refreshes.
     public class TableTests
     {
-        const string Head = @"<?xml version=""1.0"" encoding=""utf-8""?>
-<EDDL><description>
-<MANUFACTURER><integer>26</integer></MANUFACTURER><DEVICE_TYPE><integer>0x4A5</integer></DEVICE_TYPE>
-<DEVICE_REVISION><integer>1</integer></DEVICE_REVISION><DD_REVISION><integer>1</integer></DD_REVISION>
-<VARIABLE id=""t_level""><LABEL><string>Level</string></LABEL><CLASS><DYNAMIC/></CLASS><TYPE><FLOAT/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
+        const string Vars = @"<VARIABLE id=""t_level""><LABEL><string>Level</string></LABEL><CLASS><DYNAMIC/></CLASS><TYPE><FLOAT/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
 <VARIABLE id=""t_count""><LABEL><string>Count</string></LABEL><CLASS><CONTAINED/></CLASS><TYPE><UNSIGNED_INTEGER size=""2""/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
 <ARRAY id=""t_arr""><TYPE><reference ref=""t_level""/></TYPE><NUMBER_OF_ELEMENTS><integer>3</integer></NUMBER_OF_ELEMENTS></ARRAY>
 ";
@@ -20,7 +16,7 @@ namespace Tests
         static string Tokenize(string items, out string dir)
         {
             string folder = Run.NewFolder();
-            File.WriteAllText(Path.Combine(folder, "t.xml"), Head + items + "</description></EDDL>");
+            File.WriteAllText(Path.Combine(folder, "t.xml"), Run.Description("0x4A5", Vars + items));
             dir = Path.Combine(folder, "Release", "00001A", "04A5");
             return Run.WelviVan("-S \"" + folder + "\" -X t.xml -a -T -W 1", folder);
         }

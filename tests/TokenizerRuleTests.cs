@@ -7,11 +7,7 @@ namespace Tests
     // Tokenizes one small description with -T once; each test reads the outputs of one mended rule.
     public class RuleRun
     {
-        const string Xml = @"<?xml version=""1.0"" encoding=""utf-8""?>
-<EDDL><description>
-<MANUFACTURER><integer>26</integer></MANUFACTURER><DEVICE_TYPE><integer>0x4A3</integer></DEVICE_TYPE>
-<DEVICE_REVISION><integer>1</integer></DEVICE_REVISION><DD_REVISION><integer>1</integer></DD_REVISION>
-<VARIABLE id=""b_level""><LABEL><string>Level</string></LABEL><CLASS><DYNAMIC/></CLASS><TYPE><FLOAT/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
+        static readonly string Xml = Run.Description("0x4A3", @"<VARIABLE id=""b_level""><LABEL><string>Level</string></LABEL><CLASS><DYNAMIC/></CLASS><TYPE><FLOAT/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
 <VARIABLE id=""b_count""><LABEL><string>Count</string></LABEL><CLASS><CONTAINED/></CLASS><TYPE><UNSIGNED_INTEGER size=""2""/></TYPE><HANDLING><READ/></HANDLING></VARIABLE>
 <RECORD id=""b_rec""><LABEL><string>Record</string></LABEL><MEMBERS>
 <member><member_identifier><reference ref=""B_REC_LEVEL""/></member_identifier><member_reference><reference ref=""b_level""/></member_reference></member>
@@ -24,7 +20,7 @@ namespace Tests
 <MENU id=""b_menu""><LABEL><string>Menu</string></LABEL><STYLE><APP_SPECIFIC><string>b_table</string></APP_SPECIFIC></STYLE>
 <ITEMS><menu_item><reference ref=""b_items""/></menu_item></ITEMS></MENU>
 <AXIS id=""c_axis""><LABEL><string>Level</string></LABEL><VALIDITY><FALSE/></VALIDITY><SCALING><LINEAR/></SCALING></AXIS>
-</description></EDDL>";
+");
 
         public readonly string Output, Dir;
 
