@@ -21,9 +21,7 @@ namespace WelviVan
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US", false);
 
 
-            Program.Request main = new Program.Request();
-
-            main.Process(args);
+            new Request().Process(args);
         }
 
         /*
@@ -97,7 +95,7 @@ namespace WelviVan
             {
                 // Any exception from reading the XML or creating the folder is reported as a
                 // folder creation failure.
-                bool bSuccessfull = true;
+                bool bSuccessful = true;
                 try
                 {
                     if (!ReadXMLForOutputDirectory())
@@ -114,10 +112,10 @@ namespace WelviVan
                 }
                 catch (Exception e)
                 {
-                    bSuccessfull = false;
+                    bSuccessful = false;
                     m_sLastError = "ERROR: Failed to create the output folder: " + e.Message;
                 }
-                return bSuccessfull;
+                return bSuccessful;
             }
             //Process the command-line
             private bool ProcessCmdLine(string[] args)
@@ -132,23 +130,23 @@ namespace WelviVan
                     //isolate switches and values
                     for (int i = 0; i < args.Length; ++i)
                     {
-                        string x = args[i];
+                        string sArg = args[i];
                         if (bValue) //we know this string is the value for the previous switch
                         {
-                            listValues.Add(x);
+                            listValues.Add(sArg);
                             bValue = false;
                             continue;
                         }
                         // An empty argument, a lone "-", or a value switch with no value after it
                         // throws an index exception. The SystemException handler below turns that
                         // into a syntax error.
-                        switch (x[0])
+                        switch (sArg[0])
                         {
                             case '/':
                             case '-':
                                 {
-                                    listSwitches.Add(x);
-                                    if (x[1] == 'h' || x[1] == 'a' || x[1] == 'v' || x[1] == 'r' || x[1] == 'c' || x[1] == 'T') // these have no following value
+                                    listSwitches.Add(sArg);
+                                    if (sArg[1] == 'h' || sArg[1] == 'a' || sArg[1] == 'v' || sArg[1] == 'r' || sArg[1] == 'c' || sArg[1] == 'T') // these have no following value
                                     {
                                         // A placeholder keeps listValues index-aligned with
                                         // listSwitches, so listValues[i] always belongs to
@@ -168,7 +166,7 @@ namespace WelviVan
                                 if (!listSwitches.Contains("-E")) //use default value
                                 {
                                     listSwitches.Add("-E");
-                                    listValues.Add(x);
+                                    listValues.Add(sArg);
                                     bValue = false;
                                 }
                                 else
@@ -287,13 +285,13 @@ namespace WelviVan
             }
 
             //is this switch a valid switch?
-            private bool IsValid(string x)
+            private bool IsValid(string sSwitch)
             {
-                if (x[0] == '/' || x[0] == '-')
+                if (sSwitch[0] == '/' || sSwitch[0] == '-')
                 {
                     // Only the second character is checked, so "-abc" is accepted and treated as
                     // -a.
-                    if (m_sValidSwitches.IndexOf(x[1]) != -1)
+                    if (m_sValidSwitches.IndexOf(sSwitch[1]) != -1)
                         return true;
                     m_sLastError = "ERROR: Invalid switch.  Use -h for help text.";
                 }
@@ -304,7 +302,7 @@ namespace WelviVan
 
             private bool ProcessXMLGenerator()
             {
-                bool bSucessfull = true;
+                bool bSuccessful = true;
                 try
                 {
                     // ensure directory has backslash suffix
@@ -389,7 +387,7 @@ namespace WelviVan
                     if (p == null)
                     {
                         m_sLastError = "ERROR: Failed to start EDD_To_XML.exe.";
-                        bSucessfull = false;
+                        bSuccessful = false;
                     }
                     else
                     {
@@ -413,7 +411,7 @@ namespace WelviVan
                                 break;
                             default:
                                 m_sLastError = "ERROR: Failed to process EDD file.";
-                                bSucessfull = false;
+                                bSuccessful = false;
                                 break;
                         }
                     }
@@ -422,10 +420,10 @@ namespace WelviVan
                 catch (Exception e)
                 {
                     m_sLastError = "ERROR: Failed to process EDD file. " + e.Message;
-                    bSucessfull = false;
+                    bSuccessful = false;
                 }
 
-                return bSucessfull;
+                return bSuccessful;
             }
             private bool ProcessTokenizer()
             {
@@ -475,11 +473,11 @@ namespace WelviVan
                 tokenizer.TraceTarget = (m_sTraceFile != null) ? TraceTarget.File : TraceTarget.Stdout;
 
                 // set tracing targets in the manager
-                Error error = ((Base)tokenizer).Initialize(tokenizer);
+                Error error = tokenizer.Initialize(tokenizer);
                 // Process runs only when Initialize succeeds.
                 if (error == Error.Ok)
                 {
-                    error = ((Base)tokenizer).Process();
+                    error = tokenizer.Process();
                 }
 
                 Console.WriteLine(); // skip line for the progress dots
