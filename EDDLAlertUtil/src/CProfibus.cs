@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Text;
@@ -43,12 +42,9 @@ namespace EDDLAlertUtil
             {
                 if (oCtrl is TextBox)
                 {
-                    String eVariable;
-                    eVariable = ((TextBox)oCtrl).Name;
                     // Control names are compared in upper case, so name matching is
                     // case-insensitive.
-                    eVariable = eVariable.ToUpper();
-                    switch (eVariable)
+                    switch (oCtrl.Name.ToUpper())
                     {
                         case "TXTLABEL":
                             VarLabel = ((TextBox)oCtrl).Text;
@@ -60,10 +56,7 @@ namespace EDDLAlertUtil
                 }
                 if (oCtrl is ComboBox)
                 {
-                    String eVariable;
-                    eVariable = ((ComboBox)oCtrl).Name;
-                    eVariable = eVariable.ToUpper();
-                    switch (eVariable)
+                    switch (oCtrl.Name.ToUpper())
                     {
                         case "CMBSIZE":
                             VarSize = ((ComboBox)oCtrl).Text;
@@ -91,7 +84,6 @@ namespace EDDLAlertUtil
         //
         public XmlDocument RemoveAlertInXml(XmlDocument XmlDoc, string strVarName, string strAlertValue)
         {
-            XmlDocument ret = XmlDoc;
             XmlNode childNode = null;
             StringBuilder sb = new StringBuilder();
             string strFullXPath = null;
@@ -101,13 +93,13 @@ namespace EDDLAlertUtil
             sb.AppendFormat("/AlertsRoot/VariableList/Variable[Name='{0}']/AlertList/Alert[Value='{1}']", strVarName.Trim(), strAlertValue.Trim());
             strFullXPath = sb.ToString();
 
-            childNode = ret.DocumentElement.SelectSingleNode(strFullXPath);
+            childNode = XmlDoc.DocumentElement.SelectSingleNode(strFullXPath);
             if (childNode != null)
             {
                 childNode.ParentNode.RemoveChild(childNode);
             }
 
-            return ret;
+            return XmlDoc;
         }
         // --------------------------------------------------------------------
         //
@@ -115,7 +107,6 @@ namespace EDDLAlertUtil
         //
         public XmlDocument ChangeVarNameInXml(XmlDocument XmlDoc, string strOldVarName, string strNewVarName)
         {
-            XmlDocument ret = XmlDoc;
             XmlNodeList childNodes = null;
             StringBuilder sb = new StringBuilder();
             string strFullXPath = null;
@@ -131,7 +122,7 @@ namespace EDDLAlertUtil
                 childNodes[0].ChildNodes[0].InnerText = strNewVarName;
             }
 
-            return ret;
+            return XmlDoc;
         }
 
         // --------------------------------------------------------------------
@@ -140,7 +131,6 @@ namespace EDDLAlertUtil
         //
         public XmlDocument ChangeVarLabelInXml(XmlDocument XmlDoc, string strVarName, string strOldVarLabel, string strNewVarLabel)
         {
-            XmlDocument ret = XmlDoc;
             XmlNode childNode = null;
             StringBuilder sb = new StringBuilder();
             string strFullXPath = null;
@@ -155,7 +145,7 @@ namespace EDDLAlertUtil
                 // and the old label agree.
                 childNode.ChildNodes[3].InnerText = strNewVarLabel;
             }
-            return ret;
+            return XmlDoc;
         }
 
         // --------------------------------------------------------------------
@@ -164,7 +154,6 @@ namespace EDDLAlertUtil
         //
         public XmlDocument ChangeVarSizeInXml(XmlDocument XmlDoc, string strVarName, string strVarSize)
         {
-            XmlDocument ret = XmlDoc;
             XmlNode childNode = null;
             StringBuilder sb = new StringBuilder();
             string strFullXPath = null;
@@ -172,14 +161,14 @@ namespace EDDLAlertUtil
             sb.AppendFormat("/AlertsRoot/VariableList/Variable[Name='{0}']/Size", strVarName.Trim());
             strFullXPath = sb.ToString();
 
-            childNode = ret.DocumentElement.SelectSingleNode(strFullXPath);
+            childNode = XmlDoc.DocumentElement.SelectSingleNode(strFullXPath);
             if (childNode != null)
             {
                 // Only the Size text changes. Existing alerts are not rebuilt for the new bit
                 // count.
                 childNode.InnerText = strVarSize;
             }
-            return ret;
+            return XmlDoc;
         }
 
         // --------------------------------------------------------------------
@@ -188,7 +177,6 @@ namespace EDDLAlertUtil
         //
         public XmlDocument ChangeVarType(XmlDocument xmlDoc, string strVarName, string strOldType, string strNewType)
         {
-            XmlDocument ret = xmlDoc;
             XmlNode childNode = null;
             StringBuilder sb = new StringBuilder();
             string strFullXPath = null;
@@ -196,7 +184,7 @@ namespace EDDLAlertUtil
             sb.AppendFormat("/AlertsRoot/VariableList/Variable[Name='{0}' and Type='{1}']", strVarName.Trim(), strOldType.Trim());
             strFullXPath = sb.ToString();
 
-            childNode = ret.DocumentElement.SelectSingleNode(strFullXPath);
+            childNode = xmlDoc.DocumentElement.SelectSingleNode(strFullXPath);
             if (childNode != null)
             {
                 // Child 2 of a Variable is its Type. The change applies only when the stored type
@@ -204,7 +192,7 @@ namespace EDDLAlertUtil
                 childNode.ChildNodes[2].InnerText = strNewType;
             }
 
-            return ret;
+            return xmlDoc;
         }
 
         // --------------------------------------------------------------------
@@ -213,9 +201,7 @@ namespace EDDLAlertUtil
         //
         public DataGridView PutXmlAlerts2Grid(string sVarName, string sSize, XmlDocument xmlDoc, DataGridView oAlerts, Boolean IsBitEnum)
         {
-            DataGridView ret = oAlerts;
-
-            XmlNode newNode = null;
+            XmlNode alertListNode = null;
 
             StringBuilder sb = new StringBuilder();
 
@@ -233,48 +219,46 @@ namespace EDDLAlertUtil
                 {
                     // Slot i holds the mask 2^i. For a 2-byte size this is 1, 2, 4 … 32768. Each
                     // slot is later compared against stored alert values.
-                    double x = Math.Pow(2, i);
-                    long val = Convert.ToInt64(x);
-                    lstVals[i] = val;
+                    lstVals[i] = Convert.ToInt64(Math.Pow(2, i));
                 }
             }
 
             sb.AppendFormat("/AlertsRoot/VariableList/Variable[Name='{0}']/AlertList", sVarName.Trim());
             sXpath = sb.ToString();
 
-            newNode = xmlDoc.DocumentElement.SelectSingleNode(sXpath);
+            alertListNode = xmlDoc.DocumentElement.SelectSingleNode(sXpath);
 
             //---
             try
             {
                 // The check column is only meaningful for bit-enumerated variables, where
                 // unchecked bits are left out on save.
-                ret.Columns[0].Visible = IsBitEnum;
-                foreach (XmlNode node in newNode.ChildNodes)
+                oAlerts.Columns[0].Visible = IsBitEnum;
+                foreach (XmlNode node in alertListNode.ChildNodes)
                 {
                     // An Alert's children are read by position: Value, AlarmString, Severity,
                     // ExtendedHelpText, DDHelpText. This is the same order SaveAlerts appends them
                     // in.
-                    long sVal = Convert.ToInt64(node.ChildNodes[0].InnerText);
-                    string sString = node.ChildNodes[1].InnerText;
+                    long lVal = Convert.ToInt64(node.ChildNodes[0].InnerText);
+                    string sAlarmString = node.ChildNodes[1].InnerText;
                     string sSeverity = node.ChildNodes[2].InnerText;
                     string sExtHelp = node.ChildNodes[3].InnerText;
                     string sDDHelp = node.ChildNodes[4].InnerText;
 
-                    int rownum = ret.Rows.Add();
+                    int rownum = oAlerts.Rows.Add();
                     // Rows loaded from the document start checked, so saving again keeps them.
-                    ret.Rows[rownum].Cells[0].Value = true;
+                    oAlerts.Rows[rownum].Cells[0].Value = true;
 
-                    ret.Rows[rownum].Cells[1].Value = sVal;
+                    oAlerts.Rows[rownum].Cells[1].Value = lVal;
                     // For bit-enumerated variables the value is the bit mask and must not be
                     // edited. For other types it is freely editable.
-                    ret.Rows[rownum].Cells[1].ReadOnly = IsBitEnum;
+                    oAlerts.Rows[rownum].Cells[1].ReadOnly = IsBitEnum;
                     // A stored value equal to a bit mask turns that slot into -1. Any slot still
                     // not -1 afterwards is a bit that has no alert in the document yet.
-                    lstVals = FindValueInList(lstVals, sVal);
+                    lstVals = FindValueInList(lstVals, lVal);
 
 
-                    ret.Rows[rownum].Cells[2].Value = sString;
+                    oAlerts.Rows[rownum].Cells[2].Value = sAlarmString;
 
                     // Stored severity IDs are shown as display names. An unrecognised ID is shown
                     // as the default "Abnormal", so saving again rewrites it as ALERT_ABNORM_ID.
@@ -282,41 +266,41 @@ namespace EDDLAlertUtil
                     {
                         case "ALERT_ABNORM_ID":
                             {
-                                ret.Rows[rownum].Cells[3].Value = VALUE_ALERT_DEFAULT_ID;
+                                oAlerts.Rows[rownum].Cells[3].Value = VALUE_ALERT_DEFAULT_ID;
                                 break;
                             }
 
                         case "ALERT_ADVISE_ID":
                             {
-                                ret.Rows[rownum].Cells[3].Value = "Advisory";
+                                oAlerts.Rows[rownum].Cells[3].Value = "Advisory";
                                 break;
                             }
 
                         case "ALERT_FAILED_ID":
                             {
-                                ret.Rows[rownum].Cells[3].Value = "Failed";
+                                oAlerts.Rows[rownum].Cells[3].Value = "Failed";
                                 break;
                             }
 
                         case "ALERT_MAINT_ID":
                             {
-                                ret.Rows[rownum].Cells[3].Value = "Maintenance";
+                                oAlerts.Rows[rownum].Cells[3].Value = "Maintenance";
                                 break;
                             }
 
                         default:
                             {
-                                ret.Rows[rownum].Cells[3].Value = VALUE_ALERT_DEFAULT_ID;
+                                oAlerts.Rows[rownum].Cells[3].Value = VALUE_ALERT_DEFAULT_ID;
                                 break;
                             }
                     }
 
                     // The grid's column order differs from the XML order. Column 4 holds the DD
                     // help text and column 5 the extended help text.
-                    ret.Rows[rownum].Cells[5].Value = sExtHelp;
-                    ret.Rows[rownum].Cells[4].Value = sDDHelp;
+                    oAlerts.Rows[rownum].Cells[5].Value = sExtHelp;
+                    oAlerts.Rows[rownum].Cells[4].Value = sDDHelp;
                 }
-                ret.Visible = true;
+                oAlerts.Visible = true;
 
                 {
                     if (IsBitEnum)
@@ -328,11 +312,11 @@ namespace EDDLAlertUtil
                         {
                             if (lstVals[j] != -1)
                             {
-                                int rownum = ret.Rows.Add();
+                                int rownum = oAlerts.Rows.Add();
 
-                                ret.Rows[rownum].Cells[0].Value = false;
-                                ret.Rows[rownum].Cells[1].Value = Convert.ToInt64(Math.Pow(2, j));
-                                ret.Rows[rownum].Cells[1].ReadOnly = true;
+                                oAlerts.Rows[rownum].Cells[0].Value = false;
+                                oAlerts.Rows[rownum].Cells[1].Value = Convert.ToInt64(Math.Pow(2, j));
+                                oAlerts.Rows[rownum].Cells[1].ReadOnly = true;
                             }
                         }
                     }
@@ -342,7 +326,7 @@ namespace EDDLAlertUtil
             {
             }
             //
-            return ret;
+            return oAlerts;
         }
 
         //--------------------------------------------------------------------
@@ -351,13 +335,12 @@ namespace EDDLAlertUtil
         //
         public DataGridView MakeAlertList(string sByteSize, string VarType, DataGridView oAlerts)
         {
-            DataGridView ret = oAlerts;
             int ByteSize = Convert.ToInt32(sByteSize);
             int sizeInBit = ByteSize * 8;
             long newValue = 0;
 
             // Any existing rows are discarded, so this builds a fresh default list.
-            ret.Rows.Clear();
+            oAlerts.Rows.Clear();
 
             // Bit enumeration is recognised only by this exact, case-sensitive type text.
             Boolean is_bit_enum = (VarType == "bit-enumerated");
@@ -367,38 +350,37 @@ namespace EDDLAlertUtil
                 // values 1, 2, 4 … 128.
                 for (int i = 0; i < sizeInBit; i++)
                 {
-                    double x = Math.Pow(2, i);
-                    newValue = Convert.ToInt64(x);
+                    newValue = Convert.ToInt64(Math.Pow(2, i));
 
-                    int nRowNum = ret.Rows.Add();
+                    int nRowNum = oAlerts.Rows.Add();
 
-                    ret.Rows[nRowNum].Cells[0].Value = true;
-                    ret.Rows[nRowNum].Cells[1].ReadOnly = true;
-                    ret.Rows[nRowNum].Cells[1].Value = newValue;
+                    oAlerts.Rows[nRowNum].Cells[0].Value = true;
+                    oAlerts.Rows[nRowNum].Cells[1].ReadOnly = true;
+                    oAlerts.Rows[nRowNum].Cells[1].Value = newValue;
 
-                    ret.Rows[nRowNum].Cells[2].Value = "NONE";
-                    ret.Rows[nRowNum].Cells[3].Value = VALUE_ALERT_DEFAULT_ID;
-                    ret.Rows[nRowNum].Cells[4].Value = "";
-                    ret.Rows[nRowNum].Cells[5].Value = "";
+                    oAlerts.Rows[nRowNum].Cells[2].Value = "NONE";
+                    oAlerts.Rows[nRowNum].Cells[3].Value = VALUE_ALERT_DEFAULT_ID;
+                    oAlerts.Rows[nRowNum].Cells[4].Value = "";
+                    oAlerts.Rows[nRowNum].Cells[5].Value = "";
                 }
             }
             else
             {
-                int nRowNum = ret.Rows.Add();
+                int nRowNum = oAlerts.Rows.Add();
 
-                ret.Rows[nRowNum].Cells[0].Value = true;
-                ret.Rows[nRowNum].Cells[1].ReadOnly = false;
+                oAlerts.Rows[nRowNum].Cells[0].Value = true;
+                oAlerts.Rows[nRowNum].Cells[1].ReadOnly = false;
                 // A non-bit variable starts with a single editable alert of value 0.
-                ret.Rows[nRowNum].Cells[1].Value = newValue;
+                oAlerts.Rows[nRowNum].Cells[1].Value = newValue;
 
-                ret.Rows[nRowNum].Cells[2].Value = "NONE";
-                ret.Rows[nRowNum].Cells[3].Value = VALUE_ALERT_DEFAULT_ID;
-                ret.Rows[nRowNum].Cells[4].Value = "";
-                ret.Rows[nRowNum].Cells[5].Value = "";
+                oAlerts.Rows[nRowNum].Cells[2].Value = "NONE";
+                oAlerts.Rows[nRowNum].Cells[3].Value = VALUE_ALERT_DEFAULT_ID;
+                oAlerts.Rows[nRowNum].Cells[4].Value = "";
+                oAlerts.Rows[nRowNum].Cells[5].Value = "";
             }
             // The check column is shown only for bit-enumerated variables.
-            ret.Columns[0].Visible = is_bit_enum;
-            return ret;
+            oAlerts.Columns[0].Visible = is_bit_enum;
+            return oAlerts;
         }
 
         //--------------------------------------------------------------------
@@ -418,7 +400,7 @@ namespace EDDLAlertUtil
             // disappear from the document.
             xmlDoc = RemoveAlerts(oXmlDoc, sVarName);
 
-            foreach (DataGridViewRow dataGridViewRow in (IEnumerable)grdAlerts.Rows)
+            foreach (DataGridViewRow dataGridViewRow in grdAlerts.Rows)
             {
                 bool chked = true;
                 DataGridViewCheckBoxCell oChked = (DataGridViewCheckBoxCell)dataGridViewRow.Cells[0];
@@ -438,17 +420,17 @@ namespace EDDLAlertUtil
                 if (chked)
                 {
                     sbXPath = new StringBuilder();
-                    sbXPath.AppendFormat("/AlertsRoot/VariableList/Variable[Name='{0}']/AlertList", (object)sVarName);
+                    sbXPath.AppendFormat("/AlertsRoot/VariableList/Variable[Name='{0}']/AlertList", sVarName);
                     sXpath = sbXPath.ToString();
 
                     pNode = xmlDoc.DocumentElement.SelectSingleNode(sXpath);
-                    newNode = xmlDoc.CreateElement("Alert");
+                    newNode = xmlDoc.CreateElement(NODE_ALERT);
 
-                    XmlElement nodeVal = xmlDoc.CreateElement("Value");
-                    XmlElement nodeAlrmStr = xmlDoc.CreateElement("AlarmString");
-                    XmlElement nodeSeverity = xmlDoc.CreateElement("Severity");
-                    XmlElement nodeExtHelp = xmlDoc.CreateElement("ExtendedHelpText");
-                    XmlElement nodeDDHelp = xmlDoc.CreateElement("DDHelpText");
+                    XmlElement nodeVal = xmlDoc.CreateElement(NODE_VALUE);
+                    XmlElement nodeAlrmStr = xmlDoc.CreateElement(NODE_ALMSTRING);
+                    XmlElement nodeSeverity = xmlDoc.CreateElement(NODE_SEVERITY);
+                    XmlElement nodeExtHelp = xmlDoc.CreateElement(NODE_EXTHELP);
+                    XmlElement nodeDDHelp = xmlDoc.CreateElement(NODE_DDHELP);
 
                     // Cell 1 must hold a value here. Every row-creating method in this class sets
                     // one.
@@ -480,11 +462,11 @@ namespace EDDLAlertUtil
                     nodeExtHelp.InnerText = dataGridViewRow.Cells[5].Value == null ? "" : dataGridViewRow.Cells[5].Value.ToString();
                     nodeDDHelp.InnerText = dataGridViewRow.Cells[4].Value == null ? "" : dataGridViewRow.Cells[4].Value.ToString();
 
-                    newNode.AppendChild((XmlNode)nodeVal);
-                    newNode.AppendChild((XmlNode)nodeAlrmStr);
-                    newNode.AppendChild((XmlNode)nodeSeverity);
-                    newNode.AppendChild((XmlNode)nodeExtHelp);
-                    newNode.AppendChild((XmlNode)nodeDDHelp);
+                    newNode.AppendChild(nodeVal);
+                    newNode.AppendChild(nodeAlrmStr);
+                    newNode.AppendChild(nodeSeverity);
+                    newNode.AppendChild(nodeExtHelp);
+                    newNode.AppendChild(nodeDDHelp);
 
                     pNode.AppendChild(newNode);
                 }
@@ -502,13 +484,12 @@ namespace EDDLAlertUtil
             StringBuilder sbXPath = new StringBuilder();
             String sXpath = null;
             XmlNode pNode = null;
-            XmlNode newNode = null;
-            XmlDocument ret = xmlDoc;
+            XmlNode childNode = null;
 
             sbXPath.AppendFormat("/AlertsRoot/VariableList/Variable[Name='{0}']/AlertList", sVarName);
             sXpath = sbXPath.ToString();
 
-            pNode = ret.DocumentElement.SelectSingleNode(sXpath);
+            pNode = xmlDoc.DocumentElement.SelectSingleNode(sXpath);
 
             if (pNode != null)
             {
@@ -517,12 +498,12 @@ namespace EDDLAlertUtil
                 // itself.
                 while (pNode.ChildNodes.Count > 0)
                 {
-                    newNode = pNode.ChildNodes[0];
-                    pNode.RemoveChild(newNode);
+                    childNode = pNode.ChildNodes[0];
+                    pNode.RemoveChild(childNode);
                 }
             }
 
-            return ret;
+            return xmlDoc;
         }
 
         //--------------------------------------------------------------------
@@ -537,7 +518,7 @@ namespace EDDLAlertUtil
             // No row is added once the grid already holds lMaxNumberValue entries.
             if ((uint)grdAlerts.Rows.Count < lMaxNumberValue)
             {
-                foreach (DataGridViewRow dataGridViewRow in (IEnumerable)grdAlerts.Rows)
+                foreach (DataGridViewRow dataGridViewRow in grdAlerts.Rows)
                 {
                     // Cell values are normalised to uint so that the comparisons below work on
                     // numbers regardless of how the cell was filled.
