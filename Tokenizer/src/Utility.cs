@@ -215,8 +215,7 @@ namespace Tokenizer
             // length test.
             if (str.Length > 9)
             {
-                string temp = str.Substring(0, 9);
-                return IsSelector(temp);
+                return IsSelector(str.Substring(0, 9));
             }
             return false;
         }
@@ -597,8 +596,7 @@ namespace Tokenizer
                 uint nEncodedValProxy = 0;
                 if (node.HasChildNodes)
                 {
-                    XmlNodeList childDirect = node.ChildNodes;
-                    foreach (XmlNode child in childDirect)
+                    foreach (XmlNode child in node.ChildNodes)
                     {
                         if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Classes), child.Name, out nEncodedValProxy)))
                         {
@@ -1005,7 +1003,7 @@ namespace Tokenizer
                 {
                     if (refSelector)
                     {
-                        rc = AttachTag((int)sel, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag(sel, TagEnums.TagType.Implicit, ref byteBuilder);
                         opcode = (int)TagEnums.StringTag.Selector_string;
                     }
                     else if (opcode == (int)TagEnums.StringTag.EnumRefString)
@@ -1094,8 +1092,7 @@ namespace Tokenizer
                 {
                     if (Error.Fail != (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Specifier), node.ChildNodes[0].Name, out nTagValue)))
                     {
-                        TagEnums.Specifier nTagValueTyped = (TagEnums.Specifier)nTagValue;
-                        switch (nTagValueTyped)
+                        switch ((TagEnums.Specifier)nTagValue)
                         {
                             case TagEnums.Specifier.IF:
                                 opCode = 0;
