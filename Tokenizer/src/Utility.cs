@@ -1071,9 +1071,9 @@ namespace Tokenizer
         }
 
         /// <summary>
-        /// Like the other specifiers, but the outer tag values are literal: 0 for IF, 1 for SELECT,
-        /// 2 for direct. The direct form ORs every child's Handling flag, for example READ | WRITE,
-        /// into one bit string.
+        /// Like the other specifiers, the outer tag is IF (0), SELECT (1) or DIRECT (2). The
+        /// direct form ORs every child's Handling flag, for example READ | WRITE, into one bit
+        /// string.
         /// </summary>
         public Error EncodeHandlingSpecifier(XmlNode node, ref byte[] encodedBytes, ref int nOutLength)
         {
@@ -1095,19 +1095,19 @@ namespace Tokenizer
                         switch ((TagEnums.Specifier)nTagValue)
                         {
                             case TagEnums.Specifier.IF:
-                                opCode = 0;
+                                opCode = (int)TagEnums.Specifier.IF;
                                 rc = EncodeIFAttribute(node.ChildNodes[0],
                                     new AttributeEncoder(EncodeHandlingSpecifier), out byteBuilder);
                                 break;
 
                             case TagEnums.Specifier.SELECT:
-                                opCode = 1;
+                                opCode = (int)TagEnums.Specifier.SELECT;
                                 rc = EncodeSELECTAttribute(node.ChildNodes[0],
                                     new AttributeEncoder(EncodeHandlingSpecifier), out byteBuilder);
                                 break;
 
                             default:
-                                opCode = 2;
+                                opCode = (int)TagEnums.Specifier.DIRECT;
                                 rc = Error.Fail;
 
                                 uint nHandlingValue = 0;
@@ -1180,13 +1180,13 @@ namespace Tokenizer
                         switch ((TagEnums.Specifier)nTagValue)
                         {
                             case TagEnums.Specifier.IF:
-                                opCode = 0;
+                                opCode = (int)TagEnums.Specifier.IF;
                                 rc = EncodeIFAttribute(node.ChildNodes[0], new AttributeEncoder(EncodeExpressionSpecifier),
                                     out byteBuilder);
                                 break;
 
                             case TagEnums.Specifier.SELECT:
-                                opCode = 1;
+                                opCode = (int)TagEnums.Specifier.SELECT;
                                 rc = EncodeSELECTAttribute(node.ChildNodes[0], new AttributeEncoder(EncodeExpressionSpecifier),
                                     out byteBuilder);
                                 break;
@@ -1195,7 +1195,7 @@ namespace Tokenizer
                                 if (Error.NotFound == rc)
                                 {
                                     rc = this.EncodeExpression(node.ChildNodes[0], out byteBuilder);
-                                    opCode = 2;
+                                    opCode = (int)TagEnums.Specifier.DIRECT;
                                 }
                                 break;
                         }
@@ -1244,13 +1244,13 @@ namespace Tokenizer
                             case TagEnums.Specifier.IF:
                                 rc = EncodeIFAttribute(node.ChildNodes[0],
                                     new AttributeEncoder(EncodeBooleanSpecifier), out byteBuilder);
-                                opCode = 0;
+                                opCode = (int)TagEnums.Specifier.IF;
                                 break;
 
                             case TagEnums.Specifier.SELECT:
                                 rc = EncodeSELECTAttribute(node.ChildNodes[0],
                                     new AttributeEncoder(EncodeBooleanSpecifier), out byteBuilder);
-                                opCode = 1;
+                                opCode = (int)TagEnums.Specifier.SELECT;
                                 break;
 
                             default:
@@ -1264,7 +1264,7 @@ namespace Tokenizer
                                         if (Error.Ok == (rc = EncodeInteger(boolValue, ref encodedVal, ref encodedLength)))
                                         {
                                             byteBuilder.Append(encodedVal, encodedLength);
-                                            opCode = 2;
+                                            opCode = (int)TagEnums.Specifier.DIRECT;
                                         }
                                     }
                                 }
@@ -2356,7 +2356,7 @@ namespace Tokenizer
         /// <returns>Error message</returns>
         private Error EncodeDIRECTOperationSpecifier(XmlNode node, out ByteBuilder byteBuilder)
         {
-            // Looks up the operation name in upper case. Only the operation whose value is 5
+            // Looks up the operation name in upper case. Only the STRING operation (value 5)
             // carries a string specifier body. Every other operation is just its implicit tag.
             Error rc = Error.Ok;
             byteBuilder = new ByteBuilder();
@@ -2369,7 +2369,7 @@ namespace Tokenizer
                 if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(COMMAND.Operation),
                     node.Name.ToUpper(), out nTagValue)))
                 {
-                    if (nTagValue == 5)
+                    if (nTagValue == (uint)COMMAND.Operation.STRING)
                     {
                         if (Error.Ok == (rc = EncodeStringSpecifier(node, ref encodedBytes, ref encodedLength)))
                         {
