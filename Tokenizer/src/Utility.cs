@@ -1319,10 +1319,10 @@ namespace Tokenizer
                         // Parsing uses the current culture, so a decimal comma or point in the XML
                         // must match it, or Parse throws and Error.Fail is returned.
                         float ulValue = float.Parse(node.InnerText);
-                        ByteBuilder builder1;
-                        if (Error.Ok != (rc = EncodeFloat(ulValue, out builder1)))
+                        ByteBuilder floatBuilder;
+                        if (Error.Ok != (rc = EncodeFloat(ulValue, out floatBuilder)))
                             break;
-                        byteBuilder.Append(builder1);
+                        byteBuilder.Append(floatBuilder);
                         break;
 
                     case "string":
@@ -1332,11 +1332,11 @@ namespace Tokenizer
                         break;
 
                     case "integer":
-                        ByteBuilder builder2;
-                        if (Error.Ok != (rc = EncodeIntegerText(node.InnerText, out builder2)))
+                        ByteBuilder intBuilder;
+                        if (Error.Ok != (rc = EncodeIntegerText(node.InnerText, out intBuilder)))
                             break;
 
-                        byteBuilder.Append(builder2);
+                        byteBuilder.Append(intBuilder);
                         rc = AttachTag((int)TagEnums.Expression.IntegerConstant, TagEnums.TagType.Implicit, ref byteBuilder);
                         break;
 
@@ -1821,8 +1821,8 @@ namespace Tokenizer
             byteBuilder = new ByteBuilder();
             ByteBuilder byteBuilderMaskValue = new ByteBuilder();
             ByteBuilder builderType = new ByteBuilder();
-            ByteBuilder builder = new ByteBuilder();
-            ByteBuilder builder3 = new ByteBuilder();
+            ByteBuilder descBuilder = new ByteBuilder();
+            ByteBuilder helpBuilder = new ByteBuilder();
 
             try
             {
@@ -1843,10 +1843,10 @@ namespace Tokenizer
                             }
                             break;
                         case "DESCRIPTION":
-                            rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out builder);
+                            rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out descBuilder);
                             break;
                         case "HELP":
-                            rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out builder3);
+                            rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out helpBuilder);
                             break;
                         default:
                             rc = Error.Fail;
@@ -1863,8 +1863,8 @@ namespace Tokenizer
                     // orders the children.
                     byteBuilder.Append(byteBuilderMaskValue);
                     byteBuilder.Append(builderType);
-                    byteBuilder.Append(builder);
-                    byteBuilder.Append(builder3);
+                    byteBuilder.Append(descBuilder);
+                    byteBuilder.Append(helpBuilder);
                     rc = AttachTag((int)TagEnums.ApplicationTag.ResponseCode, TagEnums.TagType.Explicit, ref byteBuilder);
                 }
             }
@@ -2060,16 +2060,16 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder = new ByteBuilder();
-            byte[] encodedBytes2 = null;
-            int encodedLength2 = -1;
+            byte[] sequenceBytes = null;
+            int sequenceLength = -1;
 
             try
             {
                 foreach (XmlNode child in node.ChildNodes)
                 {
-                    if (Error.Ok == (rc = EncodeEnumerationSequence(child, ref encodedBytes2, ref encodedLength2)))
+                    if (Error.Ok == (rc = EncodeEnumerationSequence(child, ref sequenceBytes, ref sequenceLength)))
                     {
-                        byteBuilder.Append(encodedBytes2, encodedLength2);
+                        byteBuilder.Append(sequenceBytes, sequenceLength);
                     }
                     else
                     {
@@ -2874,10 +2874,10 @@ namespace Tokenizer
             uint ulDataItemFlags = 0;
             Boolean bFlags = false, bHasMask = false;
 
-            ByteBuilder builder2 = new ByteBuilder();
-            ByteBuilder builder3 = new ByteBuilder();
-            ByteBuilder builder4 = new ByteBuilder();
-            ByteBuilder builder5 = new ByteBuilder();
+            ByteBuilder intBuilder = new ByteBuilder();
+            ByteBuilder floatBuilder = new ByteBuilder();
+            ByteBuilder refBuilder = new ByteBuilder();
+            ByteBuilder maskBuilder = new ByteBuilder();
 
             try
             {
@@ -2887,22 +2887,22 @@ namespace Tokenizer
                     {
                         case "integer":
                             dataElement = TagEnums.DataElement.integer;
-                            rc = EncodeIntegerText(child.InnerText, out builder2);
+                            rc = EncodeIntegerText(child.InnerText, out intBuilder);
                             break;
                         case "float":
                             ulValue = float.Parse(child.InnerText);
  
-                            if (Error.Ok != (rc = EncodeFloat(ulValue, out builder3)))
+                            if (Error.Ok != (rc = EncodeFloat(ulValue, out floatBuilder)))
                                 break;
                             dataElement = TagEnums.DataElement.floating_ref;
                             break;
                         case "reference":
-                            if (Error.Ok != (rc = EncodeReference(child, out builder4)))
+                            if (Error.Ok != (rc = EncodeReference(child, out refBuilder)))
                                 break;
                             dataElement = TagEnums.DataElement.reference;
                             break;
                         case "data_item_mask":
-                            rc = EncodeIntegerText(child.InnerText, out builder5);
+                            rc = EncodeIntegerText(child.InnerText, out maskBuilder);
                             bHasMask = true;
                             break;
 
@@ -2928,10 +2928,10 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
-                    byteBuilder.Append(builder2);
-                    byteBuilder.Append(builder4);
-                    byteBuilder.Append(builder5);
-                    byteBuilder.Append(builder3);
+                    byteBuilder.Append(intBuilder);
+                    byteBuilder.Append(refBuilder);
+                    byteBuilder.Append(maskBuilder);
+                    byteBuilder.Append(floatBuilder);
                 }
                 // Flags and a mask only change the tag of a reference field: with both it is
                 // varref_width_flags, with flags only varref_flags, and with a mask only
@@ -3389,15 +3389,15 @@ namespace Tokenizer
                                 if(Error.NotFound == rc)
                                 {
                                     nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                    uint temp=0;
-                                    byte[] encodedBytes2 = null;
-                                    int encodedLength2 = 0;
+                                    uint entryValue=0;
+                                    byte[] entryBytes = null;
+                                    int entryLength = 0;
 
-                                    if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Entry), node.ChildNodes[0].Name, out temp)))
+                                    if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Entry), node.ChildNodes[0].Name, out entryValue)))
                                     {
-                                        if (Error.Ok == (rc = EncodeInteger(temp, ref encodedBytes2, ref encodedLength2)))
+                                        if (Error.Ok == (rc = EncodeInteger(entryValue, ref entryBytes, ref entryLength)))
                                         {
-                                            byteBuilder.Append(encodedBytes2, encodedLength2);
+                                            byteBuilder.Append(entryBytes, entryLength);
                                         }
                                     }
                                 }
@@ -3612,8 +3612,8 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder = new ByteBuilder();
-            ByteBuilder tmpByteBuilder = new ByteBuilder();
-            ByteBuilder tmpByteBuilder2 = new ByteBuilder();
+            ByteBuilder paramBuilder = new ByteBuilder();
+            ByteBuilder nameBuilder = new ByteBuilder();
             byte[] encodedVal = null;
             int encodedLength = -1;
 
@@ -3629,25 +3629,25 @@ namespace Tokenizer
                     {
                         if (Error.Ok == (rc = EncodeInteger((uint)enumMethodTypeSpecifire, ref encodedVal, ref encodedLength)))
                         {
-                            tmpByteBuilder.Reset();
-                            tmpByteBuilder.Append(encodedVal, encodedLength);
+                            paramBuilder.Reset();
+                            paramBuilder.Append(encodedVal, encodedLength);
                             uCallByReference = TagEnums.GetCallByReferenceModifier(child.Attributes["call_by_reference"].Value);
                             if (Error.Ok == (rc = EncodeBitString(uCallByReference, ref encodedVal, ref encodedLength)))
                             {
-                                tmpByteBuilder.Append(encodedVal, encodedLength);
+                                paramBuilder.Append(encodedVal, encodedLength);
                                 if (Error.Ok == (rc = EncodeByteString(child.InnerText, ref encodedVal, ref encodedLength)))
                                 {
-                                    tmpByteBuilder2.Reset();
-                                    tmpByteBuilder2.Append(encodedVal, encodedLength);
+                                    nameBuilder.Reset();
+                                    nameBuilder.Append(encodedVal, encodedLength);
                                     // The length prefix is the size of the encoded byte string,
                                     // not the character count, and it is inserted before those
                                     // bytes.
                                     if (Error.Ok == (rc = EncodeInteger((uint)encodedLength, ref encodedVal, ref encodedLength)))
                                     {
-                                        tmpByteBuilder2.InsertAtBegin(encodedVal, encodedLength);
-                                        if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.NameString, TagEnums.TagType.Implicit, ref tmpByteBuilder2)))
+                                        nameBuilder.InsertAtBegin(encodedVal, encodedLength);
+                                        if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.NameString, TagEnums.TagType.Implicit, ref nameBuilder)))
                                         {
-                                            tmpByteBuilder.Append(tmpByteBuilder2);
+                                            paramBuilder.Append(nameBuilder);
                                         }
                                     }
                                 }
@@ -3660,9 +3660,9 @@ namespace Tokenizer
                     {
                         break;
                     }
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.MethodParameter, TagEnums.TagType.Explicit, ref tmpByteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.MethodParameter, TagEnums.TagType.Explicit, ref paramBuilder)))
                     {
-                        byteBuilder.Append(tmpByteBuilder);
+                        byteBuilder.Append(paramBuilder);
                     }
                 }
                 if (Error.Ok == rc)
@@ -3687,7 +3687,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder = new ByteBuilder();
-            ByteBuilder byteBuilder2 = new ByteBuilder();
+            ByteBuilder entryBuilder = new ByteBuilder();
             uint nTagValue = UInt32.MaxValue;
 
             try
@@ -3704,20 +3704,20 @@ namespace Tokenizer
                             case TagEnums.Specifier.IF:
                                 nTagValue = (uint)TagEnums.Specifier.IF;
                                 rc = EncodeIFAttribute(child,
-                                    new AttributeEncoder(EncodeMemberSpecifier), out byteBuilder2);
+                                    new AttributeEncoder(EncodeMemberSpecifier), out entryBuilder);
                                 break;
                             
                             case TagEnums.Specifier.SELECT:
                                 nTagValue = (uint)TagEnums.Specifier.SELECT;
                                 rc = EncodeSELECTAttribute(child,
-                                    new AttributeEncoder(EncodeMemberSpecifier), out byteBuilder2);
+                                    new AttributeEncoder(EncodeMemberSpecifier), out entryBuilder);
                                 break;
 
                             default:
                                 if (Error.NotFound == rc)
                                 {
                                     nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                    rc = EncodeDirectMemberSpecifier(child, out byteBuilder2);
+                                    rc = EncodeDirectMemberSpecifier(child, out entryBuilder);
                                 }
                                 break;
                         }
@@ -3725,9 +3725,9 @@ namespace Tokenizer
                     if (Error.Ok == rc)
                     {
                         if (Error.Ok == (rc = AttachTag((int)nTagValue,
-                            TagEnums.TagType.Explicit, ref byteBuilder2)))
+                            TagEnums.TagType.Explicit, ref entryBuilder)))
                         {
-                            byteBuilder.Append(byteBuilder2);
+                            byteBuilder.Append(entryBuilder);
                         }
                     }
                     if (Error.Ok != rc)
@@ -3767,9 +3767,9 @@ namespace Tokenizer
             byte[] rgEncodedBytes = null;
             int iEncodedLength = -1;
             ByteBuilder helpBuilder = new ByteBuilder();
-            ByteBuilder referenceBuilder = new ByteBuilder();
+            ByteBuilder memberIdBuilder = new ByteBuilder();
             ByteBuilder descBuilder = new ByteBuilder();
-            ByteBuilder builder4 = new ByteBuilder();
+            ByteBuilder referenceBuilder = new ByteBuilder();
 
             try
             {
@@ -3789,11 +3789,11 @@ namespace Tokenizer
                             {
                                 break;
                             }
-                            referenceBuilder.Append(rgEncodedBytes, iEncodedLength);
+                            memberIdBuilder.Append(rgEncodedBytes, iEncodedLength);
                             break;
 
                         case "member_reference":
-                            rc = EncodeReference(child.ChildNodes[0], out builder4);
+                            rc = EncodeReference(child.ChildNodes[0], out referenceBuilder);
                             break;
                         case "description":
                             rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out descBuilder);
@@ -3813,8 +3813,8 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
+                    byteBuilder.Append(memberIdBuilder);
                     byteBuilder.Append(referenceBuilder);
-                    byteBuilder.Append(builder4);
                     byteBuilder.Append(descBuilder);
                     byteBuilder.Append(helpBuilder);
 
@@ -3976,8 +3976,8 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             byteBuilder = new ByteBuilder();
-            ByteBuilder tmpBuilder = new ByteBuilder();
-            ByteBuilder tmpBuilder2 = new ByteBuilder();
+            ByteBuilder indexBuilder = new ByteBuilder();
+            ByteBuilder referenceBuilder = new ByteBuilder();
             ByteBuilder helpBuilder = new ByteBuilder();
             ByteBuilder descBuilder = new ByteBuilder();
             
@@ -3988,11 +3988,11 @@ namespace Tokenizer
                     switch (child.Name)
                     {
                         case "element_index":
-                            rc = EncodeIntegerText(child.InnerText, out tmpBuilder);
+                            rc = EncodeIntegerText(child.InnerText, out indexBuilder);
                             break;
 
                         case "element_reference":
-                            rc = EncodeReference(child.FirstChild, out tmpBuilder2);
+                            rc = EncodeReference(child.FirstChild, out referenceBuilder);
                             break;
 
                         case "description":
@@ -4014,8 +4014,8 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
-                    byteBuilder.Append(tmpBuilder);
-                    byteBuilder.Append(tmpBuilder2);
+                    byteBuilder.Append(indexBuilder);
+                    byteBuilder.Append(referenceBuilder);
                     byteBuilder.Append(descBuilder);
                     byteBuilder.Append(helpBuilder);
                     rc = AttachTag((int)TagEnums.ApplicationTag.Element, TagEnums.TagType.Explicit, ref byteBuilder);
@@ -4062,18 +4062,18 @@ namespace Tokenizer
                         default:
                             if (Error.NotFound == rc)
                             {
-                                byte[] encodedBytes2 = null;
-                                int encodedLength2 = 0;
+                                byte[] sizeBytes = null;
+                                int sizeLength = 0;
                                 nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                uint Value=0;
+                                uint sizeValue=0;
                                 if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.DisplaySize),
-                                    node.ChildNodes[0].Name, out Value)))
+                                    node.ChildNodes[0].Name, out sizeValue)))
                                 {
-                                    if (Error.Ok == (rc = UtilityBase.EncodeInteger(Value, ref encodedBytes2, ref encodedLength2)))
+                                    if (Error.Ok == (rc = UtilityBase.EncodeInteger(sizeValue, ref sizeBytes, ref sizeLength)))
                                     {
                                         // The size value is tagged DISPLAY_SIZE before the DIRECT
                                         // wrapper is added.
-                                        byteBuilder.Append(encodedBytes2, encodedLength2);
+                                        byteBuilder.Append(sizeBytes, sizeLength);
                                         rc = AttachTag((int)TagEnums.ApplicationTag.DisplaySize, TagEnums.TagType.Implicit, ref byteBuilder);
                                     }
                                 }
@@ -4126,16 +4126,16 @@ namespace Tokenizer
                         default:
                             if (Error.NotFound == rc)
                             {
-                                byte[] encodedBytes2 = null;
-                                int encodedLength2 = 0;
+                                byte[] chartTypeBytes = null;
+                                int chartTypeLength = 0;
                                 nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                uint Value=0;
+                                uint chartTypeValue=0;
                                 if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.ChartType),
-                                    node.ChildNodes[0].Name, out Value)))
+                                    node.ChildNodes[0].Name, out chartTypeValue)))
                                 {
-                                    if (Error.Ok == (rc = UtilityBase.EncodeInteger(Value, ref encodedBytes2, ref encodedLength2)))
+                                    if (Error.Ok == (rc = UtilityBase.EncodeInteger(chartTypeValue, ref chartTypeBytes, ref chartTypeLength)))
                                     {
-                                        byteBuilder.Append(encodedBytes2, encodedLength2);
+                                        byteBuilder.Append(chartTypeBytes, chartTypeLength);
                                         // The chart type value is tagged TYPE before the DIRECT
                                         // wrapper is added.
                                         rc = AttachTag((int)TagEnums.ApplicationTag.ChartType, TagEnums.TagType.Implicit, ref byteBuilder);
@@ -4195,16 +4195,16 @@ namespace Tokenizer
                             default:
                                 if (Error.NotFound == rc)
                                 {
-                                    byte[] encodedBytes2 = null;
-                                    int encodedLength2 = 0;
-                                    uint uiTemp=0;
+                                    byte[] scalingBytes = null;
+                                    int scalingLength = 0;
+                                    uint scalingValue=0;
                                     nTagValue = (uint)TagEnums.Specifier.DIRECT;
                                     if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.AxisScaling),
-                                        node.ChildNodes[0].Name, out uiTemp)))
+                                        node.ChildNodes[0].Name, out scalingValue)))
                                     {
-                                        if (Error.Ok == (rc = UtilityBase.EncodeInteger(uiTemp, ref encodedBytes2, ref encodedLength2)))
+                                        if (Error.Ok == (rc = UtilityBase.EncodeInteger(scalingValue, ref scalingBytes, ref scalingLength)))
                                         {
-                                            byteBuilder.Append(encodedBytes2, encodedLength2);
+                                            byteBuilder.Append(scalingBytes, scalingLength);
                                         }
                                     }
                                 }
@@ -4430,7 +4430,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder = new ByteBuilder();
-            ByteBuilder byteBuilder2 = new ByteBuilder();
+            ByteBuilder entryBuilder = new ByteBuilder();
             uint nTagValue = UInt32.MaxValue;
 
             try
@@ -4445,20 +4445,20 @@ namespace Tokenizer
                             case TagEnums.Specifier.IF:
                                 nTagValue = (uint)TagEnums.Specifier.IF;
                                 rc = EncodeIFAttribute(child,
-                                    new AttributeEncoder(EncodeVectorSpecifier), out byteBuilder2);
+                                    new AttributeEncoder(EncodeVectorSpecifier), out entryBuilder);
                                 break;
 
                             case TagEnums.Specifier.SELECT:
                                 nTagValue = (uint)TagEnums.Specifier.SELECT;
                                 rc = EncodeSELECTAttribute(child,
-                                    new AttributeEncoder(EncodeVectorSpecifier), out byteBuilder2);
+                                    new AttributeEncoder(EncodeVectorSpecifier), out entryBuilder);
                                 break;
 
                             default:
                                 if (Error.NotFound == rc)
                                 {
                                     nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                    rc = EncodeVectorList(child, out byteBuilder2);
+                                    rc = EncodeVectorList(child, out entryBuilder);
                                 }
                                 break;
                         }
@@ -4466,9 +4466,9 @@ namespace Tokenizer
                     if (Error.Ok == rc)
                     {
                         if (Error.Ok == (rc = AttachTag((int)nTagValue,
-                           TagEnums.TagType.Explicit, ref byteBuilder2)))
+                           TagEnums.TagType.Explicit, ref entryBuilder)))
                         {
-                            byteBuilder.Append(byteBuilder2);
+                            byteBuilder.Append(entryBuilder);
                         }
                     }
                     if (Error.Ok != rc)
