@@ -365,7 +365,7 @@ namespace Tokenizer
             try
             {
                 string[] tokens = refText.Split('.');
-                ByteBuilder byteBuild_index;
+                ByteBuilder partBuilder;
 
                 SymbolMgr.SymbolData symData;
 
@@ -413,8 +413,8 @@ namespace Tokenizer
                             XmlDocument indexDoc = new XmlDocument();
                             indexDoc.LoadXml(xmlString);
                             XmlNode indexNode = indexDoc.ChildNodes[0];
-                            if (Error.Ok == (rc = EncodeExpression(indexNode, out byteBuild_index)))
-                                byteBuilder.Append(byteBuild_index);
+                            if (Error.Ok == (rc = EncodeExpression(indexNode, out partBuilder)))
+                                byteBuilder.Append(partBuilder);
                             break;
                         case ItemObject.ItemType.Variable:
                         case ItemObject.ItemType.Collection:
@@ -441,16 +441,16 @@ namespace Tokenizer
 
                     // bIsMember makes the name resolve in the member namespace, matching the
                     // lookup done above.
-                    if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(itemName, out byteBuild_index, bIsMember)))
-                        byteBuilder.Append(byteBuild_index);
+                    if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(itemName, out partBuilder, bIsMember)))
+                        byteBuilder.Append(partBuilder);
 
                     if (tokens.Length > 1)
                     {
                         // The parent path is everything before the last '.', for example
                         // "REC.ARR[2]" gives "REC".
                         string refItem = refText.Substring(0, refText.LastIndexOf('.'));
-                        if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(refItem, out byteBuild_index, false)))
-                            byteBuilder.Append(byteBuild_index);
+                        if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(refItem, out partBuilder, false)))
+                            byteBuilder.Append(partBuilder);
                     }
                     
                     // The opcode comes from symData.Type, not from the SubType used when choosing
@@ -473,7 +473,7 @@ namespace Tokenizer
         /// EncodeReferenceAsExpression. Otherwise the last segment is encoded as a member, followed
         /// by the encoded parent path.
         /// </summary>
-        private Error EncodeIndirectReference(string itemName, ref ByteBuilder byteBuilder)
+        private Error EncodeIndirectReference(string strRefText, ref ByteBuilder byteBuilder)
         {
             Error rc = Error.Ok;
             ByteBuilder byteRefNode = new ByteBuilder();
@@ -487,7 +487,7 @@ namespace Tokenizer
                 List<ReferenceToken> listRefTokens = null;
 
                 // Create Token List.
-                if (Error.Ok == (rc = CreateTokens(itemName, out listRefTokens)))
+                if (Error.Ok == (rc = CreateTokens(strRefText, out listRefTokens)))
                 {
                     if((listRefTokens.Count > 0) && (listRefTokens[listRefTokens.Count-1].m_IsSelector))
                     {
@@ -507,7 +507,7 @@ namespace Tokenizer
                         // Here The Index is finished, and selector will be processed, So we have to Encode 
                         // rest of tokens. There is recursion.
 
-                        string refText = itemName.Remove(itemName.LastIndexOf('.'));
+                        string refText = strRefText.Remove(strRefText.LastIndexOf('.'));
                         ByteBuilder refNodeBuilder = new ByteBuilder();
                         if (Error.Ok == (rc = CreateReferenceNodeAndEncode(refText, out refNodeBuilder, false)))
                             byteBuilder.Append(refNodeBuilder);
@@ -517,15 +517,15 @@ namespace Tokenizer
                     {
                         // The member name comes from the token, so any "[...]" on the last segment
                         // has already been removed.
-                        string members = listRefTokens[listRefTokens.Count - 1].m_strItemName;
-                        if (Error.Ok == (rc = CreateReferenceNodeAndEncode(members, out byteRefNode, true)))
+                        string memberName = listRefTokens[listRefTokens.Count - 1].m_strItemName;
+                        if (Error.Ok == (rc = CreateReferenceNodeAndEncode(memberName, out byteRefNode, true)))
                             byteBuilder.Append(byteRefNode);
 
                         if (Error.Ok == rc)
                         {
                             // For example "FILTER_TIME_CONST.VALUE" encodes member "VALUE" and
                             // then item "FILTER_TIME_CONST".
-                            string refText = itemName.Remove(itemName.LastIndexOf('.'));
+                            string refText = strRefText.Remove(strRefText.LastIndexOf('.'));
                             if (Error.Ok == (rc = CreateReferenceNodeAndEncode(refText, out byteRefNode, false)))
                                 byteBuilder.Append(byteRefNode);
                         }
@@ -1318,9 +1318,9 @@ namespace Tokenizer
 
                         // Parsing uses the current culture, so a decimal comma or point in the XML
                         // must match it, or Parse throws and Error.Fail is returned.
-                        float ulValue = float.Parse(node.InnerText);
+                        float fValue = float.Parse(node.InnerText);
                         ByteBuilder floatBuilder;
-                        if (Error.Ok != (rc = EncodeFloat(ulValue, out floatBuilder)))
+                        if (Error.Ok != (rc = EncodeFloat(fValue, out floatBuilder)))
                             break;
                         byteBuilder.Append(floatBuilder);
                         break;
@@ -1375,19 +1375,19 @@ namespace Tokenizer
 
             try
             {
-                RPNConverter RPNConverter = new RPNConverter();
+                RPNConverter rpnConverter = new RPNConverter();
                 // Added a condition to see whether we have InnerText. This is done because we are using a regular <eq> element
                 // instead of a <==> element to compare two strings.
                 if (!node.InnerText.Equals(""))
                 {
-                    RPNConverter.ConvertToRPN(node.InnerText);
+                    rpnConverter.ConvertToRPN(node.InnerText);
                 }
                 else
                 {
-                    RPNConverter.ConvertToRPN(node.Name);
+                    rpnConverter.ConvertToRPN(node.Name);
                 }
 
-                foreach (RPNConverter.Symbol symbol in RPNConverter.RPNElements)
+                foreach (RPNConverter.Symbol symbol in rpnConverter.RPNElements)
                 {
                     switch (symbol.m_eExpType)
                     {
@@ -1973,7 +1973,7 @@ namespace Tokenizer
             byteBuilder = new ByteBuilder();
             byte[] encodedBytes = null;
             int encodedLength = 0;
-            uint unTag = UInt32.MaxValue;
+            uint unIndex = UInt32.MaxValue;
 
             try
             {
@@ -1986,13 +1986,13 @@ namespace Tokenizer
                     {
                         // The suffix is read as the index, so "MIN_VALUE12" gives 12. A name with
                         // no suffix gives index 1.
-                        unTag = Convert.ToUInt32(child.Name.Substring(minmaxsize));
+                        unIndex = Convert.ToUInt32(child.Name.Substring(minmaxsize));
                     }
                     else
                     {
-                        unTag = 1;
+                        unIndex = 1;
                     }
-                    if (Error.Ok == (rc = EncodeInteger(unTag, ref encodedBytes, ref encodedLength)))
+                    if (Error.Ok == (rc = EncodeInteger(unIndex, ref encodedBytes, ref encodedLength)))
                     {
                         byteBuilder.Append(encodedBytes, encodedLength);
                         if (Error.Ok == (rc = EncodeExpressionSpecifier(child, ref encodedBytes, ref encodedLength)))
@@ -2203,7 +2203,7 @@ namespace Tokenizer
                              break;
                         case "status_class":
                             uint nStatusVal = 0;
-                            uint nTemp = 0;
+                            uint nStatusClass = 0;
                             nodeEncodedTag = (int)TagEnums.Enumeration.Status;
 
                             // A status_class with no children still emits its tag around an empty
@@ -2214,7 +2214,7 @@ namespace Tokenizer
                             foreach(XmlNode statusClassChild in child.ChildNodes)
                             {
                                 if (Error.Ok !=
-                                    (rc = TagEnums.EnumNameToValue(typeof(TagEnums.StatusClass), statusClassChild.Name, out nTemp)))
+                                    (rc = TagEnums.EnumNameToValue(typeof(TagEnums.StatusClass), statusClassChild.Name, out nStatusClass)))
                                 {
                                     Trace(TraceType.Debug, "Failed to encode status classes");
                                     // This only leaves the inner loop. The rc check below then
@@ -2222,7 +2222,7 @@ namespace Tokenizer
                                     break;
                                 }
 
-                                nStatusVal |= nTemp;
+                                nStatusVal |= nStatusClass;
                             }
                             if (Error.Ok != rc)
                                 break;
@@ -2870,7 +2870,7 @@ namespace Tokenizer
             int encodedLength = 0;
             uint dataFieldTagValue = 0;
             TagEnums.DataElement dataElement = TagEnums.DataElement.integer;
-            float ulValue;
+            float fValue;
             uint ulDataItemFlags = 0;
             Boolean bFlags = false, bHasMask = false;
 
@@ -2890,9 +2890,9 @@ namespace Tokenizer
                             rc = EncodeIntegerText(child.InnerText, out intBuilder);
                             break;
                         case "float":
-                            ulValue = float.Parse(child.InnerText);
+                            fValue = float.Parse(child.InnerText);
  
-                            if (Error.Ok != (rc = EncodeFloat(ulValue, out floatBuilder)))
+                            if (Error.Ok != (rc = EncodeFloat(fValue, out floatBuilder)))
                                 break;
                             dataElement = TagEnums.DataElement.floating_ref;
                             break;
@@ -3176,7 +3176,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             byteBuilder = new ByteBuilder();
-            ByteBuilder refListBuilder = null;
+            ByteBuilder refBuilder = null;
             uint nFlags = 0;
             uint nTagValue = 0;
             byte[] encodedBval = null;
@@ -3192,9 +3192,9 @@ namespace Tokenizer
                         // reference.
                         nFlags |= nTagValue;
                     }
-                    else if (Error.Ok == (rc = EncodeReference(child, out refListBuilder)))
+                    else if (Error.Ok == (rc = EncodeReference(child, out refBuilder)))
                     {
-                        byteBuilder.Append(refListBuilder);
+                        byteBuilder.Append(refBuilder);
                     }
                     if (Error.Ok != rc)
                     {
@@ -3569,7 +3569,7 @@ namespace Tokenizer
         public Error EncodeMethodTypeSpecifier(XmlNode node, ref byte[] encodedBytes, ref int nOutLength)
         {
             Error rc = Error.Fail;
-            TagEnums.MethodTypeSpecifier unTagValue;
+            TagEnums.MethodTypeSpecifier methodType;
             byte[] rgEncodedBytes = null;
             int iEncodedLength = 0;
             ByteBuilder byteBuilder = new ByteBuilder();
@@ -3578,10 +3578,10 @@ namespace Tokenizer
             {
                if (node.HasChildNodes)
                 {
-                    if (Error.Ok == (rc = TagEnums.GetMethodTypeTag(node.ChildNodes[0].Name, out unTagValue)))
+                    if (Error.Ok == (rc = TagEnums.GetMethodTypeTag(node.ChildNodes[0].Name, out methodType)))
                     {
                         if (Error.Ok ==
-                            (rc = EncodeInteger((uint)unTagValue, ref rgEncodedBytes, ref iEncodedLength)))
+                            (rc = EncodeInteger((uint)methodType, ref rgEncodedBytes, ref iEncodedLength)))
                         {
                             byteBuilder.Append(rgEncodedBytes, iEncodedLength);
                         }
@@ -3620,14 +3620,14 @@ namespace Tokenizer
 
             try
             {
-                TagEnums.MethodTypeSpecifier enumMethodTypeSpecifire;
+                TagEnums.MethodTypeSpecifier methodType;
                 uint uCallByReference;
 
                 foreach (XmlNode child in node.ChildNodes)
                 {
-                    if (Error.Ok == (rc = TagEnums.GetMethodTypeTag(child.Name, out enumMethodTypeSpecifire)))
+                    if (Error.Ok == (rc = TagEnums.GetMethodTypeTag(child.Name, out methodType)))
                     {
-                        if (Error.Ok == (rc = EncodeInteger((uint)enumMethodTypeSpecifire, ref encodedVal, ref encodedLength)))
+                        if (Error.Ok == (rc = EncodeInteger((uint)methodType, ref encodedVal, ref encodedLength)))
                         {
                             paramBuilder.Reset();
                             paramBuilder.Append(encodedVal, encodedLength);
@@ -4520,7 +4520,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder refBuilder = new ByteBuilder();
-            ByteBuilder stringBuilder = new ByteBuilder();
+            ByteBuilder labelBuilder = new ByteBuilder();
 
             try
             {
@@ -4529,7 +4529,7 @@ namespace Tokenizer
                     // SelectSingleNode finds the first <string> anywhere among the children, but
                     // the loop below still skips only position 0.
                     XmlNode strNode = node.SelectSingleNode("string");
-                    if (null == strNode || Error.Ok != (rc = EncodeDIRECTStringSpecifier(strNode, out stringBuilder)))
+                    if (null == strNode || Error.Ok != (rc = EncodeDIRECTStringSpecifier(strNode, out labelBuilder)))
                     {
                         Trace(TraceType.Debug, "Invalid XML found for vector.");
                         return rc;
@@ -4552,7 +4552,7 @@ namespace Tokenizer
                     {
                         if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.Vector, TagEnums.TagType.Explicit, ref byteBuilder)))
                         {
-                            byteBuilder.InsertAtBegin(stringBuilder.ToByteArray(), stringBuilder.ByteCount);
+                            byteBuilder.InsertAtBegin(labelBuilder.ToByteArray(), labelBuilder.ByteCount);
                         }
                     }
                 }
@@ -4651,15 +4651,15 @@ namespace Tokenizer
                 // octal branch and fails there.
                 if (intText.Length > 2)
                 {
-                    string hexText = intText.Substring(0, 2);
-                    if (hexText == "0x" || hexText == "0X")
+                    string prefix = intText.Substring(0, 2);
+                    if (prefix == "0x" || prefix == "0X")
                     {
                         // Convert.ToUInt32 with base 16 accepts the "0x" prefix itself, so the
                         // full text is passed in.
                         ulValue = Convert.ToUInt32(intText, 16);
                         return Error.Ok;
                     }
-                    else if (hexText == "0b" || hexText == "0B")
+                    else if (prefix == "0b" || prefix == "0B")
                     {
                         // Base 2 does not accept the prefix, so it is cut off first.
                         ulValue = Convert.ToUInt32(intText.Substring(2), 2);
