@@ -215,8 +215,7 @@ namespace Tokenizer
             // length test.
             if (str.Length > 9)
             {
-                string temp = str.Substring(0, 9);
-                return IsSelector(temp);
+                return IsSelector(str.Substring(0, 9));
             }
             return false;
         }
@@ -366,7 +365,7 @@ namespace Tokenizer
             try
             {
                 string[] tokens = refText.Split('.');
-                ByteBuilder byteBuild_index;
+                ByteBuilder partBuilder;
 
                 SymbolMgr.SymbolData symData;
 
@@ -414,8 +413,8 @@ namespace Tokenizer
                             XmlDocument indexDoc = new XmlDocument();
                             indexDoc.LoadXml(xmlString);
                             XmlNode indexNode = indexDoc.ChildNodes[0];
-                            if (Error.Ok == (rc = EncodeExpression(indexNode, out byteBuild_index)))
-                                byteBuilder.Append(byteBuild_index);
+                            if (Error.Ok == (rc = EncodeExpression(indexNode, out partBuilder)))
+                                byteBuilder.Append(partBuilder);
                             break;
                         case ItemObject.ItemType.Variable:
                         case ItemObject.ItemType.Collection:
@@ -442,16 +441,16 @@ namespace Tokenizer
 
                     // bIsMember makes the name resolve in the member namespace, matching the
                     // lookup done above.
-                    if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(itemName, out byteBuild_index, bIsMember)))
-                        byteBuilder.Append(byteBuild_index);
+                    if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(itemName, out partBuilder, bIsMember)))
+                        byteBuilder.Append(partBuilder);
 
                     if (tokens.Length > 1)
                     {
                         // The parent path is everything before the last '.', for example
                         // "REC.ARR[2]" gives "REC".
                         string refItem = refText.Substring(0, refText.LastIndexOf('.'));
-                        if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(refItem, out byteBuild_index, false)))
-                            byteBuilder.Append(byteBuild_index);
+                        if (Error.Ok == rc && Error.Ok == (rc = CreateReferenceNodeAndEncode(refItem, out partBuilder, false)))
+                            byteBuilder.Append(partBuilder);
                     }
                     
                     // The opcode comes from symData.Type, not from the SubType used when choosing
@@ -474,7 +473,7 @@ namespace Tokenizer
         /// EncodeReferenceAsExpression. Otherwise the last segment is encoded as a member, followed
         /// by the encoded parent path.
         /// </summary>
-        private Error EncodeIndirectReference(string itemName, ref ByteBuilder byteBuilder)
+        private Error EncodeIndirectReference(string strRefText, ref ByteBuilder byteBuilder)
         {
             Error rc = Error.Ok;
             ByteBuilder byteRefNode = new ByteBuilder();
@@ -488,7 +487,7 @@ namespace Tokenizer
                 List<ReferenceToken> listRefTokens = null;
 
                 // Create Token List.
-                if (Error.Ok == (rc = CreateTokens(itemName, out listRefTokens)))
+                if (Error.Ok == (rc = CreateTokens(strRefText, out listRefTokens)))
                 {
                     if((listRefTokens.Count > 0) && (listRefTokens[listRefTokens.Count-1].m_IsSelector))
                     {
@@ -508,7 +507,7 @@ namespace Tokenizer
                         // Here The Index is finished, and selector will be processed, So we have to Encode 
                         // rest of tokens. There is recursion.
 
-                        string refText = itemName.Remove(itemName.LastIndexOf('.'));
+                        string refText = strRefText.Remove(strRefText.LastIndexOf('.'));
                         ByteBuilder refNodeBuilder = new ByteBuilder();
                         if (Error.Ok == (rc = CreateReferenceNodeAndEncode(refText, out refNodeBuilder, false)))
                             byteBuilder.Append(refNodeBuilder);
@@ -518,15 +517,15 @@ namespace Tokenizer
                     {
                         // The member name comes from the token, so any "[...]" on the last segment
                         // has already been removed.
-                        string members = listRefTokens[listRefTokens.Count - 1].m_strItemName;
-                        if (Error.Ok == (rc = CreateReferenceNodeAndEncode(members, out byteRefNode, true)))
+                        string memberName = listRefTokens[listRefTokens.Count - 1].m_strItemName;
+                        if (Error.Ok == (rc = CreateReferenceNodeAndEncode(memberName, out byteRefNode, true)))
                             byteBuilder.Append(byteRefNode);
 
                         if (Error.Ok == rc)
                         {
                             // For example "FILTER_TIME_CONST.VALUE" encodes member "VALUE" and
                             // then item "FILTER_TIME_CONST".
-                            string refText = itemName.Remove(itemName.LastIndexOf('.'));
+                            string refText = strRefText.Remove(strRefText.LastIndexOf('.'));
                             if (Error.Ok == (rc = CreateReferenceNodeAndEncode(refText, out byteRefNode, false)))
                                 byteBuilder.Append(byteRefNode);
                         }
@@ -597,8 +596,7 @@ namespace Tokenizer
                 uint nEncodedValProxy = 0;
                 if (node.HasChildNodes)
                 {
-                    XmlNodeList childDirect = node.ChildNodes;
-                    foreach (XmlNode child in childDirect)
+                    foreach (XmlNode child in node.ChildNodes)
                     {
                         if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Classes), child.Name, out nEncodedValProxy)))
                         {
@@ -1005,7 +1003,7 @@ namespace Tokenizer
                 {
                     if (refSelector)
                     {
-                        rc = AttachTag((int)sel, TagEnums.TagType.Implicit, ref byteBuilder);
+                        rc = AttachTag(sel, TagEnums.TagType.Implicit, ref byteBuilder);
                         opcode = (int)TagEnums.StringTag.Selector_string;
                     }
                     else if (opcode == (int)TagEnums.StringTag.EnumRefString)
@@ -1073,9 +1071,9 @@ namespace Tokenizer
         }
 
         /// <summary>
-        /// Like the other specifiers, but the outer tag values are literal: 0 for IF, 1 for SELECT,
-        /// 2 for direct. The direct form ORs every child's Handling flag, for example READ | WRITE,
-        /// into one bit string.
+        /// Like the other specifiers, the outer tag is IF (0), SELECT (1) or DIRECT (2). The
+        /// direct form ORs every child's Handling flag, for example READ | WRITE, into one bit
+        /// string.
         /// </summary>
         public Error EncodeHandlingSpecifier(XmlNode node, ref byte[] encodedBytes, ref int nOutLength)
         {
@@ -1094,23 +1092,22 @@ namespace Tokenizer
                 {
                     if (Error.Fail != (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Specifier), node.ChildNodes[0].Name, out nTagValue)))
                     {
-                        TagEnums.Specifier nTagValueTyped = (TagEnums.Specifier)nTagValue;
-                        switch (nTagValueTyped)
+                        switch ((TagEnums.Specifier)nTagValue)
                         {
                             case TagEnums.Specifier.IF:
-                                opCode = 0;
+                                opCode = (int)TagEnums.Specifier.IF;
                                 rc = EncodeIFAttribute(node.ChildNodes[0],
                                     new AttributeEncoder(EncodeHandlingSpecifier), out byteBuilder);
                                 break;
 
                             case TagEnums.Specifier.SELECT:
-                                opCode = 1;
+                                opCode = (int)TagEnums.Specifier.SELECT;
                                 rc = EncodeSELECTAttribute(node.ChildNodes[0],
                                     new AttributeEncoder(EncodeHandlingSpecifier), out byteBuilder);
                                 break;
 
                             default:
-                                opCode = 2;
+                                opCode = (int)TagEnums.Specifier.DIRECT;
                                 rc = Error.Fail;
 
                                 uint nHandlingValue = 0;
@@ -1183,13 +1180,13 @@ namespace Tokenizer
                         switch ((TagEnums.Specifier)nTagValue)
                         {
                             case TagEnums.Specifier.IF:
-                                opCode = 0;
+                                opCode = (int)TagEnums.Specifier.IF;
                                 rc = EncodeIFAttribute(node.ChildNodes[0], new AttributeEncoder(EncodeExpressionSpecifier),
                                     out byteBuilder);
                                 break;
 
                             case TagEnums.Specifier.SELECT:
-                                opCode = 1;
+                                opCode = (int)TagEnums.Specifier.SELECT;
                                 rc = EncodeSELECTAttribute(node.ChildNodes[0], new AttributeEncoder(EncodeExpressionSpecifier),
                                     out byteBuilder);
                                 break;
@@ -1198,7 +1195,7 @@ namespace Tokenizer
                                 if (Error.NotFound == rc)
                                 {
                                     rc = this.EncodeExpression(node.ChildNodes[0], out byteBuilder);
-                                    opCode = 2;
+                                    opCode = (int)TagEnums.Specifier.DIRECT;
                                 }
                                 break;
                         }
@@ -1247,13 +1244,13 @@ namespace Tokenizer
                             case TagEnums.Specifier.IF:
                                 rc = EncodeIFAttribute(node.ChildNodes[0],
                                     new AttributeEncoder(EncodeBooleanSpecifier), out byteBuilder);
-                                opCode = 0;
+                                opCode = (int)TagEnums.Specifier.IF;
                                 break;
 
                             case TagEnums.Specifier.SELECT:
                                 rc = EncodeSELECTAttribute(node.ChildNodes[0],
                                     new AttributeEncoder(EncodeBooleanSpecifier), out byteBuilder);
-                                opCode = 1;
+                                opCode = (int)TagEnums.Specifier.SELECT;
                                 break;
 
                             default:
@@ -1267,7 +1264,7 @@ namespace Tokenizer
                                         if (Error.Ok == (rc = EncodeInteger(boolValue, ref encodedVal, ref encodedLength)))
                                         {
                                             byteBuilder.Append(encodedVal, encodedLength);
-                                            opCode = 2;
+                                            opCode = (int)TagEnums.Specifier.DIRECT;
                                         }
                                     }
                                 }
@@ -1321,11 +1318,11 @@ namespace Tokenizer
 
                         // Parsing uses the current culture, so a decimal comma or point in the XML
                         // must match it, or Parse throws and Error.Fail is returned.
-                        float ulValue = float.Parse(node.InnerText);
-                        ByteBuilder builder1;
-                        if (Error.Ok != (rc = EncodeFloat(ulValue, out builder1)))
+                        float fValue = float.Parse(node.InnerText);
+                        ByteBuilder floatBuilder;
+                        if (Error.Ok != (rc = EncodeFloat(fValue, out floatBuilder)))
                             break;
-                        byteBuilder.Append(builder1);
+                        byteBuilder.Append(floatBuilder);
                         break;
 
                     case "string":
@@ -1335,11 +1332,11 @@ namespace Tokenizer
                         break;
 
                     case "integer":
-                        ByteBuilder builder2;
-                        if (Error.Ok != (rc = EncodeIntegerText(node.InnerText, out builder2)))
+                        ByteBuilder intBuilder;
+                        if (Error.Ok != (rc = EncodeIntegerText(node.InnerText, out intBuilder)))
                             break;
 
-                        byteBuilder.Append(builder2);
+                        byteBuilder.Append(intBuilder);
                         rc = AttachTag((int)TagEnums.Expression.IntegerConstant, TagEnums.TagType.Implicit, ref byteBuilder);
                         break;
 
@@ -1378,19 +1375,19 @@ namespace Tokenizer
 
             try
             {
-                RPNConverter RPNConverter = new RPNConverter();
+                RPNConverter rpnConverter = new RPNConverter();
                 // Added a condition to see whether we have InnerText. This is done because we are using a regular <eq> element
                 // instead of a <==> element to compare two strings.
                 if (!node.InnerText.Equals(""))
                 {
-                    RPNConverter.ConvertToRPN(node.InnerText);
+                    rpnConverter.ConvertToRPN(node.InnerText);
                 }
                 else
                 {
-                    RPNConverter.ConvertToRPN(node.Name);
+                    rpnConverter.ConvertToRPN(node.Name);
                 }
 
-                foreach (RPNConverter.Symbol symbol in RPNConverter.RPNElements)
+                foreach (RPNConverter.Symbol symbol in rpnConverter.RPNElements)
                 {
                     switch (symbol.m_eExpType)
                     {
@@ -1824,8 +1821,8 @@ namespace Tokenizer
             byteBuilder = new ByteBuilder();
             ByteBuilder byteBuilderMaskValue = new ByteBuilder();
             ByteBuilder builderType = new ByteBuilder();
-            ByteBuilder builder = new ByteBuilder();
-            ByteBuilder builder3 = new ByteBuilder();
+            ByteBuilder descBuilder = new ByteBuilder();
+            ByteBuilder helpBuilder = new ByteBuilder();
 
             try
             {
@@ -1846,10 +1843,10 @@ namespace Tokenizer
                             }
                             break;
                         case "DESCRIPTION":
-                            rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out builder);
+                            rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out descBuilder);
                             break;
                         case "HELP":
-                            rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out builder3);
+                            rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out helpBuilder);
                             break;
                         default:
                             rc = Error.Fail;
@@ -1866,8 +1863,8 @@ namespace Tokenizer
                     // orders the children.
                     byteBuilder.Append(byteBuilderMaskValue);
                     byteBuilder.Append(builderType);
-                    byteBuilder.Append(builder);
-                    byteBuilder.Append(builder3);
+                    byteBuilder.Append(descBuilder);
+                    byteBuilder.Append(helpBuilder);
                     rc = AttachTag((int)TagEnums.ApplicationTag.ResponseCode, TagEnums.TagType.Explicit, ref byteBuilder);
                 }
             }
@@ -1976,7 +1973,7 @@ namespace Tokenizer
             byteBuilder = new ByteBuilder();
             byte[] encodedBytes = null;
             int encodedLength = 0;
-            uint unTag = UInt32.MaxValue;
+            uint unIndex = UInt32.MaxValue;
 
             try
             {
@@ -1989,13 +1986,13 @@ namespace Tokenizer
                     {
                         // The suffix is read as the index, so "MIN_VALUE12" gives 12. A name with
                         // no suffix gives index 1.
-                        unTag = Convert.ToUInt32(child.Name.Substring(minmaxsize));
+                        unIndex = Convert.ToUInt32(child.Name.Substring(minmaxsize));
                     }
                     else
                     {
-                        unTag = 1;
+                        unIndex = 1;
                     }
-                    if (Error.Ok == (rc = EncodeInteger(unTag, ref encodedBytes, ref encodedLength)))
+                    if (Error.Ok == (rc = EncodeInteger(unIndex, ref encodedBytes, ref encodedLength)))
                     {
                         byteBuilder.Append(encodedBytes, encodedLength);
                         if (Error.Ok == (rc = EncodeExpressionSpecifier(child, ref encodedBytes, ref encodedLength)))
@@ -2063,16 +2060,16 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder = new ByteBuilder();
-            byte[] encodedBytes2 = null;
-            int encodedLength2 = -1;
+            byte[] sequenceBytes = null;
+            int sequenceLength = -1;
 
             try
             {
                 foreach (XmlNode child in node.ChildNodes)
                 {
-                    if (Error.Ok == (rc = EncodeEnumerationSequence(child, ref encodedBytes2, ref encodedLength2)))
+                    if (Error.Ok == (rc = EncodeEnumerationSequence(child, ref sequenceBytes, ref sequenceLength)))
                     {
-                        byteBuilder.Append(encodedBytes2, encodedLength2);
+                        byteBuilder.Append(sequenceBytes, sequenceLength);
                     }
                     else
                     {
@@ -2206,7 +2203,7 @@ namespace Tokenizer
                              break;
                         case "status_class":
                             uint nStatusVal = 0;
-                            uint nTemp = 0;
+                            uint nStatusClass = 0;
                             nodeEncodedTag = (int)TagEnums.Enumeration.Status;
 
                             // A status_class with no children still emits its tag around an empty
@@ -2217,7 +2214,7 @@ namespace Tokenizer
                             foreach(XmlNode statusClassChild in child.ChildNodes)
                             {
                                 if (Error.Ok !=
-                                    (rc = TagEnums.EnumNameToValue(typeof(TagEnums.StatusClass), statusClassChild.Name, out nTemp)))
+                                    (rc = TagEnums.EnumNameToValue(typeof(TagEnums.StatusClass), statusClassChild.Name, out nStatusClass)))
                                 {
                                     Trace(TraceType.Debug, "Failed to encode status classes");
                                     // This only leaves the inner loop. The rc check below then
@@ -2225,7 +2222,7 @@ namespace Tokenizer
                                     break;
                                 }
 
-                                nStatusVal |= nTemp;
+                                nStatusVal |= nStatusClass;
                             }
                             if (Error.Ok != rc)
                                 break;
@@ -2359,7 +2356,7 @@ namespace Tokenizer
         /// <returns>Error message</returns>
         private Error EncodeDIRECTOperationSpecifier(XmlNode node, out ByteBuilder byteBuilder)
         {
-            // Looks up the operation name in upper case. Only the operation whose value is 5
+            // Looks up the operation name in upper case. Only the STRING operation (value 5)
             // carries a string specifier body. Every other operation is just its implicit tag.
             Error rc = Error.Ok;
             byteBuilder = new ByteBuilder();
@@ -2372,7 +2369,7 @@ namespace Tokenizer
                 if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(COMMAND.Operation),
                     node.Name.ToUpper(), out nTagValue)))
                 {
-                    if (nTagValue == 5)
+                    if (nTagValue == (uint)COMMAND.Operation.STRING)
                     {
                         if (Error.Ok == (rc = EncodeStringSpecifier(node, ref encodedBytes, ref encodedLength)))
                         {
@@ -2873,14 +2870,14 @@ namespace Tokenizer
             int encodedLength = 0;
             uint dataFieldTagValue = 0;
             TagEnums.DataElement dataElement = TagEnums.DataElement.integer;
-            float ulValue;
+            float fValue;
             uint ulDataItemFlags = 0;
             Boolean bFlags = false, bHasMask = false;
 
-            ByteBuilder builder2 = new ByteBuilder();
-            ByteBuilder builder3 = new ByteBuilder();
-            ByteBuilder builder4 = new ByteBuilder();
-            ByteBuilder builder5 = new ByteBuilder();
+            ByteBuilder intBuilder = new ByteBuilder();
+            ByteBuilder floatBuilder = new ByteBuilder();
+            ByteBuilder refBuilder = new ByteBuilder();
+            ByteBuilder maskBuilder = new ByteBuilder();
 
             try
             {
@@ -2890,22 +2887,22 @@ namespace Tokenizer
                     {
                         case "integer":
                             dataElement = TagEnums.DataElement.integer;
-                            rc = EncodeIntegerText(child.InnerText, out builder2);
+                            rc = EncodeIntegerText(child.InnerText, out intBuilder);
                             break;
                         case "float":
-                            ulValue = float.Parse(child.InnerText);
+                            fValue = float.Parse(child.InnerText);
  
-                            if (Error.Ok != (rc = EncodeFloat(ulValue, out builder3)))
+                            if (Error.Ok != (rc = EncodeFloat(fValue, out floatBuilder)))
                                 break;
                             dataElement = TagEnums.DataElement.floating_ref;
                             break;
                         case "reference":
-                            if (Error.Ok != (rc = EncodeReference(child, out builder4)))
+                            if (Error.Ok != (rc = EncodeReference(child, out refBuilder)))
                                 break;
                             dataElement = TagEnums.DataElement.reference;
                             break;
                         case "data_item_mask":
-                            rc = EncodeIntegerText(child.InnerText, out builder5);
+                            rc = EncodeIntegerText(child.InnerText, out maskBuilder);
                             bHasMask = true;
                             break;
 
@@ -2931,10 +2928,10 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
-                    byteBuilder.Append(builder2);
-                    byteBuilder.Append(builder4);
-                    byteBuilder.Append(builder5);
-                    byteBuilder.Append(builder3);
+                    byteBuilder.Append(intBuilder);
+                    byteBuilder.Append(refBuilder);
+                    byteBuilder.Append(maskBuilder);
+                    byteBuilder.Append(floatBuilder);
                 }
                 // Flags and a mask only change the tag of a reference field: with both it is
                 // varref_width_flags, with flags only varref_flags, and with a mask only
@@ -3179,7 +3176,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             byteBuilder = new ByteBuilder();
-            ByteBuilder refListBuilder = null;
+            ByteBuilder refBuilder = null;
             uint nFlags = 0;
             uint nTagValue = 0;
             byte[] encodedBval = null;
@@ -3195,9 +3192,9 @@ namespace Tokenizer
                         // reference.
                         nFlags |= nTagValue;
                     }
-                    else if (Error.Ok == (rc = EncodeReference(child, out refListBuilder)))
+                    else if (Error.Ok == (rc = EncodeReference(child, out refBuilder)))
                     {
-                        byteBuilder.Append(refListBuilder);
+                        byteBuilder.Append(refBuilder);
                     }
                     if (Error.Ok != rc)
                     {
@@ -3392,15 +3389,15 @@ namespace Tokenizer
                                 if(Error.NotFound == rc)
                                 {
                                     nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                    uint temp=0;
-                                    byte[] encodedBytes2 = null;
-                                    int encodedLength2 = 0;
+                                    uint entryValue=0;
+                                    byte[] entryBytes = null;
+                                    int entryLength = 0;
 
-                                    if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Entry), node.ChildNodes[0].Name, out temp)))
+                                    if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.Entry), node.ChildNodes[0].Name, out entryValue)))
                                     {
-                                        if (Error.Ok == (rc = EncodeInteger(temp, ref encodedBytes2, ref encodedLength2)))
+                                        if (Error.Ok == (rc = EncodeInteger(entryValue, ref entryBytes, ref entryLength)))
                                         {
-                                            byteBuilder.Append(encodedBytes2, encodedLength2);
+                                            byteBuilder.Append(entryBytes, entryLength);
                                         }
                                     }
                                 }
@@ -3572,7 +3569,7 @@ namespace Tokenizer
         public Error EncodeMethodTypeSpecifier(XmlNode node, ref byte[] encodedBytes, ref int nOutLength)
         {
             Error rc = Error.Fail;
-            TagEnums.MethodTypeSpecifier unTagValue;
+            TagEnums.MethodTypeSpecifier methodType;
             byte[] rgEncodedBytes = null;
             int iEncodedLength = 0;
             ByteBuilder byteBuilder = new ByteBuilder();
@@ -3581,10 +3578,10 @@ namespace Tokenizer
             {
                if (node.HasChildNodes)
                 {
-                    if (Error.Ok == (rc = TagEnums.GetMethodTypeTag(node.ChildNodes[0].Name, out unTagValue)))
+                    if (Error.Ok == (rc = TagEnums.GetMethodTypeTag(node.ChildNodes[0].Name, out methodType)))
                     {
                         if (Error.Ok ==
-                            (rc = EncodeInteger((uint)unTagValue, ref rgEncodedBytes, ref iEncodedLength)))
+                            (rc = EncodeInteger((uint)methodType, ref rgEncodedBytes, ref iEncodedLength)))
                         {
                             byteBuilder.Append(rgEncodedBytes, iEncodedLength);
                         }
@@ -3615,42 +3612,42 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder = new ByteBuilder();
-            ByteBuilder tmpByteBuilder = new ByteBuilder();
-            ByteBuilder tmpByteBuilder2 = new ByteBuilder();
+            ByteBuilder paramBuilder = new ByteBuilder();
+            ByteBuilder nameBuilder = new ByteBuilder();
             byte[] encodedVal = null;
             int encodedLength = -1;
 
 
             try
             {
-                TagEnums.MethodTypeSpecifier enumMethodTypeSpecifire;
+                TagEnums.MethodTypeSpecifier methodType;
                 uint uCallByReference;
 
                 foreach (XmlNode child in node.ChildNodes)
                 {
-                    if (Error.Ok == (rc = TagEnums.GetMethodTypeTag(child.Name, out enumMethodTypeSpecifire)))
+                    if (Error.Ok == (rc = TagEnums.GetMethodTypeTag(child.Name, out methodType)))
                     {
-                        if (Error.Ok == (rc = EncodeInteger((uint)enumMethodTypeSpecifire, ref encodedVal, ref encodedLength)))
+                        if (Error.Ok == (rc = EncodeInteger((uint)methodType, ref encodedVal, ref encodedLength)))
                         {
-                            tmpByteBuilder.Reset();
-                            tmpByteBuilder.Append(encodedVal, encodedLength);
+                            paramBuilder.Reset();
+                            paramBuilder.Append(encodedVal, encodedLength);
                             uCallByReference = TagEnums.GetCallByReferenceModifier(child.Attributes["call_by_reference"].Value);
                             if (Error.Ok == (rc = EncodeBitString(uCallByReference, ref encodedVal, ref encodedLength)))
                             {
-                                tmpByteBuilder.Append(encodedVal, encodedLength);
+                                paramBuilder.Append(encodedVal, encodedLength);
                                 if (Error.Ok == (rc = EncodeByteString(child.InnerText, ref encodedVal, ref encodedLength)))
                                 {
-                                    tmpByteBuilder2.Reset();
-                                    tmpByteBuilder2.Append(encodedVal, encodedLength);
+                                    nameBuilder.Reset();
+                                    nameBuilder.Append(encodedVal, encodedLength);
                                     // The length prefix is the size of the encoded byte string,
                                     // not the character count, and it is inserted before those
                                     // bytes.
                                     if (Error.Ok == (rc = EncodeInteger((uint)encodedLength, ref encodedVal, ref encodedLength)))
                                     {
-                                        tmpByteBuilder2.InsertAtBegin(encodedVal, encodedLength);
-                                        if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.NameString, TagEnums.TagType.Implicit, ref tmpByteBuilder2)))
+                                        nameBuilder.InsertAtBegin(encodedVal, encodedLength);
+                                        if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.NameString, TagEnums.TagType.Implicit, ref nameBuilder)))
                                         {
-                                            tmpByteBuilder.Append(tmpByteBuilder2);
+                                            paramBuilder.Append(nameBuilder);
                                         }
                                     }
                                 }
@@ -3663,9 +3660,9 @@ namespace Tokenizer
                     {
                         break;
                     }
-                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.MethodParameter, TagEnums.TagType.Explicit, ref tmpByteBuilder)))
+                    if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.MethodParameter, TagEnums.TagType.Explicit, ref paramBuilder)))
                     {
-                        byteBuilder.Append(tmpByteBuilder);
+                        byteBuilder.Append(paramBuilder);
                     }
                 }
                 if (Error.Ok == rc)
@@ -3690,7 +3687,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder = new ByteBuilder();
-            ByteBuilder byteBuilder2 = new ByteBuilder();
+            ByteBuilder entryBuilder = new ByteBuilder();
             uint nTagValue = UInt32.MaxValue;
 
             try
@@ -3707,20 +3704,20 @@ namespace Tokenizer
                             case TagEnums.Specifier.IF:
                                 nTagValue = (uint)TagEnums.Specifier.IF;
                                 rc = EncodeIFAttribute(child,
-                                    new AttributeEncoder(EncodeMemberSpecifier), out byteBuilder2);
+                                    new AttributeEncoder(EncodeMemberSpecifier), out entryBuilder);
                                 break;
                             
                             case TagEnums.Specifier.SELECT:
                                 nTagValue = (uint)TagEnums.Specifier.SELECT;
                                 rc = EncodeSELECTAttribute(child,
-                                    new AttributeEncoder(EncodeMemberSpecifier), out byteBuilder2);
+                                    new AttributeEncoder(EncodeMemberSpecifier), out entryBuilder);
                                 break;
 
                             default:
                                 if (Error.NotFound == rc)
                                 {
                                     nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                    rc = EncodeDirectMemberSpecifier(child, out byteBuilder2);
+                                    rc = EncodeDirectMemberSpecifier(child, out entryBuilder);
                                 }
                                 break;
                         }
@@ -3728,9 +3725,9 @@ namespace Tokenizer
                     if (Error.Ok == rc)
                     {
                         if (Error.Ok == (rc = AttachTag((int)nTagValue,
-                            TagEnums.TagType.Explicit, ref byteBuilder2)))
+                            TagEnums.TagType.Explicit, ref entryBuilder)))
                         {
-                            byteBuilder.Append(byteBuilder2);
+                            byteBuilder.Append(entryBuilder);
                         }
                     }
                     if (Error.Ok != rc)
@@ -3770,9 +3767,9 @@ namespace Tokenizer
             byte[] rgEncodedBytes = null;
             int iEncodedLength = -1;
             ByteBuilder helpBuilder = new ByteBuilder();
-            ByteBuilder referenceBuilder = new ByteBuilder();
+            ByteBuilder memberIdBuilder = new ByteBuilder();
             ByteBuilder descBuilder = new ByteBuilder();
-            ByteBuilder builder4 = new ByteBuilder();
+            ByteBuilder referenceBuilder = new ByteBuilder();
 
             try
             {
@@ -3792,11 +3789,11 @@ namespace Tokenizer
                             {
                                 break;
                             }
-                            referenceBuilder.Append(rgEncodedBytes, iEncodedLength);
+                            memberIdBuilder.Append(rgEncodedBytes, iEncodedLength);
                             break;
 
                         case "member_reference":
-                            rc = EncodeReference(child.ChildNodes[0], out builder4);
+                            rc = EncodeReference(child.ChildNodes[0], out referenceBuilder);
                             break;
                         case "description":
                             rc = EncodeDIRECTStringSpecifier(child.ChildNodes[0], out descBuilder);
@@ -3816,8 +3813,8 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
+                    byteBuilder.Append(memberIdBuilder);
                     byteBuilder.Append(referenceBuilder);
-                    byteBuilder.Append(builder4);
                     byteBuilder.Append(descBuilder);
                     byteBuilder.Append(helpBuilder);
 
@@ -3979,8 +3976,8 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             byteBuilder = new ByteBuilder();
-            ByteBuilder tmpBuilder = new ByteBuilder();
-            ByteBuilder tmpBuilder2 = new ByteBuilder();
+            ByteBuilder indexBuilder = new ByteBuilder();
+            ByteBuilder referenceBuilder = new ByteBuilder();
             ByteBuilder helpBuilder = new ByteBuilder();
             ByteBuilder descBuilder = new ByteBuilder();
             
@@ -3991,11 +3988,11 @@ namespace Tokenizer
                     switch (child.Name)
                     {
                         case "element_index":
-                            rc = EncodeIntegerText(child.InnerText, out tmpBuilder);
+                            rc = EncodeIntegerText(child.InnerText, out indexBuilder);
                             break;
 
                         case "element_reference":
-                            rc = EncodeReference(child.FirstChild, out tmpBuilder2);
+                            rc = EncodeReference(child.FirstChild, out referenceBuilder);
                             break;
 
                         case "description":
@@ -4017,8 +4014,8 @@ namespace Tokenizer
                 }
                 if (Error.Ok == rc)
                 {
-                    byteBuilder.Append(tmpBuilder);
-                    byteBuilder.Append(tmpBuilder2);
+                    byteBuilder.Append(indexBuilder);
+                    byteBuilder.Append(referenceBuilder);
                     byteBuilder.Append(descBuilder);
                     byteBuilder.Append(helpBuilder);
                     rc = AttachTag((int)TagEnums.ApplicationTag.Element, TagEnums.TagType.Explicit, ref byteBuilder);
@@ -4065,18 +4062,18 @@ namespace Tokenizer
                         default:
                             if (Error.NotFound == rc)
                             {
-                                byte[] encodedBytes2 = null;
-                                int encodedLength2 = 0;
+                                byte[] sizeBytes = null;
+                                int sizeLength = 0;
                                 nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                uint Value=0;
+                                uint sizeValue=0;
                                 if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.DisplaySize),
-                                    node.ChildNodes[0].Name, out Value)))
+                                    node.ChildNodes[0].Name, out sizeValue)))
                                 {
-                                    if (Error.Ok == (rc = UtilityBase.EncodeInteger(Value, ref encodedBytes2, ref encodedLength2)))
+                                    if (Error.Ok == (rc = UtilityBase.EncodeInteger(sizeValue, ref sizeBytes, ref sizeLength)))
                                     {
                                         // The size value is tagged DISPLAY_SIZE before the DIRECT
                                         // wrapper is added.
-                                        byteBuilder.Append(encodedBytes2, encodedLength2);
+                                        byteBuilder.Append(sizeBytes, sizeLength);
                                         rc = AttachTag((int)TagEnums.ApplicationTag.DisplaySize, TagEnums.TagType.Implicit, ref byteBuilder);
                                     }
                                 }
@@ -4129,16 +4126,16 @@ namespace Tokenizer
                         default:
                             if (Error.NotFound == rc)
                             {
-                                byte[] encodedBytes2 = null;
-                                int encodedLength2 = 0;
+                                byte[] chartTypeBytes = null;
+                                int chartTypeLength = 0;
                                 nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                uint Value=0;
+                                uint chartTypeValue=0;
                                 if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.ChartType),
-                                    node.ChildNodes[0].Name, out Value)))
+                                    node.ChildNodes[0].Name, out chartTypeValue)))
                                 {
-                                    if (Error.Ok == (rc = UtilityBase.EncodeInteger(Value, ref encodedBytes2, ref encodedLength2)))
+                                    if (Error.Ok == (rc = UtilityBase.EncodeInteger(chartTypeValue, ref chartTypeBytes, ref chartTypeLength)))
                                     {
-                                        byteBuilder.Append(encodedBytes2, encodedLength2);
+                                        byteBuilder.Append(chartTypeBytes, chartTypeLength);
                                         // The chart type value is tagged TYPE before the DIRECT
                                         // wrapper is added.
                                         rc = AttachTag((int)TagEnums.ApplicationTag.ChartType, TagEnums.TagType.Implicit, ref byteBuilder);
@@ -4198,16 +4195,16 @@ namespace Tokenizer
                             default:
                                 if (Error.NotFound == rc)
                                 {
-                                    byte[] encodedBytes2 = null;
-                                    int encodedLength2 = 0;
-                                    uint uiTemp=0;
+                                    byte[] scalingBytes = null;
+                                    int scalingLength = 0;
+                                    uint scalingValue=0;
                                     nTagValue = (uint)TagEnums.Specifier.DIRECT;
                                     if (Error.Ok == (rc = TagEnums.EnumNameToValue(typeof(TagEnums.AxisScaling),
-                                        node.ChildNodes[0].Name, out uiTemp)))
+                                        node.ChildNodes[0].Name, out scalingValue)))
                                     {
-                                        if (Error.Ok == (rc = UtilityBase.EncodeInteger(uiTemp, ref encodedBytes2, ref encodedLength2)))
+                                        if (Error.Ok == (rc = UtilityBase.EncodeInteger(scalingValue, ref scalingBytes, ref scalingLength)))
                                         {
-                                            byteBuilder.Append(encodedBytes2, encodedLength2);
+                                            byteBuilder.Append(scalingBytes, scalingLength);
                                         }
                                     }
                                 }
@@ -4433,7 +4430,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder = new ByteBuilder();
-            ByteBuilder byteBuilder2 = new ByteBuilder();
+            ByteBuilder entryBuilder = new ByteBuilder();
             uint nTagValue = UInt32.MaxValue;
 
             try
@@ -4448,20 +4445,20 @@ namespace Tokenizer
                             case TagEnums.Specifier.IF:
                                 nTagValue = (uint)TagEnums.Specifier.IF;
                                 rc = EncodeIFAttribute(child,
-                                    new AttributeEncoder(EncodeVectorSpecifier), out byteBuilder2);
+                                    new AttributeEncoder(EncodeVectorSpecifier), out entryBuilder);
                                 break;
 
                             case TagEnums.Specifier.SELECT:
                                 nTagValue = (uint)TagEnums.Specifier.SELECT;
                                 rc = EncodeSELECTAttribute(child,
-                                    new AttributeEncoder(EncodeVectorSpecifier), out byteBuilder2);
+                                    new AttributeEncoder(EncodeVectorSpecifier), out entryBuilder);
                                 break;
 
                             default:
                                 if (Error.NotFound == rc)
                                 {
                                     nTagValue = (uint)TagEnums.Specifier.DIRECT;
-                                    rc = EncodeVectorList(child, out byteBuilder2);
+                                    rc = EncodeVectorList(child, out entryBuilder);
                                 }
                                 break;
                         }
@@ -4469,9 +4466,9 @@ namespace Tokenizer
                     if (Error.Ok == rc)
                     {
                         if (Error.Ok == (rc = AttachTag((int)nTagValue,
-                           TagEnums.TagType.Explicit, ref byteBuilder2)))
+                           TagEnums.TagType.Explicit, ref entryBuilder)))
                         {
-                            byteBuilder.Append(byteBuilder2);
+                            byteBuilder.Append(entryBuilder);
                         }
                     }
                     if (Error.Ok != rc)
@@ -4523,7 +4520,7 @@ namespace Tokenizer
         {
             Error rc = Error.Ok;
             ByteBuilder refBuilder = new ByteBuilder();
-            ByteBuilder stringBuilder = new ByteBuilder();
+            ByteBuilder labelBuilder = new ByteBuilder();
 
             try
             {
@@ -4532,7 +4529,7 @@ namespace Tokenizer
                     // SelectSingleNode finds the first <string> anywhere among the children, but
                     // the loop below still skips only position 0.
                     XmlNode strNode = node.SelectSingleNode("string");
-                    if (null == strNode || Error.Ok != (rc = EncodeDIRECTStringSpecifier(strNode, out stringBuilder)))
+                    if (null == strNode || Error.Ok != (rc = EncodeDIRECTStringSpecifier(strNode, out labelBuilder)))
                     {
                         Trace(TraceType.Debug, "Invalid XML found for vector.");
                         return rc;
@@ -4555,7 +4552,7 @@ namespace Tokenizer
                     {
                         if (Error.Ok == (rc = AttachTag((int)TagEnums.ApplicationTag.Vector, TagEnums.TagType.Explicit, ref byteBuilder)))
                         {
-                            byteBuilder.InsertAtBegin(stringBuilder.ToByteArray(), stringBuilder.ByteCount);
+                            byteBuilder.InsertAtBegin(labelBuilder.ToByteArray(), labelBuilder.ByteCount);
                         }
                     }
                 }
@@ -4654,15 +4651,15 @@ namespace Tokenizer
                 // octal branch and fails there.
                 if (intText.Length > 2)
                 {
-                    string hexText = intText.Substring(0, 2);
-                    if (hexText == "0x" || hexText == "0X")
+                    string prefix = intText.Substring(0, 2);
+                    if (prefix == "0x" || prefix == "0X")
                     {
                         // Convert.ToUInt32 with base 16 accepts the "0x" prefix itself, so the
                         // full text is passed in.
                         ulValue = Convert.ToUInt32(intText, 16);
                         return Error.Ok;
                     }
-                    else if (hexText == "0b" || hexText == "0B")
+                    else if (prefix == "0b" || prefix == "0B")
                     {
                         // Base 2 does not accept the prefix, so it is cut off first.
                         ulValue = Convert.ToUInt32(intText.Substring(2), 2);
