@@ -410,7 +410,7 @@ namespace Tokenizer
             float fPercent;
 
             fPercent = 0; // init percent;
-            SetProgressParms((float)7, 5);
+            SetProgressParms(7, 5);
 
             // Generated items have to exist before InitTableData, which places m_blkA and
             // m_charRecord in the item table. A failure here is recorded, but the later steps
@@ -1956,7 +1956,7 @@ namespace Tokenizer
                 // 0xFFFFFFFF means "no parameter", so SetBlockItemNameBuffer leaves out choice 2
                 // for this entry.
                 bin.m_ulParamOffset = 0xFFFFFFFF;
-                bin.m_ulBlockItemNameTableOffset = (ulong)0;
+                bin.m_ulBlockItemNameTableOffset = 0;
                 bin.m_io = m_charRecord;
 
                 bi.m_ulBlockItemNameOffset = 0;
