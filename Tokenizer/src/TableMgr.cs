@@ -3688,23 +3688,23 @@ namespace Tokenizer
                 int index = -1;
                 List<RelationElement> relationsL = null;
                 List<RelationElement> relationsR = null;
-                foreach (ItemObject i in list)
+                foreach (ItemObject ioRel in list)
                 {
                     switch (iType)
                     {
                         case  ItemObject.ItemType.Refresh:
                             {
-                                if (Error.Ok == (err = ((REFRESH)i).GetLeftRelation(out relationsL)))
+                                if (Error.Ok == (err = ((REFRESH)ioRel).GetLeftRelation(out relationsL)))
                                 {
-                                    err = ((REFRESH)i).GetRightRelation(out relationsR);
+                                    err = ((REFRESH)ioRel).GetRightRelation(out relationsR);
                                 }
                             }
                             break;
                         case ItemObject.ItemType.Unit:
                             {
-                                if (Error.Ok == (err = ((UNIT)i).GetLeftRelation(out relationsL)))
+                                if (Error.Ok == (err = ((UNIT)ioRel).GetLeftRelation(out relationsL)))
                                 {
-                                    err = ((UNIT)i).GetRightRelation(out relationsR);
+                                    err = ((UNIT)ioRel).GetRightRelation(out relationsR);
                                 }
                             }
                             break;
@@ -3716,18 +3716,18 @@ namespace Tokenizer
 
                     if (err == Error.Ok)
                     {
-                        foreach (RelationElement e in relationsL)
+                        foreach (RelationElement relElemL in relationsL)
                         {                            
                             // Only left-side elements naming this item are used. Each one has
                             // every right-side element of the same UNIT or REFRESH added as an
                             // update.
-                            if (y.Name == e.ItemName)
+                            if (y.Name == relElemL.ItemName)
                             {
 
                                 // if there is a name match, add to the proper
                                 // BR/PR tables
 
-                                ProcessRelationElement(e, ref bin, ref param, out index);
+                                ProcessRelationElement(relElemL, ref bin, ref param, out index);
 
                                 r = GetRelationEntry(index);
 
@@ -3739,10 +3739,10 @@ namespace Tokenizer
                                     r.m_ulUpdateOffset = (uint) m_listUpdate.Count;
                                 }
 
-                                foreach (RelationElement ee in relationsR)
+                                foreach (RelationElement relElemR in relationsR)
                                 {
                                     // add all the update entries for each relation to the table
-                                    AddEntryToUpdateTable(ee, r);
+                                    AddEntryToUpdateTable(relElemR, r);
                                     // One update is added per right-side element. Example: a
                                     // relation with 3 right-side elements adds 3 updates and
                                     // raises the count by 3.
@@ -3775,18 +3775,18 @@ namespace Tokenizer
             {
                 list = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Write_As_One];
                 Relation r;
-                foreach (ItemObject i in list)
+                foreach (ItemObject ioRel in list)
                 {
-                    waoItem = i as WRITE_AS_ONE;
+                    waoItem = ioRel as WRITE_AS_ONE;
                     // get the WAO object
                     err = waoItem.GetReferenceList(out relations);
                     if (err == Error.Ok)
                     {
-                        foreach (RelationElement e in relations)
+                        foreach (RelationElement relElem in relations)
                         {
-                            if (e.ItemName == y.Name)
+                            if (relElem.ItemName == y.Name)
                             {
-                                ProcessRelationElement(e, ref bin, ref param, out index);
+                                ProcessRelationElement(relElem, ref bin, ref param, out index);
                                 r = GetRelationEntry(index);
                                 // If several WRITE_AS_ONE items reference this item, the last one
                                 // in the list keeps the offset.
@@ -3821,20 +3821,20 @@ namespace Tokenizer
             try
             {
                 list = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Unit];
-                foreach (ItemObject i in list)
+                foreach (ItemObject ioRel in list)
                 {
-                    unit = i as UNIT;
+                    unit = ioRel as UNIT;
                     if (Error.Ok == unit.GetRightRelation(out relationsRt))
                     {
-                        foreach (RelationElement e in relationsRt)
+                        foreach (RelationElement relElem in relationsRt)
                         {
                             // if there is a name match, add to the proper
                             // BR/PR tables
-                            if (y.Name == e.ItemName)
+                            if (y.Name == relElem.ItemName)
                             {
                                 // A unit whose right side names this item makes the unit the
                                 // relation's unit item. The count is set to 1, not added to.
-                                ProcessRelationElement(e, ref bin, ref param, out index);
+                                ProcessRelationElement(relElem, ref bin, ref param, out index);
                                 relation = GetRelationEntry(index);
                                 relation.m_ulUnitItemOffset = (uint)unit.ItemTableIndex;
                                 relation.m_ulUnitCount = 1;
