@@ -1414,24 +1414,24 @@ namespace Tokenizer
                 SortedList list = this.Tokenizer.ItemMgr.ItemsBySymbolID;                
                 for (int i = 0; i < list.Count; i++)
                 {
-                    ItemObject y = (ItemObject)list.GetByIndex(i);
+                    ItemObject io = (ItemObject)list.GetByIndex(i);
 
-                    ot = y.Type;
+                    ot = io.Type;
 
                     // Generated variables and records are left out of the parameter tables. Every
                     // array is taken, whether generated or not.
-                    if ((ot == ItemObject.ItemType.Variable && ((VARIABLE)y).Generated == false) ||
-                        (ot == ItemObject.ItemType.Record && ((RECORD)y).Generated == false) ||
+                    if ((ot == ItemObject.ItemType.Variable && ((VARIABLE)io).Generated == false) ||
+                        (ot == ItemObject.ItemType.Record && ((RECORD)io).Generated == false) ||
                         (ot == ItemObject.ItemType.Array))
                     {
                         // Each item that passes the filter draws the next PARAMn symbol, so the
                         // PARAM numbering follows the ItemsBySymbolID order.
-                        if (Error.Ok == SetParameterID(y))
+                        if (Error.Ok == SetParameterID(io))
                         {
                             BlockItemName bin = new BlockItemName();
                             BlockItem bi = new BlockItem();
                             
-                            bin.m_ulName = y.ParameterID;
+                            bin.m_ulName = io.ParameterID;
                             // The offset is taken before the Add further down, so it is the index
                             // this entry will have. Because the characteristics record entry
                             // already holds offset 0, the first parameter's name entry gets offset
@@ -1441,14 +1441,14 @@ namespace Tokenizer
                             // offset differ by one. Example: the first parameter has parameter
                             // offset 0 and name offset 1.
                             bin.m_ulParamOffset = (uint) m_listParameter.Count;
-                            bin.m_ulItemOffset = y.ItemTableIndex;
-                            bin.m_io = y;
+                            bin.m_ulItemOffset = io.ItemTableIndex;
+                            bin.m_io = io;
 
                             // The block item and its name entry are linked by this offset, not by
                             // list position. SetBlockItemBuffer sorts m_listBlockItem later
                             // without breaking that link.
                             bi.m_ulBlockItemNameOffset = (ulong) m_listBlockItemName.Count;
-                            bi.m_ulItemID = y.Item.Ext.SymbolData.ID;
+                            bi.m_ulItemID = io.Item.Ext.SymbolData.ID;
                             bi.m_ulOffset = (ulong)m_listBlockItem.Count;
 
                             // put only in the parameter table attributes that are only
@@ -1458,21 +1458,21 @@ namespace Tokenizer
 
                             if (ot == ItemObject.ItemType.Variable)
                             {
-                                param.m_ulParamSize = y.TypeSize;
-                                param.m_ulParamType = (ulong)y.Item.Ext.SubType;                                                                    
-                                param.m_ulParamClass = y.Class;
+                                param.m_ulParamSize = io.TypeSize;
+                                param.m_ulParamType = (ulong)io.Item.Ext.SubType;                                                                    
+                                param.m_ulParamClass = io.Class;
                             }
                             else if (ot == ItemObject.ItemType.Array)
                             {
                                 // For an array, TypeSize is the element count, stored as the
                                 // maximum count. Size, type and class come from the element type
                                 // looked up by TypeReference.
-                                param.m_ulElemMaxCount = y.TypeSize;
+                                param.m_ulElemMaxCount = io.TypeSize;
                                 ItemObject ioTemp;
                                 // If the element type is not found, size, type and class keep
                                 // their defaults. The type then stays all ones, so choice 7 is
                                 // left out of the parameter buffer.
-                                if ((ioTemp = m_htNameToObj.Get(((ARRAY)y).TypeReference)) != null)
+                                if ((ioTemp = m_htNameToObj.Get(((ARRAY)io).TypeReference)) != null)
                                 {
                                     param.m_ulParamSize = ioTemp.TypeSize;
                                     param.m_ulParamType = (ulong) ioTemp.Item.Ext.SubType;                                          
@@ -1484,7 +1484,7 @@ namespace Tokenizer
                             {
                                 try
                                 {
-                                    THashtable<string, MEMBER> htMembers = ((RECORD)y).Members;
+                                    THashtable<string, MEMBER> htMembers = ((RECORD)io).Members;
                                     // A record with no members gets no member offset and no count.
                                     // Only the warning below is written, and its parameter entry
                                     // still appears.
@@ -1496,7 +1496,7 @@ namespace Tokenizer
                                         // Example: if 5 member entries already exist, this
                                         // record's members start at 5.
                                         param.m_ulParamMemOffset = (uint)m_listParameterMember.Count;
-                                        System.Collections.IEnumerator dict = ((RECORD)y).MemberList.GetEnumerator();
+                                        System.Collections.IEnumerator dict = ((RECORD)io).MemberList.GetEnumerator();
                                         MEMBER m = null;
                                         while (dict.MoveNext())
                                         {
@@ -1517,14 +1517,14 @@ namespace Tokenizer
                                                 // The member is registered under its record name so
                                                 // that ProcessRelationElement finds this entry
                                                 // instead of adding a second one.
-                                                AddParameterMember(((RECORD)y).Name, m.Name, ref pm);
+                                                AddParameterMember(((RECORD)io).Name, m.Name, ref pm);
 
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        Trace(TraceType.Warning, "No members found for: " + y.Item.Ext.SymbolData.Name);                                        
+                                        Trace(TraceType.Warning, "No members found for: " + io.Item.Ext.SymbolData.Name);                                        
                                     }
                                 }
                                 catch (System.SystemException e)
@@ -1538,15 +1538,15 @@ namespace Tokenizer
                             // their lists. UpdateCommand and UpdateRelated write into bin and
                             // param, and may append to the command, relation, update, element and
                             // member lists.
-                            if (Error.Ok != UpdateCommand(y, ref bin) ||
-                                Error.Ok != UpdateRelated(y, ref bin, ref param))
+                            if (Error.Ok != UpdateCommand(io, ref bin) ||
+                                Error.Ok != UpdateRelated(io, ref bin, ref param))
                             {
                                 Trace(TraceType.Error, "UpdateCommand/UpdateRelated failure");
                                 return Error.Fail;
                             }
 
                             param.m_ulBlockItemNameOffset = (uint) m_listBlockItemName.Count;
-                            // SetParameterID has already added y to m_listParams, so this value is
+                            // SetParameterID has already added io to m_listParams, so this value is
                             // the parameter's position plus one. Example: the first parameter gets
                             // 1.
                             param.m_ulOffset = (ulong) m_listParams.Count;
@@ -1556,7 +1556,7 @@ namespace Tokenizer
                         }
                         else
                         {
-                            Trace(TraceType.Error, "Failed to set parameter id for: " + y.Item.Ext.SymbolData.Name);
+                            Trace(TraceType.Error, "Failed to set parameter id for: " + io.Item.Ext.SymbolData.Name);
                             return Error.Fail;
                         }
                     }
@@ -1580,12 +1580,12 @@ namespace Tokenizer
                 List<ItemObject> objList = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Record];
                 List<MEMBER> mems;
                 ParameterMemberName x;
-                foreach (ItemObject y in objList)
+                foreach (ItemObject io in objList)
                 {
-                    if (y.Generated == true)
+                    if (io.Generated == true)
                         continue;
 
-                    mems = ((RECORD)y).MemberList;
+                    mems = ((RECORD)io).MemberList;
                     foreach (MEMBER m in mems)
                     {
                         x = new ParameterMemberName();
@@ -1608,18 +1608,18 @@ namespace Tokenizer
         /// <summary>
         /// responsible for building the command to param map table using the unique item idx within the table
         /// </summary>
-        /// <param name="y"></param>
+        /// <param name="io"></param>
         /// <returns></returns>
-        private Error UpdateCommand(ItemObject y, ref BlockItemName bin)
+        private Error UpdateCommand(ItemObject io, ref BlockItemName bin)
         {
             try
             {
-                uint iID = y.Item.Ext.SymbolData.ID;
+                uint iID = io.Item.Ext.SymbolData.ID;
                 int iLoopLen = 0;
-                switch (y.Type)
+                switch (io.Type)
                 {
                     case ItemObject.ItemType.Array:
-                        ARRAY arr = y as ARRAY;
+                        ARRAY arr = io as ARRAY;
                         iLoopLen = (int) arr.TypeSize;
                         break;                
                     case ItemObject.ItemType.Variable:                    
@@ -1722,16 +1722,16 @@ namespace Tokenizer
         /// updates the WAO for variables and agregates, the unit relation tables and the refresh relation if the references
         /// pertaining to a given object
         /// </summary>
-        /// <param name="y"></param>
+        /// <param name="io"></param>
         /// <returns></returns>
-        private Error UpdateRelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateRelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
             try
             {
-                if((Error.Ok != UpdateUnitRelated(y, ref bin, ref param)) ||
-                    (Error.Ok != UpdateUnitRightRelated(y, ref bin, ref param)) ||
-                    (Error.Ok != UpdateRefreshRelated(y, ref bin, ref param)) ||
-                    (Error.Ok != UpdateWAORelated(y, ref bin, ref param)))
+                if((Error.Ok != UpdateUnitRelated(io, ref bin, ref param)) ||
+                    (Error.Ok != UpdateUnitRightRelated(io, ref bin, ref param)) ||
+                    (Error.Ok != UpdateRefreshRelated(io, ref bin, ref param)) ||
+                    (Error.Ok != UpdateWAORelated(io, ref bin, ref param)))
                     return Error.Fail;
 
                 return Error.Ok;
@@ -1890,32 +1890,32 @@ namespace Tokenizer
                 int i;
                 for (i = 0; i < list.Count; i++)
                 {
-                    ItemObject y = (ItemObject)list.GetByIndex(i);
-                    if (y.Type != ItemObject.ItemType.Unknown)
+                    ItemObject io = (ItemObject)list.GetByIndex(i);
+                    if (io.Type != ItemObject.ItemType.Unknown)
                     {
-                        if (y != null && y.Item != null)
+                        if (io != null && io.Item != null)
                         {
                             // ItemTableIndex is the position in ItemsBySymbolID, not in
                             // m_listItem. An Undefined entry is skipped but still uses up its
                             // value of i, which leaves a gap in the numbering.
-                            y.ItemTableIndex = (ulong)i;
-                            m_listItem.Add(y);
+                            io.ItemTableIndex = (ulong)i;
+                            m_listItem.Add(io);
                             // m_htNameToObj is filled here, before any other table is built.
                             // InitCharacteristicsMemberTable, SetBlockDirectoryData and the
                             // relation code all resolve references through it, so InitItemTable
                             // has to run first.
-                            m_htNameToObj.Add(y.Item.Ext.SymbolData.Name, y);
+                            m_htNameToObj.Add(io.Item.Ext.SymbolData.Name, io);
                             // Local items go into both the item table and the local variable
                             // table. The LocalVariable copies the object's item index as it stands
                             // at this point.
-                            if (y.IsLocal == true)
+                            if (io.IsLocal == true)
                             {                                
-                                m_listLocalVars.Add(new LocalVariable(y));
+                                m_listLocalVars.Add(new LocalVariable(io));
                             }
                         }
                         else
                         {
-                            Trace(TraceType.Error, y.Type.ToString() + " object is null");
+                            Trace(TraceType.Error, io.Type.ToString() + " object is null");
                             return Error.Fail;
                         }
                     }
@@ -2047,9 +2047,9 @@ namespace Tokenizer
         /// <summary>
         /// Set parameter id to the Item object
         /// </summary>
-        /// <param name="y"></param>
+        /// <param name="io"></param>
         /// <returns></returns>
-        private Error SetParameterID(ItemObject y)
+        private Error SetParameterID(ItemObject io)
         {
             uint ulValue;
             Error err = Error.Ok;
@@ -2062,9 +2062,9 @@ namespace Tokenizer
                 {
 
                     // set the parameter id
-                    y.ParameterID = ulValue;
+                    io.ParameterID = ulValue;
                     // put the item in the list of params (for the param table)
-                    m_listParams.Add(y);
+                    m_listParams.Add(io);
                     err = Error.Ok;
                     return err;
                 }
@@ -3666,17 +3666,17 @@ namespace Tokenizer
             }
             return r;
         }
-        private Error UpdateUnitRelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateUnitRelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
             // Unit and refresh share one routine and differ only in which item list is scanned and
             // which type is cast to.
-            return UpdateTablesForUnitOrRefresh(y, ref bin, ref param, ItemObject.ItemType.Unit);
+            return UpdateTablesForUnitOrRefresh(io, ref bin, ref param, ItemObject.ItemType.Unit);
         }
-        private Error UpdateRefreshRelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateRefreshRelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
-            return UpdateTablesForUnitOrRefresh(y, ref bin, ref param, ItemObject.ItemType.Refresh);
+            return UpdateTablesForUnitOrRefresh(io, ref bin, ref param, ItemObject.ItemType.Refresh);
         }
-        private Error UpdateTablesForUnitOrRefresh(ItemObject y, ref BlockItemName bin, ref Parameter param, 
+        private Error UpdateTablesForUnitOrRefresh(ItemObject io, ref BlockItemName bin, ref Parameter param, 
             ItemObject.ItemType iType)
         {
             try
@@ -3721,7 +3721,7 @@ namespace Tokenizer
                             // Only left-side elements naming this item are used. Each one has
                             // every right-side element of the same UNIT or REFRESH added as an
                             // update.
-                            if (y.Name == relElemL.ItemName)
+                            if (io.Name == relElemL.ItemName)
                             {
 
                                 // if there is a name match, add to the proper
@@ -3763,7 +3763,7 @@ namespace Tokenizer
             return Error.Fail;
         }
 
-        private Error UpdateWAORelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateWAORelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
             Error err = Error.Ok;
             List<ItemObject> list;
@@ -3784,7 +3784,7 @@ namespace Tokenizer
                     {
                         foreach (RelationElement relElem in relations)
                         {
-                            if (relElem.ItemName == y.Name)
+                            if (relElem.ItemName == io.Name)
                             {
                                 ProcessRelationElement(relElem, ref bin, ref param, out index);
                                 r = GetRelationEntry(index);
@@ -3810,7 +3810,7 @@ namespace Tokenizer
             return Error.Fail;
         }
 
-        private Error UpdateUnitRightRelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateUnitRightRelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
             List<ItemObject> list;
 
@@ -3830,7 +3830,7 @@ namespace Tokenizer
                         {
                             // if there is a name match, add to the proper
                             // BR/PR tables
-                            if (y.Name == relElem.ItemName)
+                            if (io.Name == relElem.ItemName)
                             {
                                 // A unit whose right side names this item makes the unit the
                                 // relation's unit item. The count is set to 1, not added to.
