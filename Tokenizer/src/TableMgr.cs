@@ -1579,7 +1579,7 @@ namespace Tokenizer
                 // member. The sub-index comes from MemberIndex.
                 List<ItemObject> objList = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Record];
                 List<MEMBER> mems;
-                ParameterMemberName x;
+                ParameterMemberName pmn;
                 foreach (ItemObject io in objList)
                 {
                     if (io.Generated == true)
@@ -1588,11 +1588,11 @@ namespace Tokenizer
                     mems = ((RECORD)io).MemberList;
                     foreach (MEMBER m in mems)
                     {
-                        x = new ParameterMemberName();
-                        x.m_ulDDMemID = m.SymbolID;
-                        x.m_ulParamMemSubIndex = (ulong)m.MemberIndex;
-                        x.m_ulOffset = (ulong)m_listParameterMemberName.Count;
-                        m_listParameterMemberName.Add(x);
+                        pmn = new ParameterMemberName();
+                        pmn.m_ulDDMemID = m.SymbolID;
+                        pmn.m_ulParamMemSubIndex = (ulong)m.MemberIndex;
+                        pmn.m_ulOffset = (ulong)m_listParameterMemberName.Count;
+                        m_listParameterMemberName.Add(pmn);
                     }
                 }
 
@@ -1760,9 +1760,9 @@ namespace Tokenizer
                 string item;
                 int loopIndex;
                 SymbolMgr.SymbolData sd;
-                foreach (ItemObject x in listItemObj)
+                foreach (ItemObject io in listItemObj)
                 {
-                    COMMAND cmd = x as COMMAND;
+                    COMMAND cmd = io as COMMAND;
                     foreach (string iObjName in cmd.Parameters)
                     {
                         loopIndex = -1;
@@ -2154,7 +2154,7 @@ namespace Tokenizer
 
         private Error GetItemTable(ref ByteBuilder bb)
         {
-            Item i;
+            Item item;
             int iObjIdx = 0;
 
             byte[] byBuf = null;
@@ -2169,9 +2169,9 @@ namespace Tokenizer
                 {
                     // Item writes symbol ID, object index and type, in that order. m_ulOffset is
                     // set here but not written.
-                    i = new Item(io);
-                    i.m_ulOffset = (ulong)iObjIdx++;                
-                    bb.Append(i.GetBytes());
+                    item = new Item(io);
+                    item.m_ulOffset = (ulong)iObjIdx++;                
+                    bb.Append(item.GetBytes());
                 }
 
                 return Error.Ok;
@@ -2573,18 +2573,18 @@ namespace Tokenizer
 
                 WriteHeader(iArr, sArr);
                 
-                foreach (ItemObject x in m_listItem)
+                foreach (ItemObject io in m_listItem)
                 {
-                    sb.Append(x.ItemTableIndex.ToString().PadLeft(iArr[0]));
+                    sb.Append(io.ItemTableIndex.ToString().PadLeft(iArr[0]));
                     sb.Append("   ");
-                    string sTemp = "0x" + x.Item.Ext.SymbolData.ID.ToString("X");
+                    string sTemp = "0x" + io.Item.Ext.SymbolData.ID.ToString("X");
                     sb.Append(sTemp.PadRight(iArr[1]));
                     sb.Append(" ");
-                    sb.Append(x.Type.ToString().PadLeft(iArr[2]));
+                    sb.Append(io.Type.ToString().PadLeft(iArr[2]));
                     sb.Append(" ");
-                    sb.Append(x.Index.ToString().PadLeft(iArr[3]));
+                    sb.Append(io.Index.ToString().PadLeft(iArr[3]));
                     sb.Append("    ");
-                    sb.Append(x.Item.Ext.SymbolData.Name);
+                    sb.Append(io.Item.Ext.SymbolData.Name);
                     sb.AppendLine();
                     m_fs.Write(Encoding.UTF8.GetBytes(sb.ToString()), 0, sb.Length);
                     sb.Length = 0; // clear buffer
