@@ -1630,7 +1630,7 @@ namespace Tokenizer
                         break;
                 }
 
-                string symName;
+                string sKey;
                 List<COMMAND> cmds;
                 // build the read related commands
                 ulong ulRdCnt = 0;
@@ -1642,8 +1642,8 @@ namespace Tokenizer
                 for (int k=-1; k < iLoopLen; k++)
                 {
                     // form the "key"
-                    symName = string.Format("{0}:{1}", iID, k);
-                    if ((cmds = m_htParamToCommandList[symName] as List<COMMAND>) != null && (cmds.Count > 0))
+                    sKey = string.Format("{0}:{1}", iID, k);
+                    if ((cmds = m_htParamToCommandList[sKey] as List<COMMAND>) != null && (cmds.Count > 0))
                     {
                         foreach (COMMAND cmd in cmds)
                         {
@@ -1681,8 +1681,8 @@ namespace Tokenizer
                 for (int k = -1; k < iLoopLen; k++)
                 {
                     // form the "key"
-                    symName = string.Format("{0}:{1}", iID, k);
-                    if ((cmds = m_htParamToCommandList[symName] as List<COMMAND>) != null && (cmds.Count > 0))
+                    sKey = string.Format("{0}:{1}", iID, k);
+                    if ((cmds = m_htParamToCommandList[sKey] as List<COMMAND>) != null && (cmds.Count > 0))
                     {
                         foreach (COMMAND cmd in cmds)
                         {
@@ -1755,49 +1755,49 @@ namespace Tokenizer
             {
                 List<ItemObject> listItemObj = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Command];
 
-                string symName;
+                string sKey;
                 int iLen;
-                string item;
-                int loopIndex;
+                string sItemName;
+                int iElemIdx;
                 SymbolMgr.SymbolData sd;
                 foreach (ItemObject io in listItemObj)
                 {
                     COMMAND cmd = io as COMMAND;
-                    foreach (string iObjName in cmd.Parameters)
+                    foreach (string sParamName in cmd.Parameters)
                     {
-                        loopIndex = -1;
+                        iElemIdx = -1;
                         sd = null;
-                        iLen = iObjName.Length;
+                        iLen = sParamName.Length;
                         try
                         {
 
                             // A trailing ']' marks an indexed reference. Example: "flow[3]" gives
-                            // item "flow" and loopIndex 3. An empty name makes iLen - 1 equal -1,
+                            // item "flow" and iElemIdx 3. An empty name makes iLen - 1 equal -1,
                             // so the indexer throws. A non-numeric index makes Convert throw. Both
                             // are caught below and logged per reference.
-                            if (iObjName[iLen - 1] == ']')
+                            if (sParamName[iLen - 1] == ']')
                             {
-                                int iPos = iObjName.LastIndexOf('[');
+                                int iPos = sParamName.LastIndexOf('[');
 
-                                item = iObjName.Substring(0, iPos);
+                                sItemName = sParamName.Substring(0, iPos);
                                 // The length iLen - iPos - 2 drops both brackets. For "flow[3]",
                                 // iPos is 4 and iLen is 7, giving a length of 1, the text "3".
-                                string idxRep = iObjName.Substring(iPos + 1, iLen - iPos - 2);
-                                loopIndex = Convert.ToInt32(idxRep);
+                                string idxRep = sParamName.Substring(iPos + 1, iLen - iPos - 2);
+                                iElemIdx = Convert.ToInt32(idxRep);
                             }
                             else
                             {
-                                item = iObjName;
-                                loopIndex = -1;
+                                sItemName = sParamName;
+                                iElemIdx = -1;
                             }
                             // A lookup that finds nothing leaves sd null. That case is reported
                             // separately below, so a bad reference fails the whole call but the
                             // remaining references are still processed.
-                            this.Tokenizer.SymbolMgr.GetDataByItemName(item, out sd);
+                            this.Tokenizer.SymbolMgr.GetDataByItemName(sItemName, out sd);
                         }
                         catch (System.SystemException e)
                         {
-                            Trace(TraceType.Error, "Parameter lookup failure for \"" + iObjName + "\" in COMMAND \"" + cmd.Name + "\": " + e.Message);
+                            Trace(TraceType.Error, "Parameter lookup failure for \"" + sParamName + "\" in COMMAND \"" + cmd.Name + "\": " + e.Message);
                             // The error is recorded but the loop goes on, so every bad reference
                             // in every COMMAND is traced in one run.
                             err = Error.Fail;
@@ -1806,13 +1806,13 @@ namespace Tokenizer
 
                         if (sd == null)
                         {
-                            Trace(TraceType.Error, "Can not find the referenced parameter: \"" + iObjName + "\" in COMMAND \"" + cmd.Name + "\"");
+                            Trace(TraceType.Error, "Can not find the referenced parameter: \"" + sParamName + "\" in COMMAND \"" + cmd.Name + "\"");
                             err = Error.Fail;
                             continue;
                         }
 
                         // form the "key"
-                        symName = string.Format("{0}:{1}", sd.ID, loopIndex);
+                        sKey = string.Format("{0}:{1}", sd.ID, iElemIdx);
                         // have to add to the list
                         try
                         {
@@ -1821,7 +1821,7 @@ namespace Tokenizer
                             // to create the list. A key that already exists just gets another
                             // COMMAND appended, and the same command may appear twice if it names
                             // a parameter twice.
-                            List<COMMAND> cmdList = m_htParamToCommandList[symName] as List<COMMAND>;
+                            List<COMMAND> cmdList = m_htParamToCommandList[sKey] as List<COMMAND>;
                             cmdList.Add(cmd);
                         }
                         catch
@@ -1829,7 +1829,7 @@ namespace Tokenizer
                             // create a new list
                             List<COMMAND> cmdList = new List<COMMAND>();
                             cmdList.Add(cmd);
-                            m_htParamToCommandList.Add(symName, cmdList);
+                            m_htParamToCommandList.Add(sKey, cmdList);
                         }
                     }
                 }
