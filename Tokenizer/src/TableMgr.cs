@@ -1782,8 +1782,7 @@ namespace Tokenizer
                                 sItemName = sParamName.Substring(0, iPos);
                                 // The length iLen - iPos - 2 drops both brackets. For "flow[3]",
                                 // iPos is 4 and iLen is 7, giving a length of 1, the text "3".
-                                string idxRep = sParamName.Substring(iPos + 1, iLen - iPos - 2);
-                                iElemIdx = Convert.ToInt32(idxRep);
+                                iElemIdx = Convert.ToInt32(sParamName.Substring(iPos + 1, iLen - iPos - 2));
                             }
                             else
                             {
@@ -2521,8 +2520,7 @@ namespace Tokenizer
                     // index
                     sb.Append("0".PadLeft(iArr[0]));
                     sb.Append(" ");
-                    string sTemp = "0x" + blkA.Item.Ext.SymbolData.ID.ToString("X");
-                    sb.Append(sTemp.PadLeft(iArr[1]));
+                    sb.Append(("0x" + blkA.Item.Ext.SymbolData.ID.ToString("X")).PadLeft(iArr[1]));
                     sb.Append(" ");
                     sb.Append(blkA.ItemTableIndex.ToString().PadLeft(iArr[2]));
                     sb.Append(" ");
@@ -2577,8 +2575,7 @@ namespace Tokenizer
                 {
                     sb.Append(io.ItemTableIndex.ToString().PadLeft(iArr[0]));
                     sb.Append("   ");
-                    string sTemp = "0x" + io.Item.Ext.SymbolData.ID.ToString("X");
-                    sb.Append(sTemp.PadRight(iArr[1]));
+                    sb.Append(("0x" + io.Item.Ext.SymbolData.ID.ToString("X")).PadRight(iArr[1]));
                     sb.Append(" ");
                     sb.Append(io.Type.ToString().PadLeft(iArr[2]));
                     sb.Append(" ");
@@ -2624,8 +2621,7 @@ namespace Tokenizer
                 {
                     sb.Append(iCount.ToString().PadLeft(iArr[0]));
                     sb.Append(" ");
-                    string sTemp = "0x" + lv.m_ulID.ToString("X");
-                    sb.Append(sTemp.PadRight(iArr[1]));
+                    sb.Append(("0x" + lv.m_ulID.ToString("X")).PadRight(iArr[1]));
                     sb.Append(lv.m_ulObjIdx.ToString().PadRight(iArr[2]));
                     sb.Append(" ");
                     sb.Append(lv.m_ulLen.ToString().PadLeft(iArr[3]));
@@ -3379,7 +3375,6 @@ namespace Tokenizer
                 int[] iArr = { 10, 10 };
                 string[] sArr = { "Index", "ID" };
                 IDictionaryEnumerator de;
-                string sTmp;
                 int iCnt;
 
                 sb.AppendLine("CRITICAL PARAMETER TABLE (table 23)");
@@ -3399,8 +3394,7 @@ namespace Tokenizer
                     // has its own index
                     sb.Append(iCnt.ToString().PadLeft(iArr[0]));
                     sb.Append(" ");
-                    sTmp = "0x" + ((uint)de.Key).ToString("X");
-                    sb.Append(sTmp.PadRight(iArr[1]));
+                    sb.Append(("0x" + ((uint)de.Key).ToString("X")).PadRight(iArr[1]));
                     sb.Append(" ");
                     sb.AppendLine();
 
