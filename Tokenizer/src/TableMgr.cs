@@ -1496,11 +1496,11 @@ namespace Tokenizer
                                         // Example: if 5 member entries already exist, this
                                         // record's members start at 5.
                                         param.m_ulParamMemOffset = (uint)m_listParameterMember.Count;
-                                        System.Collections.IEnumerator dict = ((RECORD)io).MemberList.GetEnumerator();
+                                        System.Collections.IEnumerator enumMembers = ((RECORD)io).MemberList.GetEnumerator();
                                         MEMBER m = null;
-                                        while (dict.MoveNext())
+                                        while (enumMembers.MoveNext())
                                         {
-                                            m = dict.Current as MEMBER;
+                                            m = enumMembers.Current as MEMBER;
                                             ParameterMember pm = new ParameterMember();
                                             ItemObject ioTemp;
                                             // find the item object of the item object reference
