@@ -410,7 +410,7 @@ namespace Tokenizer
             float fPercent;
 
             fPercent = 0; // init percent;
-            SetProgressParms((float)7, 5);
+            SetProgressParms(7, 5);
 
             // Generated items have to exist before InitTableData, which places m_blkA and
             // m_charRecord in the item table. A failure here is recorded, but the later steps
@@ -1414,24 +1414,24 @@ namespace Tokenizer
                 SortedList list = this.Tokenizer.ItemMgr.ItemsBySymbolID;                
                 for (int i = 0; i < list.Count; i++)
                 {
-                    ItemObject y = (ItemObject)list.GetByIndex(i);
+                    ItemObject io = (ItemObject)list.GetByIndex(i);
 
-                    ot = y.Type;
+                    ot = io.Type;
 
                     // Generated variables and records are left out of the parameter tables. Every
                     // array is taken, whether generated or not.
-                    if ((ot == ItemObject.ItemType.Variable && ((VARIABLE)y).Generated == false) ||
-                        (ot == ItemObject.ItemType.Record && ((RECORD)y).Generated == false) ||
+                    if ((ot == ItemObject.ItemType.Variable && ((VARIABLE)io).Generated == false) ||
+                        (ot == ItemObject.ItemType.Record && ((RECORD)io).Generated == false) ||
                         (ot == ItemObject.ItemType.Array))
                     {
                         // Each item that passes the filter draws the next PARAMn symbol, so the
                         // PARAM numbering follows the ItemsBySymbolID order.
-                        if (Error.Ok == SetParameterID(y))
+                        if (Error.Ok == SetParameterID(io))
                         {
                             BlockItemName bin = new BlockItemName();
                             BlockItem bi = new BlockItem();
                             
-                            bin.m_ulName = y.ParameterID;
+                            bin.m_ulName = io.ParameterID;
                             // The offset is taken before the Add further down, so it is the index
                             // this entry will have. Because the characteristics record entry
                             // already holds offset 0, the first parameter's name entry gets offset
@@ -1441,14 +1441,14 @@ namespace Tokenizer
                             // offset differ by one. Example: the first parameter has parameter
                             // offset 0 and name offset 1.
                             bin.m_ulParamOffset = (uint) m_listParameter.Count;
-                            bin.m_ulItemOffset = y.ItemTableIndex;
-                            bin.m_io = y;
+                            bin.m_ulItemOffset = io.ItemTableIndex;
+                            bin.m_io = io;
 
                             // The block item and its name entry are linked by this offset, not by
                             // list position. SetBlockItemBuffer sorts m_listBlockItem later
                             // without breaking that link.
                             bi.m_ulBlockItemNameOffset = (ulong) m_listBlockItemName.Count;
-                            bi.m_ulItemID = y.Item.Ext.SymbolData.ID;
+                            bi.m_ulItemID = io.Item.Ext.SymbolData.ID;
                             bi.m_ulOffset = (ulong)m_listBlockItem.Count;
 
                             // put only in the parameter table attributes that are only
@@ -1458,21 +1458,21 @@ namespace Tokenizer
 
                             if (ot == ItemObject.ItemType.Variable)
                             {
-                                param.m_ulParamSize = y.TypeSize;
-                                param.m_ulParamType = (ulong)y.Item.Ext.SubType;                                                                    
-                                param.m_ulParamClass = y.Class;
+                                param.m_ulParamSize = io.TypeSize;
+                                param.m_ulParamType = (ulong)io.Item.Ext.SubType;                                                                    
+                                param.m_ulParamClass = io.Class;
                             }
                             else if (ot == ItemObject.ItemType.Array)
                             {
                                 // For an array, TypeSize is the element count, stored as the
                                 // maximum count. Size, type and class come from the element type
                                 // looked up by TypeReference.
-                                param.m_ulElemMaxCount = y.TypeSize;
+                                param.m_ulElemMaxCount = io.TypeSize;
                                 ItemObject ioTemp;
                                 // If the element type is not found, size, type and class keep
                                 // their defaults. The type then stays all ones, so choice 7 is
                                 // left out of the parameter buffer.
-                                if ((ioTemp = m_htNameToObj.Get(((ARRAY)y).TypeReference)) != null)
+                                if ((ioTemp = m_htNameToObj.Get(((ARRAY)io).TypeReference)) != null)
                                 {
                                     param.m_ulParamSize = ioTemp.TypeSize;
                                     param.m_ulParamType = (ulong) ioTemp.Item.Ext.SubType;                                          
@@ -1484,7 +1484,7 @@ namespace Tokenizer
                             {
                                 try
                                 {
-                                    THashtable<string, MEMBER> htMembers = ((RECORD)y).Members;
+                                    THashtable<string, MEMBER> htMembers = ((RECORD)io).Members;
                                     // A record with no members gets no member offset and no count.
                                     // Only the warning below is written, and its parameter entry
                                     // still appears.
@@ -1496,11 +1496,11 @@ namespace Tokenizer
                                         // Example: if 5 member entries already exist, this
                                         // record's members start at 5.
                                         param.m_ulParamMemOffset = (uint)m_listParameterMember.Count;
-                                        System.Collections.IEnumerator dict = ((RECORD)y).MemberList.GetEnumerator();
+                                        System.Collections.IEnumerator enumMembers = ((RECORD)io).MemberList.GetEnumerator();
                                         MEMBER m = null;
-                                        while (dict.MoveNext())
+                                        while (enumMembers.MoveNext())
                                         {
-                                            m = dict.Current as MEMBER;
+                                            m = enumMembers.Current as MEMBER;
                                             ParameterMember pm = new ParameterMember();
                                             ItemObject ioTemp;
                                             // find the item object of the item object reference
@@ -1517,14 +1517,14 @@ namespace Tokenizer
                                                 // The member is registered under its record name so
                                                 // that ProcessRelationElement finds this entry
                                                 // instead of adding a second one.
-                                                AddParameterMember(((RECORD)y).Name, m.Name, ref pm);
+                                                AddParameterMember(((RECORD)io).Name, m.Name, ref pm);
 
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        Trace(TraceType.Warning, "No members found for: " + y.Item.Ext.SymbolData.Name);                                        
+                                        Trace(TraceType.Warning, "No members found for: " + io.Item.Ext.SymbolData.Name);                                        
                                     }
                                 }
                                 catch (System.SystemException e)
@@ -1538,15 +1538,15 @@ namespace Tokenizer
                             // their lists. UpdateCommand and UpdateRelated write into bin and
                             // param, and may append to the command, relation, update, element and
                             // member lists.
-                            if (Error.Ok != UpdateCommand(y, ref bin) ||
-                                Error.Ok != UpdateRelated(y, ref bin, ref param))
+                            if (Error.Ok != UpdateCommand(io, ref bin) ||
+                                Error.Ok != UpdateRelated(io, ref bin, ref param))
                             {
                                 Trace(TraceType.Error, "UpdateCommand/UpdateRelated failure");
                                 return Error.Fail;
                             }
 
                             param.m_ulBlockItemNameOffset = (uint) m_listBlockItemName.Count;
-                            // SetParameterID has already added y to m_listParams, so this value is
+                            // SetParameterID has already added io to m_listParams, so this value is
                             // the parameter's position plus one. Example: the first parameter gets
                             // 1.
                             param.m_ulOffset = (ulong) m_listParams.Count;
@@ -1556,7 +1556,7 @@ namespace Tokenizer
                         }
                         else
                         {
-                            Trace(TraceType.Error, "Failed to set parameter id for: " + y.Item.Ext.SymbolData.Name);
+                            Trace(TraceType.Error, "Failed to set parameter id for: " + io.Item.Ext.SymbolData.Name);
                             return Error.Fail;
                         }
                     }
@@ -1579,20 +1579,20 @@ namespace Tokenizer
                 // member. The sub-index comes from MemberIndex.
                 List<ItemObject> objList = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Record];
                 List<MEMBER> mems;
-                ParameterMemberName x;
-                foreach (ItemObject y in objList)
+                ParameterMemberName pmn;
+                foreach (ItemObject io in objList)
                 {
-                    if (y.Generated == true)
+                    if (io.Generated == true)
                         continue;
 
-                    mems = ((RECORD)y).MemberList;
+                    mems = ((RECORD)io).MemberList;
                     foreach (MEMBER m in mems)
                     {
-                        x = new ParameterMemberName();
-                        x.m_ulDDMemID = m.SymbolID;
-                        x.m_ulParamMemSubIndex = (ulong)m.MemberIndex;
-                        x.m_ulOffset = (ulong)m_listParameterMemberName.Count;
-                        m_listParameterMemberName.Add(x);
+                        pmn = new ParameterMemberName();
+                        pmn.m_ulDDMemID = m.SymbolID;
+                        pmn.m_ulParamMemSubIndex = (ulong)m.MemberIndex;
+                        pmn.m_ulOffset = (ulong)m_listParameterMemberName.Count;
+                        m_listParameterMemberName.Add(pmn);
                     }
                 }
 
@@ -1608,18 +1608,18 @@ namespace Tokenizer
         /// <summary>
         /// responsible for building the command to param map table using the unique item idx within the table
         /// </summary>
-        /// <param name="y"></param>
+        /// <param name="io"></param>
         /// <returns></returns>
-        private Error UpdateCommand(ItemObject y, ref BlockItemName bin)
+        private Error UpdateCommand(ItemObject io, ref BlockItemName bin)
         {
             try
             {
-                uint iID = y.Item.Ext.SymbolData.ID;
+                uint iID = io.Item.Ext.SymbolData.ID;
                 int iLoopLen = 0;
-                switch (y.Type)
+                switch (io.Type)
                 {
                     case ItemObject.ItemType.Array:
-                        ARRAY arr = y as ARRAY;
+                        ARRAY arr = io as ARRAY;
                         iLoopLen = (int) arr.TypeSize;
                         break;                
                     case ItemObject.ItemType.Variable:                    
@@ -1630,7 +1630,7 @@ namespace Tokenizer
                         break;
                 }
 
-                string symName;
+                string sKey;
                 List<COMMAND> cmds;
                 // build the read related commands
                 ulong ulRdCnt = 0;
@@ -1642,8 +1642,8 @@ namespace Tokenizer
                 for (int k=-1; k < iLoopLen; k++)
                 {
                     // form the "key"
-                    symName = string.Format("{0}:{1}", iID, k);
-                    if ((cmds = m_htParamToCommandList[symName] as List<COMMAND>) != null && (cmds.Count > 0))
+                    sKey = string.Format("{0}:{1}", iID, k);
+                    if ((cmds = m_htParamToCommandList[sKey] as List<COMMAND>) != null && (cmds.Count > 0))
                     {
                         foreach (COMMAND cmd in cmds)
                         {
@@ -1681,8 +1681,8 @@ namespace Tokenizer
                 for (int k = -1; k < iLoopLen; k++)
                 {
                     // form the "key"
-                    symName = string.Format("{0}:{1}", iID, k);
-                    if ((cmds = m_htParamToCommandList[symName] as List<COMMAND>) != null && (cmds.Count > 0))
+                    sKey = string.Format("{0}:{1}", iID, k);
+                    if ((cmds = m_htParamToCommandList[sKey] as List<COMMAND>) != null && (cmds.Count > 0))
                     {
                         foreach (COMMAND cmd in cmds)
                         {
@@ -1722,16 +1722,16 @@ namespace Tokenizer
         /// updates the WAO for variables and agregates, the unit relation tables and the refresh relation if the references
         /// pertaining to a given object
         /// </summary>
-        /// <param name="y"></param>
+        /// <param name="io"></param>
         /// <returns></returns>
-        private Error UpdateRelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateRelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
             try
             {
-                if((Error.Ok != UpdateUnitRelated(y, ref bin, ref param)) ||
-                    (Error.Ok != UpdateUnitRightRelated(y, ref bin, ref param)) ||
-                    (Error.Ok != UpdateRefreshRelated(y, ref bin, ref param)) ||
-                    (Error.Ok != UpdateWAORelated(y, ref bin, ref param)))
+                if((Error.Ok != UpdateUnitRelated(io, ref bin, ref param)) ||
+                    (Error.Ok != UpdateUnitRightRelated(io, ref bin, ref param)) ||
+                    (Error.Ok != UpdateRefreshRelated(io, ref bin, ref param)) ||
+                    (Error.Ok != UpdateWAORelated(io, ref bin, ref param)))
                     return Error.Fail;
 
                 return Error.Ok;
@@ -1755,49 +1755,48 @@ namespace Tokenizer
             {
                 List<ItemObject> listItemObj = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Command];
 
-                string symName;
+                string sKey;
                 int iLen;
-                string item;
-                int loopIndex;
+                string sItemName;
+                int iElemIdx;
                 SymbolMgr.SymbolData sd;
-                foreach (ItemObject x in listItemObj)
+                foreach (ItemObject io in listItemObj)
                 {
-                    COMMAND cmd = x as COMMAND;
-                    foreach (string iObjName in cmd.Parameters)
+                    COMMAND cmd = io as COMMAND;
+                    foreach (string sParamName in cmd.Parameters)
                     {
-                        loopIndex = -1;
+                        iElemIdx = -1;
                         sd = null;
-                        iLen = iObjName.Length;
+                        iLen = sParamName.Length;
                         try
                         {
 
                             // A trailing ']' marks an indexed reference. Example: "flow[3]" gives
-                            // item "flow" and loopIndex 3. An empty name makes iLen - 1 equal -1,
+                            // item "flow" and iElemIdx 3. An empty name makes iLen - 1 equal -1,
                             // so the indexer throws. A non-numeric index makes Convert throw. Both
                             // are caught below and logged per reference.
-                            if (iObjName[iLen - 1] == ']')
+                            if (sParamName[iLen - 1] == ']')
                             {
-                                int iPos = iObjName.LastIndexOf('[');
+                                int iPos = sParamName.LastIndexOf('[');
 
-                                item = iObjName.Substring(0, iPos);
+                                sItemName = sParamName.Substring(0, iPos);
                                 // The length iLen - iPos - 2 drops both brackets. For "flow[3]",
                                 // iPos is 4 and iLen is 7, giving a length of 1, the text "3".
-                                string idxRep = iObjName.Substring(iPos + 1, iLen - iPos - 2);
-                                loopIndex = Convert.ToInt32(idxRep);
+                                iElemIdx = Convert.ToInt32(sParamName.Substring(iPos + 1, iLen - iPos - 2));
                             }
                             else
                             {
-                                item = iObjName;
-                                loopIndex = -1;
+                                sItemName = sParamName;
+                                iElemIdx = -1;
                             }
                             // A lookup that finds nothing leaves sd null. That case is reported
                             // separately below, so a bad reference fails the whole call but the
                             // remaining references are still processed.
-                            this.Tokenizer.SymbolMgr.GetDataByItemName(item, out sd);
+                            this.Tokenizer.SymbolMgr.GetDataByItemName(sItemName, out sd);
                         }
                         catch (System.SystemException e)
                         {
-                            Trace(TraceType.Error, "Parameter lookup failure for \"" + iObjName + "\" in COMMAND \"" + cmd.Name + "\": " + e.Message);
+                            Trace(TraceType.Error, "Parameter lookup failure for \"" + sParamName + "\" in COMMAND \"" + cmd.Name + "\": " + e.Message);
                             // The error is recorded but the loop goes on, so every bad reference
                             // in every COMMAND is traced in one run.
                             err = Error.Fail;
@@ -1806,13 +1805,13 @@ namespace Tokenizer
 
                         if (sd == null)
                         {
-                            Trace(TraceType.Error, "Can not find the referenced parameter: \"" + iObjName + "\" in COMMAND \"" + cmd.Name + "\"");
+                            Trace(TraceType.Error, "Can not find the referenced parameter: \"" + sParamName + "\" in COMMAND \"" + cmd.Name + "\"");
                             err = Error.Fail;
                             continue;
                         }
 
                         // form the "key"
-                        symName = string.Format("{0}:{1}", sd.ID, loopIndex);
+                        sKey = string.Format("{0}:{1}", sd.ID, iElemIdx);
                         // have to add to the list
                         try
                         {
@@ -1821,7 +1820,7 @@ namespace Tokenizer
                             // to create the list. A key that already exists just gets another
                             // COMMAND appended, and the same command may appear twice if it names
                             // a parameter twice.
-                            List<COMMAND> cmdList = m_htParamToCommandList[symName] as List<COMMAND>;
+                            List<COMMAND> cmdList = m_htParamToCommandList[sKey] as List<COMMAND>;
                             cmdList.Add(cmd);
                         }
                         catch
@@ -1829,7 +1828,7 @@ namespace Tokenizer
                             // create a new list
                             List<COMMAND> cmdList = new List<COMMAND>();
                             cmdList.Add(cmd);
-                            m_htParamToCommandList.Add(symName, cmdList);
+                            m_htParamToCommandList.Add(sKey, cmdList);
                         }
                     }
                 }
@@ -1890,32 +1889,32 @@ namespace Tokenizer
                 int i;
                 for (i = 0; i < list.Count; i++)
                 {
-                    ItemObject y = (ItemObject)list.GetByIndex(i);
-                    if (y.Type != ItemObject.ItemType.Unknown)
+                    ItemObject io = (ItemObject)list.GetByIndex(i);
+                    if (io.Type != ItemObject.ItemType.Unknown)
                     {
-                        if (y != null && y.Item != null)
+                        if (io != null && io.Item != null)
                         {
                             // ItemTableIndex is the position in ItemsBySymbolID, not in
                             // m_listItem. An Undefined entry is skipped but still uses up its
                             // value of i, which leaves a gap in the numbering.
-                            y.ItemTableIndex = (ulong)i;
-                            m_listItem.Add(y);
+                            io.ItemTableIndex = (ulong)i;
+                            m_listItem.Add(io);
                             // m_htNameToObj is filled here, before any other table is built.
                             // InitCharacteristicsMemberTable, SetBlockDirectoryData and the
                             // relation code all resolve references through it, so InitItemTable
                             // has to run first.
-                            m_htNameToObj.Add(y.Item.Ext.SymbolData.Name, y);
+                            m_htNameToObj.Add(io.Item.Ext.SymbolData.Name, io);
                             // Local items go into both the item table and the local variable
                             // table. The LocalVariable copies the object's item index as it stands
                             // at this point.
-                            if (y.IsLocal == true)
+                            if (io.IsLocal == true)
                             {                                
-                                m_listLocalVars.Add(new LocalVariable(y));
+                                m_listLocalVars.Add(new LocalVariable(io));
                             }
                         }
                         else
                         {
-                            Trace(TraceType.Error, y.Type.ToString() + " object is null");
+                            Trace(TraceType.Error, io.Type.ToString() + " object is null");
                             return Error.Fail;
                         }
                     }
@@ -1956,7 +1955,7 @@ namespace Tokenizer
                 // 0xFFFFFFFF means "no parameter", so SetBlockItemNameBuffer leaves out choice 2
                 // for this entry.
                 bin.m_ulParamOffset = 0xFFFFFFFF;
-                bin.m_ulBlockItemNameTableOffset = (ulong)0;
+                bin.m_ulBlockItemNameTableOffset = 0;
                 bin.m_io = m_charRecord;
 
                 bi.m_ulBlockItemNameOffset = 0;
@@ -2047,9 +2046,9 @@ namespace Tokenizer
         /// <summary>
         /// Set parameter id to the Item object
         /// </summary>
-        /// <param name="y"></param>
+        /// <param name="io"></param>
         /// <returns></returns>
-        private Error SetParameterID(ItemObject y)
+        private Error SetParameterID(ItemObject io)
         {
             uint ulValue;
             Error err = Error.Ok;
@@ -2062,9 +2061,9 @@ namespace Tokenizer
                 {
 
                     // set the parameter id
-                    y.ParameterID = ulValue;
+                    io.ParameterID = ulValue;
                     // put the item in the list of params (for the param table)
-                    m_listParams.Add(y);
+                    m_listParams.Add(io);
                     err = Error.Ok;
                     return err;
                 }
@@ -2154,7 +2153,7 @@ namespace Tokenizer
 
         private Error GetItemTable(ref ByteBuilder bb)
         {
-            Item i;
+            Item item;
             int iObjIdx = 0;
 
             byte[] byBuf = null;
@@ -2169,9 +2168,9 @@ namespace Tokenizer
                 {
                     // Item writes symbol ID, object index and type, in that order. m_ulOffset is
                     // set here but not written.
-                    i = new Item(io);
-                    i.m_ulOffset = (ulong)iObjIdx++;                
-                    bb.Append(i.GetBytes());
+                    item = new Item(io);
+                    item.m_ulOffset = (ulong)iObjIdx++;                
+                    bb.Append(item.GetBytes());
                 }
 
                 return Error.Ok;
@@ -2521,8 +2520,7 @@ namespace Tokenizer
                     // index
                     sb.Append("0".PadLeft(iArr[0]));
                     sb.Append(" ");
-                    string sTemp = "0x" + blkA.Item.Ext.SymbolData.ID.ToString("X");
-                    sb.Append(sTemp.PadLeft(iArr[1]));
+                    sb.Append(("0x" + blkA.Item.Ext.SymbolData.ID.ToString("X")).PadLeft(iArr[1]));
                     sb.Append(" ");
                     sb.Append(blkA.ItemTableIndex.ToString().PadLeft(iArr[2]));
                     sb.Append(" ");
@@ -2573,18 +2571,17 @@ namespace Tokenizer
 
                 WriteHeader(iArr, sArr);
                 
-                foreach (ItemObject x in m_listItem)
+                foreach (ItemObject io in m_listItem)
                 {
-                    sb.Append(x.ItemTableIndex.ToString().PadLeft(iArr[0]));
+                    sb.Append(io.ItemTableIndex.ToString().PadLeft(iArr[0]));
                     sb.Append("   ");
-                    string sTemp = "0x" + x.Item.Ext.SymbolData.ID.ToString("X");
-                    sb.Append(sTemp.PadRight(iArr[1]));
+                    sb.Append(("0x" + io.Item.Ext.SymbolData.ID.ToString("X")).PadRight(iArr[1]));
                     sb.Append(" ");
-                    sb.Append(x.Type.ToString().PadLeft(iArr[2]));
+                    sb.Append(io.Type.ToString().PadLeft(iArr[2]));
                     sb.Append(" ");
-                    sb.Append(x.Index.ToString().PadLeft(iArr[3]));
+                    sb.Append(io.Index.ToString().PadLeft(iArr[3]));
                     sb.Append("    ");
-                    sb.Append(x.Item.Ext.SymbolData.Name);
+                    sb.Append(io.Item.Ext.SymbolData.Name);
                     sb.AppendLine();
                     m_fs.Write(Encoding.UTF8.GetBytes(sb.ToString()), 0, sb.Length);
                     sb.Length = 0; // clear buffer
@@ -2624,8 +2621,7 @@ namespace Tokenizer
                 {
                     sb.Append(iCount.ToString().PadLeft(iArr[0]));
                     sb.Append(" ");
-                    string sTemp = "0x" + lv.m_ulID.ToString("X");
-                    sb.Append(sTemp.PadRight(iArr[1]));
+                    sb.Append(("0x" + lv.m_ulID.ToString("X")).PadRight(iArr[1]));
                     sb.Append(lv.m_ulObjIdx.ToString().PadRight(iArr[2]));
                     sb.Append(" ");
                     sb.Append(lv.m_ulLen.ToString().PadLeft(iArr[3]));
@@ -3379,7 +3375,6 @@ namespace Tokenizer
                 int[] iArr = { 10, 10 };
                 string[] sArr = { "Index", "ID" };
                 IDictionaryEnumerator de;
-                string sTmp;
                 int iCnt;
 
                 sb.AppendLine("CRITICAL PARAMETER TABLE (table 23)");
@@ -3399,8 +3394,7 @@ namespace Tokenizer
                     // has its own index
                     sb.Append(iCnt.ToString().PadLeft(iArr[0]));
                     sb.Append(" ");
-                    sTmp = "0x" + ((uint)de.Key).ToString("X");
-                    sb.Append(sTmp.PadRight(iArr[1]));
+                    sb.Append(("0x" + ((uint)de.Key).ToString("X")).PadRight(iArr[1]));
                     sb.Append(" ");
                     sb.AppendLine();
 
@@ -3666,17 +3660,17 @@ namespace Tokenizer
             }
             return r;
         }
-        private Error UpdateUnitRelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateUnitRelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
             // Unit and refresh share one routine and differ only in which item list is scanned and
             // which type is cast to.
-            return UpdateTablesForUnitOrRefresh(y, ref bin, ref param, ItemObject.ItemType.Unit);
+            return UpdateTablesForUnitOrRefresh(io, ref bin, ref param, ItemObject.ItemType.Unit);
         }
-        private Error UpdateRefreshRelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateRefreshRelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
-            return UpdateTablesForUnitOrRefresh(y, ref bin, ref param, ItemObject.ItemType.Refresh);
+            return UpdateTablesForUnitOrRefresh(io, ref bin, ref param, ItemObject.ItemType.Refresh);
         }
-        private Error UpdateTablesForUnitOrRefresh(ItemObject y, ref BlockItemName bin, ref Parameter param, 
+        private Error UpdateTablesForUnitOrRefresh(ItemObject io, ref BlockItemName bin, ref Parameter param, 
             ItemObject.ItemType iType)
         {
             try
@@ -3688,23 +3682,23 @@ namespace Tokenizer
                 int index = -1;
                 List<RelationElement> relationsL = null;
                 List<RelationElement> relationsR = null;
-                foreach (ItemObject i in list)
+                foreach (ItemObject ioRel in list)
                 {
                     switch (iType)
                     {
                         case  ItemObject.ItemType.Refresh:
                             {
-                                if (Error.Ok == (err = ((REFRESH)i).GetLeftRelation(out relationsL)))
+                                if (Error.Ok == (err = ((REFRESH)ioRel).GetLeftRelation(out relationsL)))
                                 {
-                                    err = ((REFRESH)i).GetRightRelation(out relationsR);
+                                    err = ((REFRESH)ioRel).GetRightRelation(out relationsR);
                                 }
                             }
                             break;
                         case ItemObject.ItemType.Unit:
                             {
-                                if (Error.Ok == (err = ((UNIT)i).GetLeftRelation(out relationsL)))
+                                if (Error.Ok == (err = ((UNIT)ioRel).GetLeftRelation(out relationsL)))
                                 {
-                                    err = ((UNIT)i).GetRightRelation(out relationsR);
+                                    err = ((UNIT)ioRel).GetRightRelation(out relationsR);
                                 }
                             }
                             break;
@@ -3716,18 +3710,18 @@ namespace Tokenizer
 
                     if (err == Error.Ok)
                     {
-                        foreach (RelationElement e in relationsL)
+                        foreach (RelationElement relElemL in relationsL)
                         {                            
                             // Only left-side elements naming this item are used. Each one has
                             // every right-side element of the same UNIT or REFRESH added as an
                             // update.
-                            if (y.Name == e.ItemName)
+                            if (io.Name == relElemL.ItemName)
                             {
 
                                 // if there is a name match, add to the proper
                                 // BR/PR tables
 
-                                ProcessRelationElement(e, ref bin, ref param, out index);
+                                ProcessRelationElement(relElemL, ref bin, ref param, out index);
 
                                 r = GetRelationEntry(index);
 
@@ -3739,10 +3733,10 @@ namespace Tokenizer
                                     r.m_ulUpdateOffset = (uint) m_listUpdate.Count;
                                 }
 
-                                foreach (RelationElement ee in relationsR)
+                                foreach (RelationElement relElemR in relationsR)
                                 {
                                     // add all the update entries for each relation to the table
-                                    AddEntryToUpdateTable(ee, r);
+                                    AddEntryToUpdateTable(relElemR, r);
                                     // One update is added per right-side element. Example: a
                                     // relation with 3 right-side elements adds 3 updates and
                                     // raises the count by 3.
@@ -3763,7 +3757,7 @@ namespace Tokenizer
             return Error.Fail;
         }
 
-        private Error UpdateWAORelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateWAORelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
             Error err = Error.Ok;
             List<ItemObject> list;
@@ -3775,18 +3769,18 @@ namespace Tokenizer
             {
                 list = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Write_As_One];
                 Relation r;
-                foreach (ItemObject i in list)
+                foreach (ItemObject ioRel in list)
                 {
-                    waoItem = i as WRITE_AS_ONE;
+                    waoItem = ioRel as WRITE_AS_ONE;
                     // get the WAO object
                     err = waoItem.GetReferenceList(out relations);
                     if (err == Error.Ok)
                     {
-                        foreach (RelationElement e in relations)
+                        foreach (RelationElement relElem in relations)
                         {
-                            if (e.ItemName == y.Name)
+                            if (relElem.ItemName == io.Name)
                             {
-                                ProcessRelationElement(e, ref bin, ref param, out index);
+                                ProcessRelationElement(relElem, ref bin, ref param, out index);
                                 r = GetRelationEntry(index);
                                 // If several WRITE_AS_ONE items reference this item, the last one
                                 // in the list keeps the offset.
@@ -3810,7 +3804,7 @@ namespace Tokenizer
             return Error.Fail;
         }
 
-        private Error UpdateUnitRightRelated(ItemObject y, ref BlockItemName bin, ref Parameter param)
+        private Error UpdateUnitRightRelated(ItemObject io, ref BlockItemName bin, ref Parameter param)
         {
             List<ItemObject> list;
 
@@ -3821,20 +3815,20 @@ namespace Tokenizer
             try
             {
                 list = this.Tokenizer.ItemMgr.Items[(int)ItemObject.ItemType.Unit];
-                foreach (ItemObject i in list)
+                foreach (ItemObject ioRel in list)
                 {
-                    unit = i as UNIT;
+                    unit = ioRel as UNIT;
                     if (Error.Ok == unit.GetRightRelation(out relationsRt))
                     {
-                        foreach (RelationElement e in relationsRt)
+                        foreach (RelationElement relElem in relationsRt)
                         {
                             // if there is a name match, add to the proper
                             // BR/PR tables
-                            if (y.Name == e.ItemName)
+                            if (io.Name == relElem.ItemName)
                             {
                                 // A unit whose right side names this item makes the unit the
                                 // relation's unit item. The count is set to 1, not added to.
-                                ProcessRelationElement(e, ref bin, ref param, out index);
+                                ProcessRelationElement(relElem, ref bin, ref param, out index);
                                 relation = GetRelationEntry(index);
                                 relation.m_ulUnitItemOffset = (uint)unit.ItemTableIndex;
                                 relation.m_ulUnitCount = 1;
