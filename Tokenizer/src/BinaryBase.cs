@@ -48,11 +48,11 @@ namespace Tokenizer
 		/// <summary>
 		/// Prepends the value big-endian, e.g. 0x0123 becomes bytes 01 23.
 		/// </summary>
-		protected void InsertAtBegin(ushort uiVal)
+		protected void InsertAtBegin(ushort usVal)
 		{
 			byte[] bytes;
 			
-			byte[] data = {((byte)((uiVal&0xFF00)>>8)), ((byte)(uiVal&0x00FF))};
+			byte[] data = {((byte)((usVal&0xFF00)>>8)), ((byte)(usVal&0x00FF))};
 			
 			bytes = data;
 			m_Buffer.InsertAtBegin(bytes, 2);
