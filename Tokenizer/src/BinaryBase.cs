@@ -50,12 +50,9 @@ namespace Tokenizer
 		/// </summary>
 		protected void InsertAtBegin(ushort usVal)
 		{
-			byte[] bytes;
-			
 			byte[] data = {((byte)((usVal&0xFF00)>>8)), ((byte)(usVal&0x00FF))};
 			
-			bytes = data;
-			m_Buffer.InsertAtBegin(bytes, 2);
+			m_Buffer.InsertAtBegin(data, 2);
 		}
 		
 		protected Error Append(byte val)
