@@ -15,11 +15,11 @@ namespace Tokenizer
         /// <summary>
         /// If either argument is not positive, no buffer is allocated.
         /// </summary>
-        public ByteBuilder(int iIntiSize, int iGrowBy)
+        public ByteBuilder(int iInitSize, int iGrowBy)
         {
-            if (iIntiSize > 0 && iGrowBy > 0)
+            if (iInitSize > 0 && iGrowBy > 0)
             {
-                m_aByteData = new byte[iIntiSize];
+                m_aByteData = new byte[iInitSize];
                 m_iGrowBy = iGrowBy;
             }
         }
