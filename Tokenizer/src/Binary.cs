@@ -42,8 +42,7 @@ namespace Tokenizer
             try
             {
                 #region device directory
-                ByteBuilder bb = null;
-                bb = m_ObjectData.DeviceDirectory;
+                ByteBuilder bb = m_ObjectData.DeviceDirectory;
 
                 if ((err = m_Tokenizer.TableMgr.GetDeviceDirectoryData(ref bb)) != Error.Ok)
                 {
