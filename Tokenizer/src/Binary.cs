@@ -670,11 +670,11 @@ namespace Tokenizer
                     /// </summary>
                     public void SetOffset()
                     {
-                        int n = 0;
+                        int iOffset = 0;
                         foreach (Binary.StaticObjects.DDItemObject.ItemAttribute attr in m_listAttributes)
                         {
-                            attr.LocalOffset = n;
-                            n += attr.Length;
+                            attr.LocalOffset = iOffset;
+                            iOffset += attr.Length;
                         }
                     }
 
