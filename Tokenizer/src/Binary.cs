@@ -383,7 +383,7 @@ namespace Tokenizer
                     // Local addresses are assigned in output order, format object first, so each
                     // object starts where the previous one ended. Reordering the regions below
                     // changes every later address.
-                    m_Format.Fixed.Index = 100;
+                    m_Format.Fixed.Index = GlobalDefines.SOD_OBJ_INDEX;
                     m_Format.Fixed.LocalAddress = ulLastLocalAddress;
 
                     m_Format.Ext.TokMajorRev = GlobalDefines.TOKENIZER_MAJOR_REV;
