@@ -151,10 +151,10 @@ namespace Tokenizer
 					return Error.Ok;
 				}
 
-				SymbolMgr.SymbolData Data;
-				if (Error.Ok == (err = Tokenizer.SymbolMgr.GetDataByItemName(m_sName, out Data)))
+				SymbolMgr.SymbolData symbolData;
+				if (Error.Ok == (err = Tokenizer.SymbolMgr.GetDataByItemName(m_sName, out symbolData)))
 				{
-					m_Item.Ext.SymbolData = Data;
+					m_Item.Ext.SymbolData = symbolData;
 				}
 				else
 				{
