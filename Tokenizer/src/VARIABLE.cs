@@ -574,30 +574,30 @@ namespace Tokenizer
 
                 if (m_htDefaultTypeSize != null)
                 {
-                    m_htDefaultTypeSize.Add(VariableType.BLANK0, (int)0);
-                    m_htDefaultTypeSize.Add(VariableType.BLANK1, (int)0);
-                    m_htDefaultTypeSize.Add(VariableType.INTEGER, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.UNSIGNED_INTEGER, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.FLOAT, (int)4);
-                    m_htDefaultTypeSize.Add(VariableType.DOUBLE, (int)8);
-                    m_htDefaultTypeSize.Add(VariableType.ENUMERATED, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.BIT_ENUMERATED, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.INDEX, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.ASCII, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.PACKED_ASCII, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.PASSWORD, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.BITSTRING, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.DATE, (int)3);
-                    m_htDefaultTypeSize.Add(VariableType.TIME, (int)6);
-                    m_htDefaultTypeSize.Add(VariableType.DATE_AND_TIME, (int)7);
-                    m_htDefaultTypeSize.Add(VariableType.DURATION, (int)6);
-                    m_htDefaultTypeSize.Add(VariableType.EUC, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.OCTET, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.VISIBLE, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.TIME_VALUE, (int)8); // tvalue, not date and time
-                    m_htDefaultTypeSize.Add(VariableType.BOOLEAN, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.OBJECT_REFERENCE, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.unknown, (int)0);
+                    m_htDefaultTypeSize.Add(VariableType.BLANK0, 0);
+                    m_htDefaultTypeSize.Add(VariableType.BLANK1, 0);
+                    m_htDefaultTypeSize.Add(VariableType.INTEGER, 1);
+                    m_htDefaultTypeSize.Add(VariableType.UNSIGNED_INTEGER, 1);
+                    m_htDefaultTypeSize.Add(VariableType.FLOAT, 4);
+                    m_htDefaultTypeSize.Add(VariableType.DOUBLE, 8);
+                    m_htDefaultTypeSize.Add(VariableType.ENUMERATED, 1);
+                    m_htDefaultTypeSize.Add(VariableType.BIT_ENUMERATED, 1);
+                    m_htDefaultTypeSize.Add(VariableType.INDEX, 1);
+                    m_htDefaultTypeSize.Add(VariableType.ASCII, 1);
+                    m_htDefaultTypeSize.Add(VariableType.PACKED_ASCII, 1);
+                    m_htDefaultTypeSize.Add(VariableType.PASSWORD, 1);
+                    m_htDefaultTypeSize.Add(VariableType.BITSTRING, 1);
+                    m_htDefaultTypeSize.Add(VariableType.DATE, 3);
+                    m_htDefaultTypeSize.Add(VariableType.TIME, 6);
+                    m_htDefaultTypeSize.Add(VariableType.DATE_AND_TIME, 7);
+                    m_htDefaultTypeSize.Add(VariableType.DURATION, 6);
+                    m_htDefaultTypeSize.Add(VariableType.EUC, 1);
+                    m_htDefaultTypeSize.Add(VariableType.OCTET, 1);
+                    m_htDefaultTypeSize.Add(VariableType.VISIBLE, 1);
+                    m_htDefaultTypeSize.Add(VariableType.TIME_VALUE, 8); // tvalue, not date and time
+                    m_htDefaultTypeSize.Add(VariableType.BOOLEAN, 1);
+                    m_htDefaultTypeSize.Add(VariableType.OBJECT_REFERENCE, 1);
+                    m_htDefaultTypeSize.Add(VariableType.unknown, 0);
                 }
             }
 
