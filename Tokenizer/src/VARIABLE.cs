@@ -445,10 +445,10 @@ namespace Tokenizer
                 if (nTypeNode != null)
                 {
                     bool bLeaveLoop = true;
-                    XmlNode newTypeNode;
+                    XmlNode newEnumsNode;
 
                     // Gather all the the branched enums into a new tree and tie to this attrib -- implies this is more logical
-                    newTypeNode = node.OwnerDocument.CreateNode(XmlNodeType.Element, VariableAttrib.Enums.ToString().ToUpper(), "");
+                    newEnumsNode = node.OwnerDocument.CreateNode(XmlNodeType.Element, VariableAttrib.Enums.ToString().ToUpper(), "");
 
                     // AppendChild moves the child out of TYPE, which changes ChildNodes during the
                     // foreach. The outer loop repeats until a full pass moves nothing, so every
@@ -461,7 +461,7 @@ namespace Tokenizer
                         {
                             if (child.Name == "enumerator" || child.Name == "IF" || child.Name == "SELECT")
                             {
-                                newTypeNode.AppendChild(child);
+                                newEnumsNode.AppendChild(child);
                                 bLeaveLoop = true;
                             }
                         }
@@ -469,9 +469,9 @@ namespace Tokenizer
 
                     // ENUMS is added only if something was moved, so variables without
                     // enumerations get no empty attribute.
-                    if (newTypeNode.HasChildNodes)
+                    if (newEnumsNode.HasChildNodes)
                     {
-                        node.AppendChild(newTypeNode);
+                        node.AppendChild(newEnumsNode);
                     }
                 }
 
