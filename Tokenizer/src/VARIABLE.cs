@@ -444,7 +444,7 @@ namespace Tokenizer
 
                 if (nTypeNode != null)
                 {
-                    bool bLeaveLoop = true;
+                    bool bChildMoved = true;
                     XmlNode newEnumsNode;
 
                     // Gather all the the branched enums into a new tree and tie to this attrib -- implies this is more logical
@@ -453,16 +453,16 @@ namespace Tokenizer
                     // AppendChild moves the child out of TYPE, which changes ChildNodes during the
                     // foreach. The outer loop repeats until a full pass moves nothing, so every
                     // enumerator, IF and SELECT is collected.
-                    while (bLeaveLoop)
+                    while (bChildMoved)
                     {
-                        bLeaveLoop = false;
+                        bChildMoved = false;
 
                         foreach (XmlNode child in nTypeNode.ChildNodes)
                         {
                             if (child.Name == "enumerator" || child.Name == "IF" || child.Name == "SELECT")
                             {
                                 newEnumsNode.AppendChild(child);
-                                bLeaveLoop = true;
+                                bChildMoved = true;
                             }
                         }
                     }
