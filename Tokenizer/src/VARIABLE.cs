@@ -666,7 +666,7 @@ namespace Tokenizer
                 StringBuilder sbBuff = new StringBuilder();
                 // The XML text array and the symbol-name array are matched by position, so both
                 // must keep the same order and length.
-                string[] aGenVarNames = {GlobalDefines.XML_GEN_VAR_INT8_VAR_BLK_CHAR ,
+                string[] aGenVarXml = {GlobalDefines.XML_GEN_VAR_INT8_VAR_BLK_CHAR ,
                                         GlobalDefines.XML_GEN_VAR_UINT8_VAR_BLK_CHAR ,
                                         GlobalDefines.XML_GEN_VAR_UINT16_VAR_BLK_CHAR ,
                                         GlobalDefines.XML_GEN_VAR_UINT32_VAR_BLK_CHAR};
@@ -677,13 +677,13 @@ namespace Tokenizer
                 // in order to encoded the varaibles, a symbol table entry is required as well.  These vars replace lookups that can't
                 // be performed during the resolution of certain expressionl fields.
 
-                for (uint i = 0; i < aGenVarNames.Length; i++)
+                for (uint i = 0; i < aGenVarXml.Length; i++)
                 {
-                    string sName = aGenVarNames[i];
+                    string sXml = aGenVarXml[i];
                     VARIABLE var = new VARIABLE(true);
 
                     sbBuff.Length = 0;
-                    sbBuff.Append(sName);
+                    sbBuff.Append(sXml);
                     SymbolMgr.SymbolData sd = null;
 
                     // Each generated variable needs an existing symbol entry; if any one is
