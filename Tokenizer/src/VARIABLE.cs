@@ -610,7 +610,6 @@ namespace Tokenizer
         {
             XmlNodeList nodes;
             uint tagIndex;
-            Error error;
 
             try
             {
@@ -632,8 +631,7 @@ namespace Tokenizer
                             else
                             {
                                 Base.Trace(TraceType.Error, GetItemDesc() + " - Attribute is out of bounds");
-                                error = Error.InvalidData;
-                                return error;
+                                return Error.InvalidData;
                             }
                         }
                         else
@@ -643,8 +641,7 @@ namespace Tokenizer
                     }
                 }
 
-                error = Error.Ok;
-                return error;
+                return Error.Ok;
             }
             catch (SystemException e)
             {
