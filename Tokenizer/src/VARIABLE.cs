@@ -492,7 +492,7 @@ namespace Tokenizer
                 // If TYPE is missing, typeNode is null; the name search then throws, and the
                 // method logs and returns NotFound.
                 XmlNode typeNode = m_htAttribNodes[(uint)VariableAttrib.Type] as XmlNode;
-                string[] aNames = Enum.GetNames(VariableType.ASCII.GetType());
+                string[] aNames = Enum.GetNames(typeof(VariableType));
                 short i = 0;                               
                 // 0x7fff marks the subtype as not found; a real VariableType index is always
                 // smaller.
