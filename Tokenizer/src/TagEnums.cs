@@ -262,9 +262,9 @@ namespace Tokenizer
 		  
 		public	enum	MethodTypeModifier
 		{
-			ARRAY_FLAG = (int)0x01,
-			REFERENCE_FLAG = (int)0x02,
-			CONST_FLAG = (int)0x04,
+			ARRAY_FLAG = 0x01,
+			REFERENCE_FLAG = 0x02,
+			CONST_FLAG = 0x04,
 		};
 		  
 		/// <summary>
