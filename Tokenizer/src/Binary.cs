@@ -42,8 +42,7 @@ namespace Tokenizer
             try
             {
                 #region device directory
-                ByteBuilder bb = null;
-                bb = m_ObjectData.DeviceDirectory;
+                ByteBuilder bb = m_ObjectData.DeviceDirectory;
 
                 if ((err = m_Tokenizer.TableMgr.GetDeviceDirectoryData(ref bb)) != Error.Ok)
                 {
@@ -384,7 +383,7 @@ namespace Tokenizer
                     // Local addresses are assigned in output order, format object first, so each
                     // object starts where the previous one ended. Reordering the regions below
                     // changes every later address.
-                    m_Format.Fixed.Index = 100;
+                    m_Format.Fixed.Index = GlobalDefines.SOD_OBJ_INDEX;
                     m_Format.Fixed.LocalAddress = ulLastLocalAddress;
 
                     m_Format.Ext.TokMajorRev = GlobalDefines.TOKENIZER_MAJOR_REV;
@@ -671,11 +670,11 @@ namespace Tokenizer
                     /// </summary>
                     public void SetOffset()
                     {
-                        int n = 0;
+                        int iOffset = 0;
                         foreach (Binary.StaticObjects.DDItemObject.ItemAttribute attr in m_listAttributes)
                         {
-                            attr.LocalOffset = n;
-                            n += attr.Length;
+                            attr.LocalOffset = iOffset;
+                            iOffset += attr.Length;
                         }
                     }
 

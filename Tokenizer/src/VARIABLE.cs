@@ -444,34 +444,34 @@ namespace Tokenizer
 
                 if (nTypeNode != null)
                 {
-                    bool bLeaveLoop = true;
-                    XmlNode newTypeNode;
+                    bool bChildMoved = true;
+                    XmlNode newEnumsNode;
 
                     // Gather all the the branched enums into a new tree and tie to this attrib -- implies this is more logical
-                    newTypeNode = node.OwnerDocument.CreateNode(XmlNodeType.Element, VariableAttrib.Enums.ToString().ToUpper(), "");
+                    newEnumsNode = node.OwnerDocument.CreateNode(XmlNodeType.Element, VariableAttrib.Enums.ToString().ToUpper(), "");
 
                     // AppendChild moves the child out of TYPE, which changes ChildNodes during the
                     // foreach. The outer loop repeats until a full pass moves nothing, so every
                     // enumerator, IF and SELECT is collected.
-                    while (bLeaveLoop)
+                    while (bChildMoved)
                     {
-                        bLeaveLoop = false;
+                        bChildMoved = false;
 
                         foreach (XmlNode child in nTypeNode.ChildNodes)
                         {
                             if (child.Name == "enumerator" || child.Name == "IF" || child.Name == "SELECT")
                             {
-                                newTypeNode.AppendChild(child);
-                                bLeaveLoop = true;
+                                newEnumsNode.AppendChild(child);
+                                bChildMoved = true;
                             }
                         }
                     }
 
                     // ENUMS is added only if something was moved, so variables without
                     // enumerations get no empty attribute.
-                    if (newTypeNode.HasChildNodes)
+                    if (newEnumsNode.HasChildNodes)
                     {
-                        node.AppendChild(newTypeNode);
+                        node.AppendChild(newEnumsNode);
                     }
                 }
 
@@ -492,7 +492,7 @@ namespace Tokenizer
                 // If TYPE is missing, typeNode is null; the name search then throws, and the
                 // method logs and returns NotFound.
                 XmlNode typeNode = m_htAttribNodes[(uint)VariableAttrib.Type] as XmlNode;
-                string[] aNames = Enum.GetNames(VariableType.ASCII.GetType());
+                string[] aNames = Enum.GetNames(typeof(VariableType));
                 short i = 0;                               
                 // 0x7fff marks the subtype as not found; a real VariableType index is always
                 // smaller.
@@ -574,30 +574,30 @@ namespace Tokenizer
 
                 if (m_htDefaultTypeSize != null)
                 {
-                    m_htDefaultTypeSize.Add(VariableType.BLANK0, (int)0);
-                    m_htDefaultTypeSize.Add(VariableType.BLANK1, (int)0);
-                    m_htDefaultTypeSize.Add(VariableType.INTEGER, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.UNSIGNED_INTEGER, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.FLOAT, (int)4);
-                    m_htDefaultTypeSize.Add(VariableType.DOUBLE, (int)8);
-                    m_htDefaultTypeSize.Add(VariableType.ENUMERATED, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.BIT_ENUMERATED, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.INDEX, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.ASCII, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.PACKED_ASCII, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.PASSWORD, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.BITSTRING, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.DATE, (int)3);
-                    m_htDefaultTypeSize.Add(VariableType.TIME, (int)6);
-                    m_htDefaultTypeSize.Add(VariableType.DATE_AND_TIME, (int)7);
-                    m_htDefaultTypeSize.Add(VariableType.DURATION, (int)6);
-                    m_htDefaultTypeSize.Add(VariableType.EUC, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.OCTET, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.VISIBLE, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.TIME_VALUE, (int)8); // tvalue, not date and time
-                    m_htDefaultTypeSize.Add(VariableType.BOOLEAN, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.OBJECT_REFERENCE, (int)1);
-                    m_htDefaultTypeSize.Add(VariableType.unknown, (int)0);
+                    m_htDefaultTypeSize.Add(VariableType.BLANK0, 0);
+                    m_htDefaultTypeSize.Add(VariableType.BLANK1, 0);
+                    m_htDefaultTypeSize.Add(VariableType.INTEGER, 1);
+                    m_htDefaultTypeSize.Add(VariableType.UNSIGNED_INTEGER, 1);
+                    m_htDefaultTypeSize.Add(VariableType.FLOAT, 4);
+                    m_htDefaultTypeSize.Add(VariableType.DOUBLE, 8);
+                    m_htDefaultTypeSize.Add(VariableType.ENUMERATED, 1);
+                    m_htDefaultTypeSize.Add(VariableType.BIT_ENUMERATED, 1);
+                    m_htDefaultTypeSize.Add(VariableType.INDEX, 1);
+                    m_htDefaultTypeSize.Add(VariableType.ASCII, 1);
+                    m_htDefaultTypeSize.Add(VariableType.PACKED_ASCII, 1);
+                    m_htDefaultTypeSize.Add(VariableType.PASSWORD, 1);
+                    m_htDefaultTypeSize.Add(VariableType.BITSTRING, 1);
+                    m_htDefaultTypeSize.Add(VariableType.DATE, 3);
+                    m_htDefaultTypeSize.Add(VariableType.TIME, 6);
+                    m_htDefaultTypeSize.Add(VariableType.DATE_AND_TIME, 7);
+                    m_htDefaultTypeSize.Add(VariableType.DURATION, 6);
+                    m_htDefaultTypeSize.Add(VariableType.EUC, 1);
+                    m_htDefaultTypeSize.Add(VariableType.OCTET, 1);
+                    m_htDefaultTypeSize.Add(VariableType.VISIBLE, 1);
+                    m_htDefaultTypeSize.Add(VariableType.TIME_VALUE, 8); // tvalue, not date and time
+                    m_htDefaultTypeSize.Add(VariableType.BOOLEAN, 1);
+                    m_htDefaultTypeSize.Add(VariableType.OBJECT_REFERENCE, 1);
+                    m_htDefaultTypeSize.Add(VariableType.unknown, 0);
                 }
             }
 
@@ -610,7 +610,6 @@ namespace Tokenizer
         {
             XmlNodeList nodes;
             uint tagIndex;
-            Error error;
 
             try
             {
@@ -632,8 +631,7 @@ namespace Tokenizer
                             else
                             {
                                 Base.Trace(TraceType.Error, GetItemDesc() + " - Attribute is out of bounds");
-                                error = Error.InvalidData;
-                                return error;
+                                return Error.InvalidData;
                             }
                         }
                         else
@@ -643,8 +641,7 @@ namespace Tokenizer
                     }
                 }
 
-                error = Error.Ok;
-                return error;
+                return Error.Ok;
             }
             catch (SystemException e)
             {
@@ -666,7 +663,7 @@ namespace Tokenizer
                 StringBuilder sbBuff = new StringBuilder();
                 // The XML text array and the symbol-name array are matched by position, so both
                 // must keep the same order and length.
-                string[] aGenVarNames = {GlobalDefines.XML_GEN_VAR_INT8_VAR_BLK_CHAR ,
+                string[] aGenVarXml = {GlobalDefines.XML_GEN_VAR_INT8_VAR_BLK_CHAR ,
                                         GlobalDefines.XML_GEN_VAR_UINT8_VAR_BLK_CHAR ,
                                         GlobalDefines.XML_GEN_VAR_UINT16_VAR_BLK_CHAR ,
                                         GlobalDefines.XML_GEN_VAR_UINT32_VAR_BLK_CHAR};
@@ -677,13 +674,13 @@ namespace Tokenizer
                 // in order to encoded the varaibles, a symbol table entry is required as well.  These vars replace lookups that can't
                 // be performed during the resolution of certain expressionl fields.
 
-                for (uint i = 0; i < aGenVarNames.Length; i++)
+                for (uint i = 0; i < aGenVarXml.Length; i++)
                 {
-                    string sName = aGenVarNames[i];
+                    string sXml = aGenVarXml[i];
                     VARIABLE var = new VARIABLE(true);
 
                     sbBuff.Length = 0;
-                    sbBuff.Append(sName);
+                    sbBuff.Append(sXml);
                     SymbolMgr.SymbolData sd = null;
 
                     // Each generated variable needs an existing symbol entry; if any one is
