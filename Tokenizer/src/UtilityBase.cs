@@ -256,14 +256,14 @@ namespace Tokenizer
 
                 // The leftover mask tells how many low bit positions in the last byte went unused.
                 // For example, a mask of 0x04 means 3 unused bits.
-                byte nUnMatchedBitCount = GetUnusedBitCount(nMask);
+                byte nUnusedBitCount = GetUnusedBitCount(nMask);
 
                 // The unused-bit count is stored in bits 5 and 6 of the first byte, so it must
                 // stay at 3 or below to keep clear of the 0x80 flag. It is written after the data
                 // bits so it does not overlap them.
-                if (nUnMatchedBitCount > 0)
+                if (nUnusedBitCount > 0)
                 {
-                    byteValue[0] |= Convert.ToByte(nUnMatchedBitCount << 5);
+                    byteValue[0] |= Convert.ToByte(nUnusedBitCount << 5);
                 }
 
                 // nSize + 1 covers the last byte, which was filled but never closed by nSize++.
@@ -404,11 +404,11 @@ namespace Tokenizer
         /// The AttachTag function gets the encoded string with tag value and 
         /// corresponding length, and inserts the same at the begining of the encodedString.
         /// </summary>
-        /// <param name="ulTagValue">Input tag value</param>
+        /// <param name="nTagValue">Input tag value</param>
         /// <param name="tagType">Tag type :Implicit/Explicit</param>
         /// <param name="byteBuilder">Input and returns byte array</param>
         /// <returns>returns Success or failure</returns>
-        public static Error AttachTag(int ulTagValue, TagEnums.TagType tagType,
+        public static Error AttachTag(int nTagValue, TagEnums.TagType tagType,
             ref ByteBuilder byteBuilder)
         {
             Error Err = Error.Ok;
@@ -420,7 +420,7 @@ namespace Tokenizer
 
                 // The tag length is the size of the content already in byteBuilder. The content
                 // must therefore be complete before the tag is attached in front of it.
-                Err = EncodeTag(ulTagValue, tagType, Convert.ToUInt32(byteBuilder.ByteCount),
+                Err = EncodeTag(nTagValue, tagType, Convert.ToUInt32(byteBuilder.ByteCount),
                     ref encodedBytes, ref nOutlength);
 
                 if (Err == Error.Ok)
@@ -465,20 +465,20 @@ namespace Tokenizer
                 Err = EncodeExpression(expressionNode, out expressionBuilder, true);
                 if (Err == Error.Ok)
                 {
-                    string encodeString = "";
+                    string thenXml = "";
                     // Only the THEN branch is gathered here. ELSE is encoded separately below, and
                     // "references" children are left out.
                     foreach (XmlNode nodeElement in node)
                     {
                         if (!(nodeElement.Name == "references" || nodeElement.Name == "ELSE"))
                         {
-                            encodeString += nodeElement.OuterXml;
+                            thenXml += nodeElement.OuterXml;
                         }
                     }
                     // need a parent with child to give to the encoder delegate, could take a different approach here but
                     // this works
                     expressionNode = node.ParentNode.Clone();
-                    expressionNode.InnerXml = encodeString;
+                    expressionNode.InnerXml = thenXml;
                     Err = encoderFunc(expressionNode, ref encodedBytes, ref nOutLength);
                     if (Err == Error.Ok)
                     {
@@ -1122,12 +1122,12 @@ namespace Tokenizer
         {
             try
             {
-                XmlNode keyPo = node.SelectSingleNode("KEY_POINTS");
+                XmlNode keyPointsNode = node.SelectSingleNode("KEY_POINTS");
 
-                if (keyPo != null)
+                if (keyPointsNode != null)
                 {
                     //reference to Xvalues
-                    XmlNode xValues = keyPo.SelectSingleNode("X_VALUES");
+                    XmlNode xValues = keyPointsNode.SelectSingleNode("X_VALUES");
                     XmlNode child;
 
                     if (xValues != null)
@@ -1145,7 +1145,7 @@ namespace Tokenizer
 
 
                     //reference to Yvalues
-                    XmlNode yValues = keyPo.SelectSingleNode("Y_VALUES");
+                    XmlNode yValues = keyPointsNode.SelectSingleNode("Y_VALUES");
                     if (yValues != null)
                     {
                         child = node.OwnerDocument.CreateNode(XmlNodeType.Element,
@@ -1158,7 +1158,7 @@ namespace Tokenizer
                     }
 
                     //Remove Keypoint
-                    node.RemoveChild(keyPo);
+                    node.RemoveChild(keyPointsNode);
                 }
 
                 return Error.Ok;
@@ -1251,12 +1251,12 @@ namespace Tokenizer
 
                 if (typeNode != null)
                 {
-                    XmlNode childWNode = typeNode.SelectSingleNode(childName);
-                    if (childWNode != null)
+                    XmlNode childNode = typeNode.SelectSingleNode(childName);
+                    if (childNode != null)
                     {
                         // AppendChild moves the node out of TYPE to become a direct child of the
                         // waveform, since a node has only one parent.
-                        node.AppendChild(childWNode);
+                        node.AppendChild(childNode);
                     }
                 }
 
