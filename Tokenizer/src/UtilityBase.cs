@@ -159,7 +159,7 @@ namespace Tokenizer
                 nEncodedLenIndex++;
                 // The last byte in the buffer holds the least significant group and ends the
                 // sequence, so its continuation bit is cleared. For 300 the result is 0x82 0x2C.
-                encodedBytes[4] = (byte)((int)encodedBytes[4] & 0x7F); // not more to come
+                encodedBytes[4] = (byte)(encodedBytes[4] & 0x7F); // not more to come
 
                 // move data to the head of the destination data.
                 for (nSrcAdder = 0; nSrcAdder < nLenCnt; nSrcAdder++)
@@ -289,9 +289,8 @@ namespace Tokenizer
         {
             
             byte count = 0;
-            byte mask = maskVal;
 
-            switch (mask)
+            switch (maskVal)
             {
                 case 0x00:
                     count = 0;
