@@ -612,100 +612,100 @@ namespace Tokenizer
             switch (symType)
             {
                 case ItemObject.ItemType.Variable:
-                    iRefTag = 12;
+                    iRefTag = (int)TagEnums.Reference.variable_id;
                     break;
 
                 case ItemObject.ItemType.Menu:
-                    iRefTag = 13;
+                    iRefTag = (int)TagEnums.Reference.menu_id;
                     break;
 
                 case ItemObject.ItemType.Method:
-                    iRefTag = 15;
+                    iRefTag = (int)TagEnums.Reference.method_id;
                     break;
 
                 case ItemObject.ItemType.BlockA:
-                    iRefTag = 11;
+                    iRefTag = (int)TagEnums.Reference.block_a_id;
                     break;
 
                 case ItemObject.ItemType.Axis:
-                    iRefTag = 28;
+                    iRefTag = (int)TagEnums.Reference.axis_id;
                     break;
 
                 case ItemObject.ItemType.Chart:
-                    iRefTag = 26;
+                    iRefTag = (int)TagEnums.Reference.chart_id;
                     break;
 
                 case ItemObject.ItemType.Graph:
-                    iRefTag = 27;
+                    iRefTag = (int)TagEnums.Reference.graph_id;
                     break;
 
                 case ItemObject.ItemType.Waveform:
-                    iRefTag = 29;
+                    iRefTag = (int)TagEnums.Reference.waveform_id;
                     break;
 
                 case ItemObject.ItemType.Source:
-                    iRefTag = 30;
+                    iRefTag = (int)TagEnums.Reference.source_id;
                     break;
 
                 case ItemObject.ItemType.Image:
-                    iRefTag = 32;
+                    iRefTag = (int)TagEnums.Reference.image_id;
                     break;
 
                 case ItemObject.ItemType.Block:
-                    iRefTag = 45;
+                    iRefTag = (int)TagEnums.Reference.block_b_id;
                     break;
 
                 case ItemObject.ItemType.Collection:
-                    iRefTag = 2;
+                    iRefTag = (int)TagEnums.Reference.collection_id;
                     break;
 
                 case ItemObject.ItemType.Record:
-                    iRefTag = 19;
+                    iRefTag = (int)TagEnums.Reference.record_id;
                     break;
 
                 case ItemObject.ItemType.Grid:
-                    iRefTag = 38;
+                    iRefTag = (int)TagEnums.Reference.grid_id;
                     break;
 
                 case ItemObject.ItemType.Edit_Display:
-                    iRefTag = 14;
+                    iRefTag = (int)TagEnums.Reference.edit_display_id;
                     break;
 
                 case ItemObject.ItemType.Refresh:
-                    iRefTag = 16;
+                    iRefTag = (int)TagEnums.Reference.refresh_id;
                     break;
 
                 case ItemObject.ItemType.Unit:
-                    iRefTag = 17;
+                    iRefTag = (int)TagEnums.Reference.unit_id;
                     break;
 
                 case ItemObject.ItemType.Write_As_One:
-                    iRefTag = 18;
+                    iRefTag = (int)TagEnums.Reference.write_as_one_id;
                     break;
 
                 case ItemObject.ItemType.Array:
-                    iRefTag = 20;
+                    iRefTag = (int)TagEnums.Reference.array_id;
                     break;
 
                 case ItemObject.ItemType.Response_Codes:
-                    iRefTag = 24;
+                    iRefTag = (int)TagEnums.Reference.response_codes_id;
                     break;
 
 
                 case ItemObject.ItemType.File:
-                    iRefTag = 25;
+                    iRefTag = (int)TagEnums.Reference.file_id;
                     break;
 
                 case ItemObject.ItemType.List:
-                    iRefTag = 31;
+                    iRefTag = (int)TagEnums.Reference.list_id;
                     break;
 
                 case ItemObject.ItemType.Item_Array:
-                    iRefTag = 1;
+                    iRefTag = (int)TagEnums.Reference.reference_array_id;
                     break;
 
                 case ItemObject.ItemType.Connection:
-                    iRefTag = 46;
+                    iRefTag = (int)TagEnums.Reference.connection_id;
                     break;
 
                 default:
@@ -729,42 +729,42 @@ namespace Tokenizer
             switch (symType)
             {
                 case ItemObject.ItemType.Item_Array:
-                    iRefTag = 3;
+                    iRefTag = (int)TagEnums.Reference.via_reference_array;
                     break;
 
                 case ItemObject.ItemType.Record:
-                    iRefTag = 5;
+                    iRefTag = (int)TagEnums.Reference.via_record;
                     break;
 
                 case ItemObject.ItemType.Collection:
-                    iRefTag = 4;
+                    iRefTag = (int)TagEnums.Reference.via_collection;
                     break;
 
                 case ItemObject.ItemType.Array:
-                    iRefTag = 6;
+                    iRefTag = (int)TagEnums.Reference.via_value_array;
                     break;
 
                 case ItemObject.ItemType.List:
-                    iRefTag = 36;
+                    iRefTag = (int)TagEnums.Reference.via_list;
                     break;
 
                 case ItemObject.ItemType.Variable:
-                    iRefTag = 37;
+                    iRefTag = (int)TagEnums.Reference.via_bit_enum;
                     break;
 
                 case ItemObject.ItemType.File:
-                    iRefTag = 35;
+                    iRefTag = (int)TagEnums.Reference.via_file;
                     break;
 
                 case ItemObject.ItemType.Graph:
-                    iRefTag = 41;
+                    iRefTag = (int)TagEnums.Reference.via_graph;
                     break;
 
                 case ItemObject.ItemType.Source:
-                    iRefTag = 42;
+                    iRefTag = (int)TagEnums.Reference.via_source;
                     break;
                 case ItemObject.ItemType.Chart:
-                    iRefTag = 40;
+                    iRefTag = (int)TagEnums.Reference.via_chart;
                     break;
 
                 default:
