@@ -205,7 +205,7 @@ namespace Tokenizer
         private Error WriteDictionaryStrFile()
         {
             Error err = Error.Ok;
-            FileStream lit = null;
+            FileStream dct = null;
             try
             {
                 string sDevOut = this.Tokenizer.OutputDir +
@@ -215,22 +215,22 @@ namespace Tokenizer
                 // assumed to end in a three-character extension.
                 sDevOut = sDevOut.Substring(0,sDevOut.Length - 3) + "dct";
 
-                lit = new FileStream(sDevOut, FileMode.Create);
+                dct = new FileStream(sDevOut, FileMode.Create);
                 float wt = 0;
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 this.SetProgressParms(m_listDictIDs.Count, 5);
 
                 for (int i = 0; i < m_listDictIDs.Count; i++)
                 {
-                    StringDef td = m_listDictIDs[i];
-                    sb.AppendLine("[0," + i.ToString() + "] " + td.m_sName);
+                    StringDef sd = m_listDictIDs[i];
+                    sb.AppendLine("[0," + i.ToString() + "] " + sd.m_sName);
                     sb.Append("     ");
                     sb.Append("\"");
-                    sb.Append(td.m_sValue);
+                    sb.Append(sd.m_sValue);
                     sb.AppendLine("\"");
                     sb.AppendLine();
                     byte[] b = System.Text.Encoding.UTF8.GetBytes(sb.ToString());
-                    lit.Write(b, 0, b.Length);
+                    dct.Write(b, 0, b.Length);
 
                     if (this.IsIntervalExceeded(++wt))
                         Base.Trace(TraceType.Progress, this.GetProgressString(wt));
@@ -239,23 +239,23 @@ namespace Tokenizer
                 }
                 // The closing entry's index equals the number of dictionary strings. For example,
                 // 5 strings give "[0,5]".
-                byte[] bb = System.Text.Encoding.UTF8.GetBytes(
+                byte[] aClosingEntry = System.Text.Encoding.UTF8.GetBytes(
                     "[0," + 
                     m_listDictIDs.Count.ToString() + 
                     "]  xxx_highestoffset  \"" + 
                     "@XX@Highest Offset" + 
                     "\"" + 
                     "\r\n" );
-                lit.Write(bb, 0, bb.Length);
-                lit.Flush();
-                lit.Close();
+                dct.Write(aClosingEntry, 0, aClosingEntry.Length);
+                dct.Flush();
+                dct.Close();
             }
             catch (System.SystemException e)
             {
                 Base.Trace(TraceType.Error, "Failed to generate .dct file." + e.Message);
                 err = Error.Fail;
-                if (lit != null)
-                    lit.Close();
+                if (dct != null)
+                    dct.Close();
             }
             return err;
 
@@ -281,11 +281,11 @@ namespace Tokenizer
                 this.SetProgressParms(m_listLitIDs.Count, 5);
                 for (int i = 0; i < m_listLitIDs.Count; i++)
                 {
-                    StringDef td = m_listLitIDs[i];
+                    StringDef sd = m_listLitIDs[i];
                     sb.Append(i.ToString());
                     sb.Append("     ");
                     sb.Append("\"");
-                    sb.Append(td.m_sName);
+                    sb.Append(sd.m_sName);
                     sb.AppendLine("\"");
                     sb.AppendLine();
                     byte[] b = System.Text.Encoding.UTF8.GetBytes(sb.ToString());
@@ -445,7 +445,7 @@ namespace Tokenizer
                 // make sure the strings are written in the correct order
                 foreach (StringDef sd in m_listDictIDs)
                 {
-                    ByteBuilder lit = new ByteBuilder();
+                    ByteBuilder bbRecord = new ByteBuilder();
                     
                     // encode the string text
                     if ((err = UtilityBase.EncodeByteString(sd.m_sValue,
@@ -455,7 +455,7 @@ namespace Tokenizer
                         break;
                     }
 
-                    lit.Append(aData, iDataLen);
+                    bbRecord.Append(aData, iDataLen);
 
                     // encode length of string text
                     if ((err = UtilityBase.EncodeInteger((uint)iDataLen,
@@ -465,7 +465,7 @@ namespace Tokenizer
                         break;
                     }
 
-                    lit.InsertAtBegin(aData, iDataLen);
+                    bbRecord.InsertAtBegin(aData, iDataLen);
 
                     // encode the string name
                     if ((err = UtilityBase.EncodeByteString(sd.m_sName,
@@ -475,8 +475,8 @@ namespace Tokenizer
                         break;
                     }
 
-                    // The name goes in front of the text-length and text already in lit.
-                    lit.InsertAtBegin(aData, iDataLen);
+                    // The name goes in front of the text-length and text already in bbRecord.
+                    bbRecord.InsertAtBegin(aData, iDataLen);
 
                     // encode length of string name
                     if ((err = UtilityBase.EncodeInteger((uint)iDataLen,
@@ -486,9 +486,9 @@ namespace Tokenizer
                         break;
                     }
 
-                    lit.InsertAtBegin(aData, iDataLen);
+                    bbRecord.InsertAtBegin(aData, iDataLen);
 
-                    bb.Append(lit);
+                    bb.Append(bbRecord);
                 }
                 return err;
             }
