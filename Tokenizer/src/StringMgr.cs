@@ -143,14 +143,12 @@ namespace Tokenizer
                 if (nType == StringDef.StringType.Literal)
                 {
                     m_htLiteralStrings.Add(sName, (uint)m_listLitIDs.Count);
-                    StringDef d = new StringDef(sName, sValue, nType);
-                    m_listLitIDs.Add(d);
+                    m_listLitIDs.Add(new StringDef(sName, sValue, nType));
                 }
                 else if (nType == StringDef.StringType.Dictionary)
                 {
                     m_htDictStrings.Add(sName, (uint)m_listDictIDs.Count);
-                    StringDef d = new StringDef(sName, sValue, nType);
-                    m_listDictIDs.Add(d);
+                    m_listDictIDs.Add(new StringDef(sName, sValue, nType));
                 }
 
                 return Error.Ok;
