@@ -219,8 +219,7 @@ namespace Tokenizer
             // too.
             while (opstack.Count > 0)
             {
-                Symbol item = (Symbol)opstack.Pop();
-                m_aRPNElements.Add(item);
+                m_aRPNElements.Add((Symbol)opstack.Pop());
             }
 
             // remove all the unwanted symbols
@@ -557,8 +556,7 @@ namespace Tokenizer
                     throw new FormatException();
 
                 // create a new symbol with the accumulated number and add to the symbol list
-                Symbol tmpSymbol = new Symbol(strBuilder.ToString(), Type.Value, constType);
-                m_aExpression.Add(tmpSymbol);
+                m_aExpression.Add(new Symbol(strBuilder.ToString(), Type.Value, constType));
                 // currIndex never exceeds the length here, so this always cuts off the consumed
                 // characters.
                 if (exprString.Length >= currIndex)
@@ -594,8 +592,7 @@ namespace Tokenizer
                 string strIdentifier = strBuilder.ToString();
 
                 // create a new symbol with the accumulated identifier and add to the symbol list
-                Symbol tmpSymbol = new Symbol(strIdentifier, Type.Reference, GetExpressionTypeForIdentifier(strIdentifier));
-                m_aExpression.Add(tmpSymbol);
+                m_aExpression.Add(new Symbol(strIdentifier, Type.Reference, GetExpressionTypeForIdentifier(strIdentifier)));
                 if (exprString.Length >= currIndex)
                     exprString = exprString.Substring(currIndex);
             }
@@ -650,8 +647,7 @@ namespace Tokenizer
                 if (eError == Error.Ok)
                 {
                     // create a new symbol with the accumulated string and add to the symbol list
-                    Symbol tmpSymbol = new Symbol(strBuilder.ToString(), symType, TagEnums.Expression.StringConstant);
-                    m_aExpression.Add(tmpSymbol);
+                    m_aExpression.Add(new Symbol(strBuilder.ToString(), symType, TagEnums.Expression.StringConstant));
                 }
                 // If currIndex is past the end, the string or reference ran to the end of the
                 // text, so nothing is left.
@@ -676,8 +672,7 @@ namespace Tokenizer
             try
             {
                 Symbol tmpSymbol;
-                char aChar = exprString[0];
-                tmpSymbol = new Symbol(aChar.ToString(), Type.Unused, TagEnums.Expression.UNDEFINED);
+                tmpSymbol = new Symbol(exprString[0].ToString(), Type.Unused, TagEnums.Expression.UNDEFINED);
 
                 // check if the given char matches one of the below
                 switch (tmpSymbol.m_strSymbol)
