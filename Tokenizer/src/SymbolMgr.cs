@@ -1197,12 +1197,12 @@ namespace Tokenizer
 			htItemTypeXRef = m_htItemTypeXRef;
 		}
 
-		private string GetSubTypeNameForSymbolText ( string subTypeText, ItemObject.ItemType iItemType, Hashtable m_htItemTypeXRef )
+		private string GetSubTypeNameForSymbolText ( string subTypeText, ItemObject.ItemType nItemType, Hashtable htItemTypeXRef )
 		{
 
 			string sSubTypeName = subTypeText;
 
-			if ( iItemType == ItemObject.ItemType.Variable )
+			if ( nItemType == ItemObject.ItemType.Variable )
 			{
 				switch ( subTypeText )
 				{
@@ -1262,7 +1262,7 @@ namespace Tokenizer
 				goto exit;
 			}
 
-			if ( iItemType == ItemObject.ItemType.Collection )
+			if ( nItemType == ItemObject.ItemType.Collection )
 			{
 				// The undefined marker maps to Unknown, which stands for the subtype 0 that
 				// GetSymbolTextForSubType writes in its place.
@@ -1272,7 +1272,7 @@ namespace Tokenizer
 				}
 				else
 				{
-					int nSubType = ( int ) m_htItemTypeXRef [ subTypeText ];
+					int nSubType = ( int ) htItemTypeXRef [ subTypeText ];
 					Tokenizer.ValueToEnumName ( typeof ( ItemObject.ItemType ), nSubType, out sSubTypeName );
 				}
 
@@ -1281,7 +1281,7 @@ namespace Tokenizer
 
 
 			{
-				int nSubType = ( int ) m_htItemTypeXRef [ subTypeText ];
+				int nSubType = ( int ) htItemTypeXRef [ subTypeText ];
 				Tokenizer.ValueToEnumName ( typeof ( ItemObject.ItemType ), nSubType, out sSubTypeName );
 			}
 
@@ -1289,7 +1289,7 @@ namespace Tokenizer
 			return sSubTypeName;
 		}
 
-		private string GetSymbolTextForSubType ( ItemObject.ItemType itemType, short subType, Hashtable m_htSymbolsTextXRef )
+		private string GetSymbolTextForSubType ( ItemObject.ItemType itemType, short subType, Hashtable htSymbolsTextXRef )
 		{
 			string sSymbolText = "";
 
@@ -1337,7 +1337,7 @@ namespace Tokenizer
 				// four columns when it is read back.
 				if ( subType != 0 )
 				{
-					sSymbolText = ( string ) m_htSymbolsTextXRef [ ( ItemObject.ItemType ) subType ];
+					sSymbolText = ( string ) htSymbolsTextXRef [ ( ItemObject.ItemType ) subType ];
 				}
 				else
 				{
@@ -1350,7 +1350,7 @@ namespace Tokenizer
 				// get an empty third column, so they read back with three columns and subtype 0.
 				if ( subType != 0 )
 				{
-					sSymbolText = ( string ) m_htSymbolsTextXRef [ ( ItemObject.ItemType ) subType ];
+					sSymbolText = ( string ) htSymbolsTextXRef [ ( ItemObject.ItemType ) subType ];
 				}
 			}
 
