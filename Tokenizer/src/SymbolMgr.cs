@@ -275,12 +275,12 @@ namespace Tokenizer
 			Error nErr = Error.Ok;
 
 			char [] achDelimiter = { ' ', '\t' };
-			string [] sArray = { "\r\n", "\n" };
+			string [] sLineEnds = { "\r\n", "\n" };
 
 			try
 			{
 				// Lines are split on CRLF or LF, so a file written with either line end reads back.
-				string [] sLines = sBuffer.Split ( sArray, StringSplitOptions.RemoveEmptyEntries );
+				string [] sLines = sBuffer.Split ( sLineEnds, StringSplitOptions.RemoveEmptyEntries );
 
 				if ( sLines.Length > 0 )
 				{
@@ -337,9 +337,9 @@ namespace Tokenizer
 			return nErr;
 		}
 
-		private short GetSubType ( ItemObject.ItemType nType, XmlNode x )
+		private short GetSubType ( ItemObject.ItemType nType, XmlNode xItem )
 		{
-			uint ul = 0;
+			uint ulSubType = 0;
 			XmlNode node;
 
 			try
@@ -348,35 +348,35 @@ namespace Tokenizer
 				switch ( nType )
 				{
 					case ItemObject.ItemType.Variable:
-						if ( TagEnums.EnumNameToValue ( typeof ( VARIABLE.VariableType ), x.SelectSingleNode ( "TYPE" ).FirstChild.Name, out ul ) != Error.Ok )
+						if ( TagEnums.EnumNameToValue ( typeof ( VARIABLE.VariableType ), xItem.SelectSingleNode ( "TYPE" ).FirstChild.Name, out ulSubType ) != Error.Ok )
 						{
-							ul = UInt32.MaxValue;
+							ulSubType = UInt32.MaxValue;
 						}
 						break;
 					case ItemObject.ItemType.Collection:
-						node = x.SelectSingleNode ( "of_type" );
+						node = xItem.SelectSingleNode ( "of_type" );
 						if ( node != null )
 						{
-							if ( TagEnums.EnumNameToValue ( typeof ( ItemObject.ItemType ), node.FirstChild.Name, out ul ) != Error.Ok )
+							if ( TagEnums.EnumNameToValue ( typeof ( ItemObject.ItemType ), node.FirstChild.Name, out ulSubType ) != Error.Ok )
 							{
-								ul = UInt32.MaxValue;
+								ulSubType = UInt32.MaxValue;
 							}
 						}
 						else
 						{
 							// A collection without of_type gets subtype 0. On writing, that
 							// becomes SUBTYPE_UNDEFINED, and reading maps that back to Unknown.
-							ul = 0;
+							ulSubType = 0;
 						}
 						break;
 					case ItemObject.ItemType.Array:
 					case ItemObject.ItemType.Item_Array:
-						ItemObject.ItemType ArrayType = this.Tokenizer.ItemMgr.GetArrayType ( x );
+						ItemObject.ItemType nArrayType = this.Tokenizer.ItemMgr.GetArrayType ( xItem );
 						// Only an Item_Array, as GetArrayType reports it, takes its subtype from
 						// of_type. Any other array keeps subtype 0.
-						if ( ArrayType == ItemObject.ItemType.Item_Array && TagEnums.EnumNameToValue ( ItemObject.ItemType.Variable.GetType (), x.SelectSingleNode ( "of_type" ).FirstChild.Name, out ul ) != Error.Ok )
+						if ( nArrayType == ItemObject.ItemType.Item_Array && TagEnums.EnumNameToValue ( ItemObject.ItemType.Variable.GetType (), xItem.SelectSingleNode ( "of_type" ).FirstChild.Name, out ulSubType ) != Error.Ok )
 						{
-							ul = UInt32.MaxValue;
+							ulSubType = UInt32.MaxValue;
 						}
 						break;
 				}
@@ -389,7 +389,7 @@ namespace Tokenizer
 
 			// A failed lookup leaves UInt32.MaxValue, which the cast turns into -1. An exception
 			// is traced and gives 0.
-			return ( short ) ul;
+			return ( short ) ulSubType;
 		}
 
 		private Error InitItems ()
@@ -409,11 +409,11 @@ namespace Tokenizer
 
 				nError = Error.Ok;
 
-				foreach ( XmlNode x in xnl )
+				foreach ( XmlNode xItem in xnl )
 				{
-					if ( ( nType = ItemObject.GetItemType ( x ) ) != ItemObject.ItemType.Unknown )
+					if ( ( nType = ItemObject.GetItemType ( xItem ) ) != ItemObject.ItemType.Unknown )
 					{
-						sName = x.Attributes [ "id" ].InnerText;
+						sName = xItem.Attributes [ "id" ].InnerText;
 						ulID = UInt32.MaxValue;
 
 						// The pass either assigns IDs, keeping existing ones, or, when all symbols
@@ -421,7 +421,7 @@ namespace Tokenizer
 						// file. It never adds in the second case.
 						if ( this.Tokenizer.RequiredAllSymbols == false )
 						{
-							switch ( AddNewSymbol ( sName, nType, GetSubType ( nType, x ), ref ulID ) )
+							switch ( AddNewSymbol ( sName, nType, GetSubType ( nType, xItem ), ref ulID ) )
 							{
 								case Error.Ok:
 									continue;
@@ -965,7 +965,7 @@ namespace Tokenizer
 				SymbolData sd;
 
 				byte [] baSymbol = null;
-				int nPos = 0;
+				int nSymbolLen = 0;
 
 				byte [] baSize = null;
 				int nSizeLen = 0;
@@ -974,10 +974,10 @@ namespace Tokenizer
 				// Layout: the count, then for each symbol the type, a length prefix with the
 				// encoded name, the subtype and the ID. Entries come in Hashtable order, so
 				// readers must key by ID and not by position.
-				UtilityBase.EncodeInteger ( ( uint ) m_htSymbolsByID.Count, ref baSymbol, ref nPos );
+				UtilityBase.EncodeInteger ( ( uint ) m_htSymbolsByID.Count, ref baSymbol, ref nSymbolLen );
 
 
-				bb.Append ( baSymbol, nPos );
+				bb.Append ( baSymbol, nSymbolLen );
 
 
 				while ( enumItems.MoveNext () )
@@ -985,22 +985,22 @@ namespace Tokenizer
 
 					sd = enumItems.Value as SymbolData;
 
-					UtilityBase.EncodeInteger ( ( uint ) sd.Type, ref baSymbol, ref nPos );
+					UtilityBase.EncodeInteger ( ( uint ) sd.Type, ref baSymbol, ref nSymbolLen );
 
 
 
-					bb.Append ( baSymbol, nPos );
+					bb.Append ( baSymbol, nSymbolLen );
 
-					UtilityBase.EncodeByteString ( sd.Name, ref baSymbol, ref nPos );
+					UtilityBase.EncodeByteString ( sd.Name, ref baSymbol, ref nSymbolLen );
 
 
-					// nPos holds the length of the encoded name bytes, which is written in front
+					// nSymbolLen holds the length of the encoded name bytes, which is written in front
 					// of them so a reader can skip the name.
-					UtilityBase.EncodeInteger ( ( uint ) nPos, ref baSize, ref nSizeLen );
+					UtilityBase.EncodeInteger ( ( uint ) nSymbolLen, ref baSize, ref nSizeLen );
 
 					bb.Append ( baSize, nSizeLen );
 
-					bb.Append ( baSymbol, nPos );
+					bb.Append ( baSymbol, nSymbolLen );
 
 
 
@@ -1008,13 +1008,13 @@ namespace Tokenizer
 					// short.MaxValue is written as subtype 0. GetSubType returns
 					// (short)UInt32.MaxValue, which is -1 and not MaxValue, so a failed subtype
 					// lookup still reaches the cast to uint.
-					UtilityBase.EncodeInteger ( sd.SubType != short.MaxValue ? ( uint ) sd.SubType : 0, ref baSymbol, ref nPos );
+					UtilityBase.EncodeInteger ( sd.SubType != short.MaxValue ? ( uint ) sd.SubType : 0, ref baSymbol, ref nSymbolLen );
 
-					bb.Append ( baSymbol, nPos );
+					bb.Append ( baSymbol, nSymbolLen );
 
-					UtilityBase.EncodeInteger ( sd.ID, ref baSymbol, ref nPos );
+					UtilityBase.EncodeInteger ( sd.ID, ref baSymbol, ref nSymbolLen );
 
-					bb.Append ( baSymbol, nPos );
+					bb.Append ( baSymbol, nSymbolLen );
 
 				}
 				return Error.Ok;
@@ -1042,7 +1042,7 @@ namespace Tokenizer
 
 			SymbolData sd = new SymbolData ();
 
-			UInt32 ul = 0;
+			UInt32 ulSubType = 0;
 
 			try
 			{
@@ -1069,8 +1069,8 @@ namespace Tokenizer
 						// A line written with an empty subtype column has three tokens and reads back
 						// with subtype 0.
 						sd.SubTypeName = list.Count > 3 ? GetSubTypeNameForSymbolText ( list [ 2 ], ( ItemObject.ItemType ) nItemType, htItemTypeXRef ) : "";
-						GetSubTypeValue ( sd.Type, sd.SubTypeName, out ul );
-						sd.SubType = ( short ) ul;
+						GetSubTypeValue ( sd.Type, sd.SubTypeName, out ulSubType );
+						sd.SubType = ( short ) ulSubType;
 						sd.ID = Convert.ToUInt32 ( list [ list.Count > 3 ? 3 : 2 ] );
 
 						break;
