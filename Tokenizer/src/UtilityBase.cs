@@ -159,7 +159,7 @@ namespace Tokenizer
                 nEncodedLenIndex++;
                 // The last byte in the buffer holds the least significant group and ends the
                 // sequence, so its continuation bit is cleared. For 300 the result is 0x82 0x2C.
-                encodedBytes[4] = (byte)((int)encodedBytes[4] & 0x7F); // not more to come
+                encodedBytes[4] = (byte)(encodedBytes[4] & 0x7F); // not more to come
 
                 // move data to the head of the destination data.
                 for (nSrcAdder = 0; nSrcAdder < nLenCnt; nSrcAdder++)
@@ -256,14 +256,14 @@ namespace Tokenizer
 
                 // The leftover mask tells how many low bit positions in the last byte went unused.
                 // For example, a mask of 0x04 means 3 unused bits.
-                byte nUnMatchedBitCount = GetUnusedBitCount(nMask);
+                byte nUnusedBitCount = GetUnusedBitCount(nMask);
 
                 // The unused-bit count is stored in bits 5 and 6 of the first byte, so it must
                 // stay at 3 or below to keep clear of the 0x80 flag. It is written after the data
                 // bits so it does not overlap them.
-                if (nUnMatchedBitCount > 0)
+                if (nUnusedBitCount > 0)
                 {
-                    byteValue[0] |= Convert.ToByte(nUnMatchedBitCount << 5);
+                    byteValue[0] |= Convert.ToByte(nUnusedBitCount << 5);
                 }
 
                 // nSize + 1 covers the last byte, which was filled but never closed by nSize++.
@@ -289,9 +289,8 @@ namespace Tokenizer
         {
             
             byte count = 0;
-            byte mask = maskVal;
 
-            switch (mask)
+            switch (maskVal)
             {
                 case 0x00:
                     count = 0;
@@ -404,11 +403,11 @@ namespace Tokenizer
         /// The AttachTag function gets the encoded string with tag value and 
         /// corresponding length, and inserts the same at the begining of the encodedString.
         /// </summary>
-        /// <param name="ulTagValue">Input tag value</param>
+        /// <param name="nTagValue">Input tag value</param>
         /// <param name="tagType">Tag type :Implicit/Explicit</param>
         /// <param name="byteBuilder">Input and returns byte array</param>
         /// <returns>returns Success or failure</returns>
-        public static Error AttachTag(int ulTagValue, TagEnums.TagType tagType,
+        public static Error AttachTag(int nTagValue, TagEnums.TagType tagType,
             ref ByteBuilder byteBuilder)
         {
             Error Err = Error.Ok;
@@ -420,7 +419,7 @@ namespace Tokenizer
 
                 // The tag length is the size of the content already in byteBuilder. The content
                 // must therefore be complete before the tag is attached in front of it.
-                Err = EncodeTag(ulTagValue, tagType, Convert.ToUInt32(byteBuilder.ByteCount),
+                Err = EncodeTag(nTagValue, tagType, Convert.ToUInt32(byteBuilder.ByteCount),
                     ref encodedBytes, ref nOutlength);
 
                 if (Err == Error.Ok)
@@ -465,20 +464,20 @@ namespace Tokenizer
                 Err = EncodeExpression(expressionNode, out expressionBuilder, true);
                 if (Err == Error.Ok)
                 {
-                    string encodeString = "";
+                    string thenXml = "";
                     // Only the THEN branch is gathered here. ELSE is encoded separately below, and
                     // "references" children are left out.
                     foreach (XmlNode nodeElement in node)
                     {
                         if (!(nodeElement.Name == "references" || nodeElement.Name == "ELSE"))
                         {
-                            encodeString += nodeElement.OuterXml;
+                            thenXml += nodeElement.OuterXml;
                         }
                     }
                     // need a parent with child to give to the encoder delegate, could take a different approach here but
                     // this works
                     expressionNode = node.ParentNode.Clone();
-                    expressionNode.InnerXml = encodeString;
+                    expressionNode.InnerXml = thenXml;
                     Err = encoderFunc(expressionNode, ref encodedBytes, ref nOutLength);
                     if (Err == Error.Ok)
                     {
@@ -551,7 +550,7 @@ namespace Tokenizer
                                 builder.Append(encodedBytes, nOutLength);
 
                                 // Tag 0 wraps the case value together with its encoded body.
-                                Err = AttachTag(0, TagEnums.TagType.Implicit, ref builder);
+                                Err = AttachTag((int)TagEnums.SELECTSepcifier.Regular_Case, TagEnums.TagType.Implicit, ref builder);
                                 if (Err == Error.Ok)
                                 {
                                     byteBuilder.Append(builder);
@@ -584,7 +583,7 @@ namespace Tokenizer
                             builder.Reset();
                             builder.Append(encodedBytes, nOutLength);
 
-                            Err = AttachTag(1, TagEnums.TagType.Implicit, ref builder);
+                            Err = AttachTag((int)TagEnums.SELECTSepcifier.Default_Case, TagEnums.TagType.Implicit, ref builder);
                             if (Err == Error.Ok)
                             {
                                 byteBuilder.Append(builder);
@@ -613,100 +612,100 @@ namespace Tokenizer
             switch (symType)
             {
                 case ItemObject.ItemType.Variable:
-                    iRefTag = 12;
+                    iRefTag = (int)TagEnums.Reference.variable_id;
                     break;
 
                 case ItemObject.ItemType.Menu:
-                    iRefTag = 13;
+                    iRefTag = (int)TagEnums.Reference.menu_id;
                     break;
 
                 case ItemObject.ItemType.Method:
-                    iRefTag = 15;
+                    iRefTag = (int)TagEnums.Reference.method_id;
                     break;
 
                 case ItemObject.ItemType.BlockA:
-                    iRefTag = 11;
+                    iRefTag = (int)TagEnums.Reference.block_a_id;
                     break;
 
                 case ItemObject.ItemType.Axis:
-                    iRefTag = 28;
+                    iRefTag = (int)TagEnums.Reference.axis_id;
                     break;
 
                 case ItemObject.ItemType.Chart:
-                    iRefTag = 26;
+                    iRefTag = (int)TagEnums.Reference.chart_id;
                     break;
 
                 case ItemObject.ItemType.Graph:
-                    iRefTag = 27;
+                    iRefTag = (int)TagEnums.Reference.graph_id;
                     break;
 
                 case ItemObject.ItemType.Waveform:
-                    iRefTag = 29;
+                    iRefTag = (int)TagEnums.Reference.waveform_id;
                     break;
 
                 case ItemObject.ItemType.Source:
-                    iRefTag = 30;
+                    iRefTag = (int)TagEnums.Reference.source_id;
                     break;
 
                 case ItemObject.ItemType.Image:
-                    iRefTag = 32;
+                    iRefTag = (int)TagEnums.Reference.image_id;
                     break;
 
                 case ItemObject.ItemType.Block:
-                    iRefTag = 45;
+                    iRefTag = (int)TagEnums.Reference.block_b_id;
                     break;
 
                 case ItemObject.ItemType.Collection:
-                    iRefTag = 2;
+                    iRefTag = (int)TagEnums.Reference.collection_id;
                     break;
 
                 case ItemObject.ItemType.Record:
-                    iRefTag = 19;
+                    iRefTag = (int)TagEnums.Reference.record_id;
                     break;
 
                 case ItemObject.ItemType.Grid:
-                    iRefTag = 38;
+                    iRefTag = (int)TagEnums.Reference.grid_id;
                     break;
 
                 case ItemObject.ItemType.Edit_Display:
-                    iRefTag = 14;
+                    iRefTag = (int)TagEnums.Reference.edit_display_id;
                     break;
 
                 case ItemObject.ItemType.Refresh:
-                    iRefTag = 16;
+                    iRefTag = (int)TagEnums.Reference.refresh_id;
                     break;
 
                 case ItemObject.ItemType.Unit:
-                    iRefTag = 17;
+                    iRefTag = (int)TagEnums.Reference.unit_id;
                     break;
 
                 case ItemObject.ItemType.Write_As_One:
-                    iRefTag = 18;
+                    iRefTag = (int)TagEnums.Reference.write_as_one_id;
                     break;
 
                 case ItemObject.ItemType.Array:
-                    iRefTag = 20;
+                    iRefTag = (int)TagEnums.Reference.array_id;
                     break;
 
                 case ItemObject.ItemType.Response_Codes:
-                    iRefTag = 24;
+                    iRefTag = (int)TagEnums.Reference.response_codes_id;
                     break;
 
 
                 case ItemObject.ItemType.File:
-                    iRefTag = 25;
+                    iRefTag = (int)TagEnums.Reference.file_id;
                     break;
 
                 case ItemObject.ItemType.List:
-                    iRefTag = 31;
+                    iRefTag = (int)TagEnums.Reference.list_id;
                     break;
 
                 case ItemObject.ItemType.Item_Array:
-                    iRefTag = 1;
+                    iRefTag = (int)TagEnums.Reference.reference_array_id;
                     break;
 
                 case ItemObject.ItemType.Connection:
-                    iRefTag = 46;
+                    iRefTag = (int)TagEnums.Reference.connection_id;
                     break;
 
                 default:
@@ -730,42 +729,42 @@ namespace Tokenizer
             switch (symType)
             {
                 case ItemObject.ItemType.Item_Array:
-                    iRefTag = 3;
+                    iRefTag = (int)TagEnums.Reference.via_reference_array;
                     break;
 
                 case ItemObject.ItemType.Record:
-                    iRefTag = 5;
+                    iRefTag = (int)TagEnums.Reference.via_record;
                     break;
 
                 case ItemObject.ItemType.Collection:
-                    iRefTag = 4;
+                    iRefTag = (int)TagEnums.Reference.via_collection;
                     break;
 
                 case ItemObject.ItemType.Array:
-                    iRefTag = 6;
+                    iRefTag = (int)TagEnums.Reference.via_value_array;
                     break;
 
                 case ItemObject.ItemType.List:
-                    iRefTag = 36;
+                    iRefTag = (int)TagEnums.Reference.via_list;
                     break;
 
                 case ItemObject.ItemType.Variable:
-                    iRefTag = 37;
+                    iRefTag = (int)TagEnums.Reference.via_bit_enum;
                     break;
 
                 case ItemObject.ItemType.File:
-                    iRefTag = 35;
+                    iRefTag = (int)TagEnums.Reference.via_file;
                     break;
 
                 case ItemObject.ItemType.Graph:
-                    iRefTag = 41;
+                    iRefTag = (int)TagEnums.Reference.via_graph;
                     break;
 
                 case ItemObject.ItemType.Source:
-                    iRefTag = 42;
+                    iRefTag = (int)TagEnums.Reference.via_source;
                     break;
                 case ItemObject.ItemType.Chart:
-                    iRefTag = 40;
+                    iRefTag = (int)TagEnums.Reference.via_chart;
                     break;
 
                 default:
@@ -1122,12 +1121,12 @@ namespace Tokenizer
         {
             try
             {
-                XmlNode keyPo = node.SelectSingleNode("KEY_POINTS");
+                XmlNode keyPointsNode = node.SelectSingleNode("KEY_POINTS");
 
-                if (keyPo != null)
+                if (keyPointsNode != null)
                 {
                     //reference to Xvalues
-                    XmlNode xValues = keyPo.SelectSingleNode("X_VALUES");
+                    XmlNode xValues = keyPointsNode.SelectSingleNode("X_VALUES");
                     XmlNode child;
 
                     if (xValues != null)
@@ -1145,7 +1144,7 @@ namespace Tokenizer
 
 
                     //reference to Yvalues
-                    XmlNode yValues = keyPo.SelectSingleNode("Y_VALUES");
+                    XmlNode yValues = keyPointsNode.SelectSingleNode("Y_VALUES");
                     if (yValues != null)
                     {
                         child = node.OwnerDocument.CreateNode(XmlNodeType.Element,
@@ -1158,7 +1157,7 @@ namespace Tokenizer
                     }
 
                     //Remove Keypoint
-                    node.RemoveChild(keyPo);
+                    node.RemoveChild(keyPointsNode);
                 }
 
                 return Error.Ok;
@@ -1251,12 +1250,12 @@ namespace Tokenizer
 
                 if (typeNode != null)
                 {
-                    XmlNode childWNode = typeNode.SelectSingleNode(childName);
-                    if (childWNode != null)
+                    XmlNode childNode = typeNode.SelectSingleNode(childName);
+                    if (childNode != null)
                     {
                         // AppendChild moves the node out of TYPE to become a direct child of the
                         // waveform, since a node has only one parent.
-                        node.AppendChild(childWNode);
+                        node.AppendChild(childNode);
                     }
                 }
 
