@@ -446,7 +446,7 @@ namespace Tokenizer
 			MISC_ERROR = 0x07,
 		};
 
-		public	enum	SELECTSepcifier
+		public	enum	SELECTSpecifier
 		{
 			Regular_Case = 0,
 			Default_Case = 1,

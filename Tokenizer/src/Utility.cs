@@ -4355,7 +4355,7 @@ namespace Tokenizer
         }
 
         // <!--             waveform_specifier             -->
-        public Error EncoderWaveformTypeSpecifier(XmlNode node, ref byte[] encodedBytes, ref int nOutLength)
+        public Error EncodeWaveformTypeSpecifier(XmlNode node, ref byte[] encodedBytes, ref int nOutLength)
         {
             Error rc = Error.Ok;
             ByteBuilder byteBuilder = new ByteBuilder();

@@ -550,7 +550,7 @@ namespace Tokenizer
                                 builder.Append(encodedBytes, nOutLength);
 
                                 // Tag 0 wraps the case value together with its encoded body.
-                                Err = AttachTag((int)TagEnums.SELECTSepcifier.Regular_Case, TagEnums.TagType.Implicit, ref builder);
+                                Err = AttachTag((int)TagEnums.SELECTSpecifier.Regular_Case, TagEnums.TagType.Implicit, ref builder);
                                 if (Err == Error.Ok)
                                 {
                                     byteBuilder.Append(builder);
@@ -583,7 +583,7 @@ namespace Tokenizer
                             builder.Reset();
                             builder.Append(encodedBytes, nOutLength);
 
-                            Err = AttachTag((int)TagEnums.SELECTSepcifier.Default_Case, TagEnums.TagType.Implicit, ref builder);
+                            Err = AttachTag((int)TagEnums.SELECTSpecifier.Default_Case, TagEnums.TagType.Implicit, ref builder);
                             if (Err == Error.Ok)
                             {
                                 byteBuilder.Append(builder);
@@ -1093,7 +1093,7 @@ namespace Tokenizer
 
 			if(err == Error.Ok)
 			{
-				err = Tokenizer.Utility.EncoderWaveformTypeSpecifier(node, ref attribute.m_Buffer, ref attribute.m_iLength);
+				err = Tokenizer.Utility.EncodeWaveformTypeSpecifier(node, ref attribute.m_Buffer, ref attribute.m_iLength);
 			}
 
 			return err;
