@@ -207,12 +207,12 @@ namespace Tokenizer
                     // Counts only the parameters emitted so far, so member names run PARAM1,
                     // PARAM2, and so on. For example, the third qualifying variable, array or
                     // record gets PARAM3, whatever its position in the item lists.
-                    int m_iArraySize = 0;
-                    UInt32 index = UInt32.MaxValue;
+                    int iParamCount = 0;
+                    UInt32 ulID = UInt32.MaxValue;
                     sbBlockARecord.Append("<MEMBERS>");
-                        foreach (List<ItemObject> i in Tokenizer.ItemMgr.Items)
+                        foreach (List<ItemObject> listItems in Tokenizer.ItemMgr.Items)
                         {
-                            foreach (ItemObject obj in i)
+                            foreach (ItemObject obj in listItems)
                             {
                                 // Generated items, this block included, are left out of the
                                 // parameter list.
@@ -222,26 +222,26 @@ namespace Tokenizer
                                         obj.Type == ItemType.Array ||
                                         obj.Type == ItemType.Record)
                                     {
-                                        m_iArraySize++;
-                                        string Member="PARAM"+m_iArraySize.ToString();
+                                        iParamCount++;
+                                        string sMember="PARAM"+iParamCount.ToString();
                                         sbBlockARecord.Append("<member>");
                                         sbBlockARecord.Append("<member_identifier>");
                                         sbBlockARecord.Append("<reference ref='");
-                                        sbBlockARecord.Append(Member);
+                                        sbBlockARecord.Append(sMember);
                                         sbBlockARecord.Append("'/></member_identifier>");
 
                                         sbBlockARecord.Append("<member_reference>");
                                         sbBlockARecord.Append("<reference ref='");
                                         sbBlockARecord.Append(obj.Item.Ext.SymbolData.Name);
                                         sbBlockARecord.Append("'/></member_reference>");
-                                        // Reset before each call because the index is passed by
+                                        // Reset before each call because the ID is passed by
                                         // ref and may be written.
-                                        index = UInt32.MaxValue;
+                                        ulID = UInt32.MaxValue;
                                         // AlreadyExists is accepted because the PARAMn names
                                         // repeat each time the block is generated. Any other
                                         // result aborts with Fail and leaves m_doc holding an
                                         // empty document.
-                                        switch (Tokenizer.SymbolMgr.AddSymbolForGenerated(Member, ItemType.Member, 31, ref index))
+                                        switch (Tokenizer.SymbolMgr.AddSymbolForGenerated(sMember, ItemType.Member, 31, ref ulID))
                                         {
                                             case Error.Ok:
                                             case Error.AlreadyExists:
