@@ -241,7 +241,7 @@ namespace Tokenizer
                                         // repeat each time the block is generated. Any other
                                         // result aborts with Fail and leaves m_doc holding an
                                         // empty document.
-                                        switch (Tokenizer.SymbolMgr.AddSymbolForGenerated(sMember, ItemType.Member, 31, ref ulID))
+                                        switch (Tokenizer.SymbolMgr.AddSymbolForGenerated(sMember, ItemType.Member, (short)ItemType.Parameter, ref ulID))
                                         {
                                             case Error.Ok:
                                             case Error.AlreadyExists:
