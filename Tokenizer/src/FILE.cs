@@ -132,9 +132,10 @@ namespace Tokenizer
                         {
                             member = new MEMBER();
 
-                            // Here 20 is passed as the member-kind argument, whereas SOURCE passes
-                            // 25; iIndex is the zero-based position in document order.
-                            if (member.Initialize(this.Tokenizer, memberNode, 20, iIndex) == Error.Ok)
+                            // Here ItemType.File is passed as the member-kind argument, whereas
+                            // SOURCE passes ItemType.Source; iIndex is the zero-based position in
+                            // document order.
+                            if (member.Initialize(this.Tokenizer, memberNode, (short)ItemType.File, iIndex) == Error.Ok)
                             {// done!
                                 // Add on a name already present goes by THashtable's own rule for
                                 // duplicate keys; the first member that fails to initialize stops

@@ -149,9 +149,10 @@ namespace Tokenizer
                         {
                             member = new MEMBER();
 
-                                // Here 25 is passed as the member-kind argument, whereas FILE
-                                // passes 20; iIndex counts members in document order from 0.
-                                if (member.Initialize(this.Tokenizer, memberNode, 25, iIndex) == Error.Ok)
+                                // Here ItemType.Source is passed as the member-kind argument,
+                                // whereas FILE passes ItemType.File; iIndex counts members in
+                                // document order from 0.
+                                if (member.Initialize(this.Tokenizer, memberNode, (short)ItemType.Source, iIndex) == Error.Ok)
                             {// done!
                                 m_htMembers.Add(member.Name, member);
                             }
