@@ -67,7 +67,7 @@ namespace Tokenizer
 
                 // The binary needs the tokenizer before Process runs.
                 m_Binary.Tokenizer = this.Tokenizer;
-                if (m_Binary.Process() == 0)
+                if (m_Binary.Process() == Error.Ok)
                 {
                     if (IsIntervalExceeded(++m_fComplete))
                         Trace(TraceType.Progress, GetProgressString(m_fComplete));
