@@ -118,7 +118,7 @@ namespace Tokenizer
             // Layout is OutputDir\<Type>\<ID as 8 hex digits>\<PREFIX><ATTRIB>.bin. For example,
             // ID 0x1A2B goes to directory 00001A2B.
             ItemObject.ItemType nType;
-            string sFileName = "";
+            string sDir = "";
 
             // For each item specification, walk attribute list, generate and write attributes and
             foreach (Binary.StaticObjects.DDItemObject ddio in m_Binary.Static.Item)
@@ -130,14 +130,14 @@ namespace Tokenizer
                         continue;
 
                     // Type->general directory
-                    sFileName = this.Tokenizer.OutputDir + nType.ToString();
-                    if ( ! System.IO.Directory.Exists(sFileName) )
-                        System.IO.Directory.CreateDirectory(sFileName);
+                    sDir = this.Tokenizer.OutputDir + nType.ToString();
+                    if ( ! System.IO.Directory.Exists(sDir) )
+                        System.IO.Directory.CreateDirectory(sDir);
 
                     // General directory->item subdirectory
-                    sFileName += @"\"+ ddio.Ext.SymbolData.ID.ToString("X").PadLeft(8,'0');
-                    if (!System.IO.Directory.Exists(sFileName))
-                        System.IO.Directory.CreateDirectory(sFileName);
+                    sDir += @"\"+ ddio.Ext.SymbolData.ID.ToString("X").PadLeft(8,'0');
+                    if (!System.IO.Directory.Exists(sDir))
+                        System.IO.Directory.CreateDirectory(sDir);
 
                     // For each attribute, output an individual file
                     foreach (Binary.StaticObjects.DDItemObject.ItemAttribute attrib in ddio.Ext.AttributeList)
@@ -146,31 +146,31 @@ namespace Tokenizer
                         // with no case here only gets a debug trace and no files.
                         switch (ddio.Ext.Type)
                         {
-                        case ItemObject.ItemType.Variable:      WriteFile(sFileName, "VAR_",        ((VARIABLE.VariableAttrib)attrib.AttribTag).ToString(), attrib);                break;
-                        case ItemObject.ItemType.Menu:          WriteFile(sFileName, "MENU_",       ((MENU.MenuAttrib)attrib.AttribTag).ToString(), attrib);                        break;
-                        case ItemObject.ItemType.Command:       WriteFile(sFileName, "COMMAND_",    ((COMMAND.CommandAttrib)attrib.AttribTag).ToString(), attrib);                  break;
-                        case ItemObject.ItemType.BlockA:        WriteFile(sFileName, "BLOCKA_",     ((BlockA.BlockAAttrib)attrib.AttribTag).ToString(), attrib);                    break;
-                        case ItemObject.ItemType.Block:         WriteFile(sFileName, "BLOCK_",      ((BLOCK.BlockBAttrib)attrib.AttribTag).ToString(), attrib);                     break;
-                        case ItemObject.ItemType.Unit:          WriteFile(sFileName, "UNIT_",       ((UNIT.UnitAttrib)attrib.AttribTag).ToString(), attrib);                        break;
-                        case ItemObject.ItemType.Write_As_One:  WriteFile(sFileName, "WAO_",        ((WRITE_AS_ONE.WAOAttrib)attrib.AttribTag).ToString(), attrib);                 break;
-                        case ItemObject.ItemType.Refresh:       WriteFile(sFileName, "REFRESH_",    ((REFRESH.RefreshAttrib)attrib.AttribTag).ToString(), attrib);                  break;
-                        case ItemObject.ItemType.Collection:    WriteFile(sFileName, "COLLECTION_", ((COLLECTION.CollectionAttrib)attrib.AttribTag).ToString(), attrib);            break;
-                        case ItemObject.ItemType.Method:        WriteFile(sFileName, "METHOD_",     ((METHOD.MethodAttrib)attrib.AttribTag).ToString(), attrib);                    break;
-                        case ItemObject.ItemType.Record:        WriteFile(sFileName, "RECORD_",     ((RECORD.RecordAttrib)attrib.AttribTag).ToString(), attrib);                    break;
-                        case ItemObject.ItemType.Array:         WriteFile(sFileName, "ARRAY_",      ((ARRAY.ValueArrayAttrib)attrib.AttribTag).ToString(), attrib);                 break;
-                        case ItemObject.ItemType.Axis:          WriteFile(sFileName, "AXIS_",       ((AXIS.AxisAttrib)attrib.AttribTag).ToString(), attrib);                break;
-                        case ItemObject.ItemType.Chart:         WriteFile(sFileName, "CHART_",      ((CHART.ChartAttrib)attrib.AttribTag).ToString(), attrib);                break;
-                        case ItemObject.ItemType.File:          WriteFile(sFileName, "FILE_",       ((FILE.FileAttrib)attrib.AttribTag).ToString(), attrib);                 break;
-                        case ItemObject.ItemType.Graph:         WriteFile(sFileName, "GRAPH_",      ((GRAPH.GraphAttrib)attrib.AttribTag).ToString(), attrib);                break;
-                        case ItemObject.ItemType.Grid:          WriteFile(sFileName, "GRID_",       ((GRID.GridAttrib)attrib.AttribTag).ToString(), attrib);                  break;
-                        case ItemObject.ItemType.Image:         WriteFile(sFileName, "IMAGE_",      ((IMAGE.ImageAttrib)attrib.AttribTag).ToString(), attrib);                 break;
-                        case ItemObject.ItemType.List:          WriteFile(sFileName, "LIST_",       ((LIST.ListAttrib)attrib.AttribTag).ToString(), attrib);                 break;
-                        case ItemObject.ItemType.Response_Codes: WriteFile(sFileName, "RESP_",     ((RESPONSE_CODES.ResponseCodeAttrib)attrib.AttribTag).ToString(), attrib);      break;
-                        case ItemObject.ItemType.Source:        WriteFile(sFileName, "SOURCE_",     ((SOURCE.SourceAttrib)attrib.AttribTag).ToString(), attrib);             break;
-                        case ItemObject.ItemType.Waveform:      WriteFile(sFileName, "WAVEFORM_",   ((WAVEFORM.WaveformAttrib)attrib.AttribTag).ToString(), attrib);          break;
-                        case ItemObject.ItemType.Connection:    WriteFile(sFileName, "CONNECTION_", ((CONNECTION.ConnectionAttrib)attrib.AttribTag).ToString(), attrib);      break;
-                        case ItemObject.ItemType.Edit_Display:  WriteFile(sFileName, "EDIT_DISPLAY_", ((EDIT_DISPLAY.EditDisplayAttrib)attrib.AttribTag).ToString(), attrib); break;
-                        case ItemObject.ItemType.Item_Array:    WriteFile(sFileName, "ITEM_ARRAY_", ((ITEM_ARRAY.ReferenceArrayAttrib)attrib.AttribTag).ToString(), attrib); break;
+                        case ItemObject.ItemType.Variable:      WriteFile(sDir, "VAR_",        ((VARIABLE.VariableAttrib)attrib.AttribTag).ToString(), attrib);                break;
+                        case ItemObject.ItemType.Menu:          WriteFile(sDir, "MENU_",       ((MENU.MenuAttrib)attrib.AttribTag).ToString(), attrib);                        break;
+                        case ItemObject.ItemType.Command:       WriteFile(sDir, "COMMAND_",    ((COMMAND.CommandAttrib)attrib.AttribTag).ToString(), attrib);                  break;
+                        case ItemObject.ItemType.BlockA:        WriteFile(sDir, "BLOCKA_",     ((BlockA.BlockAAttrib)attrib.AttribTag).ToString(), attrib);                    break;
+                        case ItemObject.ItemType.Block:         WriteFile(sDir, "BLOCK_",      ((BLOCK.BlockBAttrib)attrib.AttribTag).ToString(), attrib);                     break;
+                        case ItemObject.ItemType.Unit:          WriteFile(sDir, "UNIT_",       ((UNIT.UnitAttrib)attrib.AttribTag).ToString(), attrib);                        break;
+                        case ItemObject.ItemType.Write_As_One:  WriteFile(sDir, "WAO_",        ((WRITE_AS_ONE.WAOAttrib)attrib.AttribTag).ToString(), attrib);                 break;
+                        case ItemObject.ItemType.Refresh:       WriteFile(sDir, "REFRESH_",    ((REFRESH.RefreshAttrib)attrib.AttribTag).ToString(), attrib);                  break;
+                        case ItemObject.ItemType.Collection:    WriteFile(sDir, "COLLECTION_", ((COLLECTION.CollectionAttrib)attrib.AttribTag).ToString(), attrib);            break;
+                        case ItemObject.ItemType.Method:        WriteFile(sDir, "METHOD_",     ((METHOD.MethodAttrib)attrib.AttribTag).ToString(), attrib);                    break;
+                        case ItemObject.ItemType.Record:        WriteFile(sDir, "RECORD_",     ((RECORD.RecordAttrib)attrib.AttribTag).ToString(), attrib);                    break;
+                        case ItemObject.ItemType.Array:         WriteFile(sDir, "ARRAY_",      ((ARRAY.ValueArrayAttrib)attrib.AttribTag).ToString(), attrib);                 break;
+                        case ItemObject.ItemType.Axis:          WriteFile(sDir, "AXIS_",       ((AXIS.AxisAttrib)attrib.AttribTag).ToString(), attrib);                break;
+                        case ItemObject.ItemType.Chart:         WriteFile(sDir, "CHART_",      ((CHART.ChartAttrib)attrib.AttribTag).ToString(), attrib);                break;
+                        case ItemObject.ItemType.File:          WriteFile(sDir, "FILE_",       ((FILE.FileAttrib)attrib.AttribTag).ToString(), attrib);                 break;
+                        case ItemObject.ItemType.Graph:         WriteFile(sDir, "GRAPH_",      ((GRAPH.GraphAttrib)attrib.AttribTag).ToString(), attrib);                break;
+                        case ItemObject.ItemType.Grid:          WriteFile(sDir, "GRID_",       ((GRID.GridAttrib)attrib.AttribTag).ToString(), attrib);                  break;
+                        case ItemObject.ItemType.Image:         WriteFile(sDir, "IMAGE_",      ((IMAGE.ImageAttrib)attrib.AttribTag).ToString(), attrib);                 break;
+                        case ItemObject.ItemType.List:          WriteFile(sDir, "LIST_",       ((LIST.ListAttrib)attrib.AttribTag).ToString(), attrib);                 break;
+                        case ItemObject.ItemType.Response_Codes: WriteFile(sDir, "RESP_",     ((RESPONSE_CODES.ResponseCodeAttrib)attrib.AttribTag).ToString(), attrib);      break;
+                        case ItemObject.ItemType.Source:        WriteFile(sDir, "SOURCE_",     ((SOURCE.SourceAttrib)attrib.AttribTag).ToString(), attrib);             break;
+                        case ItemObject.ItemType.Waveform:      WriteFile(sDir, "WAVEFORM_",   ((WAVEFORM.WaveformAttrib)attrib.AttribTag).ToString(), attrib);          break;
+                        case ItemObject.ItemType.Connection:    WriteFile(sDir, "CONNECTION_", ((CONNECTION.ConnectionAttrib)attrib.AttribTag).ToString(), attrib);      break;
+                        case ItemObject.ItemType.Edit_Display:  WriteFile(sDir, "EDIT_DISPLAY_", ((EDIT_DISPLAY.EditDisplayAttrib)attrib.AttribTag).ToString(), attrib); break;
+                        case ItemObject.ItemType.Item_Array:    WriteFile(sDir, "ITEM_ARRAY_", ((ITEM_ARRAY.ReferenceArrayAttrib)attrib.AttribTag).ToString(), attrib); break;
                         default:                                Trace(TraceType.Debug, ddio.Ext.Type.ToString()+" not covered"); break;
                         }
                     }
@@ -179,7 +179,7 @@ namespace Tokenizer
                 {
                     // Any failure stops diagnostic output for all remaining items, and this item's
                     // progress step is not counted.
-                    Trace(TraceType.Error, "Failed to create directory: "+sFileName+" " + e.Message);
+                    Trace(TraceType.Error, "Failed to create directory: "+sDir+" " + e.Message);
                     break;
                 }
                 // Member items never reach this step because of the continue above.
@@ -193,8 +193,8 @@ namespace Tokenizer
         /// <param name="sDir">Directory to which it is to be written</param>
         /// <param name="sPrefix">File name prefix (type specific)</param>
         /// <param name="sAttrib">Attribute name</param>
-        /// <param name="a">Binary output</param>
-        void WriteFile(string sDir, string sPrefix, string sAttrib, Binary.StaticObjects.DDItemObject.ItemAttribute a)
+        /// <param name="attrib">Binary output</param>
+        void WriteFile(string sDir, string sPrefix, string sAttrib, Binary.StaticObjects.DDItemObject.ItemAttribute attrib)
         {
             System.IO.FileStream fileStream = null;
             try
@@ -212,15 +212,15 @@ namespace Tokenizer
                 buf.AppendLine();
                 buf.Append("Size");
                 buf.Append(" = ");
-                buf.Append(a.Length.ToString());
+                buf.Append(attrib.Length.ToString());
                 // Writes 32 bytes per line, each as a space and two hex digits. For example, byte
                 // 0x0A becomes " 0A".
-                for (int i = 0 ; i < a.Length; i++)
+                for (int i = 0 ; i < attrib.Length; i++)
                 {
                     if ((i) % 32 == 0){
                         buf.AppendLine();
                     }
-                    buf.Append(a.m_Buffer[i].ToString("X").PadLeft(2, '0').PadLeft(3));
+                    buf.Append(attrib.m_Buffer[i].ToString("X").PadLeft(2, '0').PadLeft(3));
                 }
                 // Ensures the text ends with a newline. With Length 0 the text ends right after
                 // the Size line.
