@@ -227,7 +227,7 @@ namespace Tokenizer
 			nRetVal = io.Item.Ext.AttributeFactory(iTag,  out update);
 			if (nRetVal == Error.Ok)
 			{
-				update.AttribTag = (short)0;
+				update.AttribTag = 0;
 
 				nRetVal = this.Tokenizer.Utility.EncodeUnitSpecifier(node, ref update.m_Buffer, ref update.m_iLength);
 			}
