@@ -52,7 +52,7 @@ namespace Tokenizer
 			if (ItemObject.m_listSpecHandlers[(int)m_nType] == null)
 			{
 				int			maxAttribs = Enum.GetValues(typeof(UnitAttrib)).Length;   // maxAttribs = 4
-				SpecifierHandler[]	sAttribSpecs = new SpecifierHandler[maxAttribs];
+				SpecifierHandler[]	listSpecHandlers = new SpecifierHandler[maxAttribs];
 
 				for (int i = 0; i < maxAttribs; i++)
 				{
@@ -67,12 +67,12 @@ namespace Tokenizer
 						continue;
 
 					case UnitAttrib.List:
-						sAttribSpecs[i] = new SpecifierHandler(this.UnitSpecifier);
+						listSpecHandlers[i] = new SpecifierHandler(this.UnitSpecifier);
 
 						break;
 
 					case UnitAttrib.ReservedDebug:
-						sAttribSpecs[i] = new SpecifierHandler(this.ReservedDebugSpecifier);
+						listSpecHandlers[i] = new SpecifierHandler(this.ReservedDebugSpecifier);
 
 						break;
 					default:
@@ -82,7 +82,7 @@ namespace Tokenizer
 					}
 				}
 
-				ItemObject.m_listSpecHandlers[(int)m_nType] = sAttribSpecs;
+				ItemObject.m_listSpecHandlers[(int)m_nType] = listSpecHandlers;
 			}
 			return (Error.Ok);
 		}
@@ -90,14 +90,14 @@ namespace Tokenizer
 		/// <summary>
 		/// Builds the left hand relation elements from the references below the cause_parameter node.
 		/// </summary>
-		/// <param name="sLeft"></param>
-		public Error GetLeftRelation(out List<RelationElement> sLeft)
+		/// <param name="listOut"></param>
+		public Error GetLeftRelation(out List<RelationElement> listOut)
 		{
 			XmlNode nCauseParams = null;
 			XmlNodeList allRefNodes = null;
 			HashSet<string> refObjects = null;
             Error nRetVal = Error.Ok;
-			sLeft = null;
+			listOut = null;
 
 			//Init Left hand side
 			try
@@ -123,10 +123,10 @@ namespace Tokenizer
 
 					foreach(string refName in refObjects)
 					{
-                        List<RelationElement> tempList = null;
-                        if (RelationElement.CreateRelationElementList(refName, out tempList) == Error.Ok)
+                        List<RelationElement> relations = null;
+                        if (RelationElement.CreateRelationElementList(refName, out relations) == Error.Ok)
 						{
-                            m_LeftElements.AddRange(tempList);
+                            m_LeftElements.AddRange(relations);
 						}
 						else
 						{
@@ -136,11 +136,11 @@ namespace Tokenizer
 						}
 					}
 
-                    sLeft = m_LeftElements;
+                    listOut = m_LeftElements;
 				}
 				else
 				{
-                    sLeft = m_LeftElements;
+                    listOut = m_LeftElements;
 				}
 
 				nRetVal = Error.Ok;
@@ -181,13 +181,13 @@ namespace Tokenizer
                         m_RightElements = new List<RelationElement>();
                         foreach(XmlNode item in nEffectParams.ChildNodes)
                         {
-                            List<RelationElement> temp;
+                            List<RelationElement> relations;
                            // Every child must carry a ref attribute; a child without one,
                            // including a whitespace or comment node, throws here and the method
                            // returns Fail.
-                           if(RelationElement.CreateRelationElementList(item.Attributes["ref"].InnerText, out temp) == Error.Ok)
+                           if(RelationElement.CreateRelationElementList(item.Attributes["ref"].InnerText, out relations) == Error.Ok)
                            {
-                               m_RightElements.AddRange(temp);
+                               m_RightElements.AddRange(relations);
                            }
                            else
                            {
@@ -221,15 +221,15 @@ namespace Tokenizer
 		public	Error UnitSpecifier(ItemObject io, short iTag, XmlNode node)
 		{
 			Error				nRetVal;
-			DDItemObject.ItemAttribute update;
+			DDItemObject.ItemAttribute attr;
 
 			//Create an Attribute
-			nRetVal = io.Item.Ext.AttributeFactory(iTag,  out update);
+			nRetVal = io.Item.Ext.AttributeFactory(iTag,  out attr);
 			if (nRetVal == Error.Ok)
 			{
-				update.AttribTag = 0;
+				attr.AttribTag = 0;
 
-				nRetVal = this.Tokenizer.Utility.EncodeUnitSpecifier(node, ref update.m_Buffer, ref update.m_iLength);
+				nRetVal = this.Tokenizer.Utility.EncodeUnitSpecifier(node, ref attr.m_Buffer, ref attr.m_iLength);
 			}
 			return (nRetVal);
 		}
