@@ -70,9 +70,9 @@ namespace Tokenizer
         /// Builds the list only on the first call and caches it. Later calls return the same list
         /// instance; a build that failed partway through is dropped and runs again.
         /// </summary>
-        public Error GetLeftRelation(out List<RelationElement> sLeft)
+        public Error GetLeftRelation(out List<RelationElement> listOut)
         {
-            sLeft = null;
+            listOut = null;
             XmlNode node;
             List<RelationElement> relations;
             Error eRetVal = Error.Fail;
@@ -104,7 +104,7 @@ namespace Tokenizer
                     }
                 }
 
-                sLeft = m_LeftElements;
+                listOut = m_LeftElements;
                 eRetVal = Error.Ok;
             }
             catch (SystemException ex)
