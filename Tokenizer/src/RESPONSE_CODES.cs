@@ -52,14 +52,14 @@ namespace Tokenizer
 			if (ItemObject.m_listSpecHandlers[(int)m_nType] == null)
 			{
 				int			maxAttribs = Enum.GetValues(typeof(ResponseCodeAttrib)).Length;   //maxAttribs=1
-				SpecifierHandler[]	sAttribSpecs = new SpecifierHandler[maxAttribs];
+				SpecifierHandler[]	listSpecHandlers = new SpecifierHandler[maxAttribs];
 
 				for (int i = 0; i < maxAttribs; i++)
 				{
 					switch ((ResponseCodeAttrib)i)
 					{
 					case ResponseCodeAttrib.Members:
-						sAttribSpecs[i] = new SpecifierHandler(this.ResponseCodeSpecifier);
+						listSpecHandlers[i] = new SpecifierHandler(this.ResponseCodeSpecifier);
 						break;
 
 					default:
@@ -68,7 +68,7 @@ namespace Tokenizer
 					}
 				}
 
-				ItemObject.m_listSpecHandlers[(int)m_nType] = sAttribSpecs;
+				ItemObject.m_listSpecHandlers[(int)m_nType] = listSpecHandlers;
 			}
 			return (nRetVal);
 		}
