@@ -52,7 +52,7 @@ namespace Tokenizer
 			if (null == m_listSpecHandlers[(int)m_nType])
 			{
 				int iNumOfGraphAttribs = Enum.GetValues(typeof(GRAPH.GraphAttrib)).Length;
-				SpecifierHandler[] SpecHandler = new SpecifierHandler[iNumOfGraphAttribs];
+				SpecifierHandler[] listSpecHandlers = new SpecifierHandler[iNumOfGraphAttribs];
 
 				for (int i = 0; i < iNumOfGraphAttribs; i++)
 				{
@@ -60,22 +60,22 @@ namespace Tokenizer
 					{
 						case GRAPH.GraphAttrib.Label									: 
 						case GRAPH.GraphAttrib.Help									:
-							SpecHandler[i] = new SpecifierHandler(StringSpecifier);
+							listSpecHandlers[i] = new SpecifierHandler(StringSpecifier);
 							break;
 
-						case GRAPH.GraphAttrib.Validity      : SpecHandler[i] = new SpecifierHandler(BooleanSpecifier);		break;
+						case GRAPH.GraphAttrib.Validity      : listSpecHandlers[i] = new SpecifierHandler(BooleanSpecifier);		break;
 						case GRAPH.GraphAttrib.Height			:
-						case GRAPH.GraphAttrib.Width			: 	SpecHandler[i] = new SpecifierHandler(DisplaySizeSpecifier);	break;
-						case GRAPH.GraphAttrib.X_Axis			: 	SpecHandler[i] = new SpecifierHandler(ReferenceSpecifier);		break;
-						case GRAPH.GraphAttrib.Cycle_Time		: 	SpecHandler[i] = new SpecifierHandler(ExpressionSpecifier);		break; 
-						case GRAPH.GraphAttrib.Members			: 	SpecHandler[i] = new SpecifierHandler(MemberSpecifier);			break; 
-						case GRAPH.GraphAttrib.ReservedDebug	: 	SpecHandler[i] = new SpecifierHandler(ReservedDebugSpecifier);	break; 
+						case GRAPH.GraphAttrib.Width			: 	listSpecHandlers[i] = new SpecifierHandler(DisplaySizeSpecifier);	break;
+						case GRAPH.GraphAttrib.X_Axis			: 	listSpecHandlers[i] = new SpecifierHandler(ReferenceSpecifier);		break;
+						case GRAPH.GraphAttrib.Cycle_Time		: 	listSpecHandlers[i] = new SpecifierHandler(ExpressionSpecifier);		break; 
+						case GRAPH.GraphAttrib.Members			: 	listSpecHandlers[i] = new SpecifierHandler(MemberSpecifier);			break; 
+						case GRAPH.GraphAttrib.ReservedDebug	: 	listSpecHandlers[i] = new SpecifierHandler(ReservedDebugSpecifier);	break; 
 						
 						default: Base.Trace(TraceType.Warning, "Attribute not specified: " + ((GRAPH.GraphAttrib)i).ToString());	break;
 					}
 				}
 
-				m_listSpecHandlers[(int)m_nType] = SpecHandler;
+				m_listSpecHandlers[(int)m_nType] = listSpecHandlers;
 			}
 
 			return Error.Ok;
