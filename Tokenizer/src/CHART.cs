@@ -144,14 +144,14 @@ namespace Tokenizer
                     if (membList.Count > 0)
                     {
                         MEMBER memb = null;
-                        // eIndex counts only members that have been reached, so the first one is
+                        // iIndex counts only members that have been reached, so the first one is
                         // 0. Any failure returns at once, so indices stay dense.
-                        int eIndex = 0;
+                        int iIndex = 0;
                         foreach (XmlNode n in membList)
                         {
                             memb = new MEMBER();
 
-                            if (memb.Initialize(this.Tokenizer, n, (short)ItemType.Member, eIndex) == Error.Ok)
+                            if (memb.Initialize(this.Tokenizer, n, (short)ItemType.Member, iIndex) == Error.Ok)
                             {
                                 m_htMembers.Add(memb.Name, memb);
                             }
@@ -161,7 +161,7 @@ namespace Tokenizer
                                 return Error.Fail;
                             }
 
-                            eIndex++;
+                            iIndex++;
                         }
 
                         return Error.Ok;
