@@ -60,7 +60,7 @@ namespace Tokenizer
                 int n = Enum.GetValues(typeof(CollectionAttrib)).Length;
                 SpecifierHandler[] spec = new SpecifierHandler[n];
 
-                for (int i = 0; i < (int)n; i++)
+                for (int i = 0; i < n; i++)
                 {
                     switch ((CollectionAttrib)i)
                     {
