@@ -18,14 +18,14 @@ namespace Tokenizer
             /// Holds the index text inside [] or () for array and enum-style tokens. It stays null
             /// otherwise.
             /// </summary>
-            public string m_iIdxExpression;
+            public string m_strIdxExpression;
 
-            public Token(string name, SymbolMgr.SymbolData symData, string strIndexExmp, bool isSelector)
+            public Token(string name, SymbolMgr.SymbolData symData, string strIndexExpr, bool isSelector)
             {
                 this.m_strName = name;
                 this.m_symData = symData;
                 this.m_IsSelector = isSelector;
-                this.m_iIdxExpression = strIndexExmp;
+                this.m_strIdxExpression = strIndexExpr;
             }
         }
 
@@ -73,7 +73,7 @@ namespace Tokenizer
                             List<uint> critParamsIdIndex;
                             // A failure in the recursive call is stored in eError, and the loop
                             // stops there. An array named without an index has no index to resolve.
-                            if (aToken.m_iIdxExpression != null && (eError = GetCriticalParameters(aToken.m_iIdxExpression, out critParamsIdIndex)) == Error.Ok)
+                            if (aToken.m_strIdxExpression != null && (eError = GetCriticalParameters(aToken.m_strIdxExpression, out critParamsIdIndex)) == Error.Ok)
                             {
                                 foreach (uint symID in critParamsIdIndex)
                                 {
@@ -101,7 +101,7 @@ namespace Tokenizer
                             }
 
                             List<uint> critParamsIdIndex;
-                            if (aToken.m_iIdxExpression != null && (eError = GetCriticalParameters(aToken.m_iIdxExpression, out critParamsIdIndex)) == Error.Ok)
+                            if (aToken.m_strIdxExpression != null && (eError = GetCriticalParameters(aToken.m_strIdxExpression, out critParamsIdIndex)) == Error.Ok)
                             {
                                 foreach (uint symID in critParamsIdIndex)
                                 {
@@ -191,7 +191,7 @@ namespace Tokenizer
                 int bracEnd = itemStr.LastIndexOf(']');
 
                 token.m_strName = itemStr.Substring(0, bracStart);
-                token.m_iIdxExpression = itemStr.Substring(bracStart + 1, (bracEnd - bracStart - 1));
+                token.m_strIdxExpression = itemStr.Substring(bracStart + 1, (bracEnd - bracStart - 1));
                 token.m_IsSelector = false;
                 bRet = true;
             }
@@ -207,7 +207,7 @@ namespace Tokenizer
                 int bracEnd = itemStr.LastIndexOf(')');
 
                 token.m_strName = itemStr.Substring(0, bracStart);
-                token.m_iIdxExpression = itemStr.Substring(bracStart + 1, (bracEnd - bracStart - 1));     
+                token.m_strIdxExpression = itemStr.Substring(bracStart + 1, (bracEnd - bracStart - 1));     
                 token.m_IsSelector = false;
                 bRet = true;
 
