@@ -12,7 +12,7 @@ namespace Tokenizer
     //      reference word refers to the first word (a), subsequent words refer to the member or array index of the aggregate data item
     public class RelationElement
     {
-        private ItemObject.ItemType m_iItemType;  // the item type 
+        private ItemObject.ItemType m_nItemType;  // the item type 
         private string m_sName;    // name of the Aggregate/Variable/GridVariable/Axis/etc.
         private MEMBER m_objMember;  // reference to the member of the Aggregate
         /// <summary>
@@ -26,7 +26,7 @@ namespace Tokenizer
         /// </summary>
         public ItemObject.ItemType ItemType
         {
-            get { return m_iItemType; }
+            get { return m_nItemType; }
         }
 
         /// <summary>
@@ -60,25 +60,25 @@ namespace Tokenizer
         }
 
         // consturctor for an item object (array or variable)
-        private RelationElement(string sName, ItemObject.ItemType iItemType)
+        private RelationElement(string sName, ItemObject.ItemType nItemType)
         {
             m_sName = sName;
-            m_iItemType = iItemType;
+            m_nItemType = nItemType;
         }
 
         // consturctor for an item object (array or variable)
-        private RelationElement(string sName, ItemObject.ItemType iItemType, int iIndex)
+        private RelationElement(string sName, ItemObject.ItemType nItemType, int iIndex)
         {
             m_sName = sName;
-            m_iItemType = iItemType;
+            m_nItemType = nItemType;
             m_iIndex = iIndex;
         }
 
         // consturctor for a member object
-        private RelationElement(string sName, ItemObject.ItemType iItemType, MEMBER objMember)
+        private RelationElement(string sName, ItemObject.ItemType nItemType, MEMBER objMember)
         {
             m_sName = sName;
-            m_iItemType = iItemType;
+            m_nItemType = nItemType;
             m_objMember = objMember;
             m_iIndex = objMember.MemberIndex;
         }
