@@ -74,12 +74,12 @@ namespace Tokenizer
                 Error eTmp = Error.Ok;
 
                 // do all of the blocks
-                XmlNodeList bList = Tokenizer.ItemNodes;
-                if (bList.Count > 0)
+                XmlNodeList itemNodes = Tokenizer.ItemNodes;
+                if (itemNodes.Count > 0)
                 {
-                    SetProgressParms(bList.Count, 5);
+                    SetProgressParms(itemNodes.Count, 5);
                     float fNext = 0;
-                    foreach (XmlNode node in bList)
+                    foreach (XmlNode node in itemNodes)
                     {
                         // A failing node does not stop the loop. The last failure code is what
                         // gets returned.
@@ -276,15 +276,15 @@ namespace Tokenizer
             // ELEMENTS. Having both or neither gives Unknown, and GetClassNameForArray then fails.
             if (node.HasChildNodes)
             {
-                XmlNode aChildNode = node.SelectSingleNode("TYPE");
-                XmlNode bChildNode = node.SelectSingleNode("ELEMENTS");
-                if (null != aChildNode 
-                    && null == bChildNode)
+                XmlNode typeNode = node.SelectSingleNode("TYPE");
+                XmlNode elementsNode = node.SelectSingleNode("ELEMENTS");
+                if (null != typeNode 
+                    && null == elementsNode)
                 {
                     return ItemObject.ItemType.Array;
                 }
-                else if (null != bChildNode
-                    && null == aChildNode)
+                else if (null != elementsNode
+                    && null == typeNode)
                 {
                     return ItemObject.ItemType.Item_Array;
                 }
