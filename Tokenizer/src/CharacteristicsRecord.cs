@@ -24,7 +24,7 @@ namespace Tokenizer
         {
             Error eRetVal = Error.Ok;
             XmlDocument doc;
-            uint ulTmp;
+            uint ulID;
 
             try
             {
@@ -35,15 +35,15 @@ namespace Tokenizer
                 // Create and initialize our record symbol.
                 if (Error.Ok == eRetVal)
                 {
-                    ulTmp = uint.MaxValue;
+                    ulID = uint.MaxValue;
                     doc = new XmlDocument();
                     doc.LoadXml(GlobalDefines.CHARACTERISTICS_RECORD_XML);
                     foreach (XmlNode node in doc.SelectNodes("//member_identifier"))
                     {
-                        ulTmp = uint.MaxValue;
+                        ulID = uint.MaxValue;
                         // AlreadyExists counts as success, so initializing a second time reuses
                         // the existing member symbols.
-                        eRetVal = Tokenizer.SymbolMgr.AddSymbolForGenerated(node.FirstChild.Attributes["ref"].InnerText, ItemObject.ItemType.Member, (short)ItemObject.ItemType.Member, ref ulTmp);
+                        eRetVal = Tokenizer.SymbolMgr.AddSymbolForGenerated(node.FirstChild.Attributes["ref"].InnerText, ItemObject.ItemType.Member, (short)ItemObject.ItemType.Member, ref ulID);
                         if (Error.Ok == eRetVal || Error.AlreadyExists == eRetVal)
                         {
                             continue;
