@@ -31,7 +31,7 @@ namespace Tokenizer
         public override Error ProcessItem(XmlNode node)
         {
             Error eRetVal = base.ProcessItem(node);
-            uint ulTmp;
+            uint ulRevision;
 
             try
             {
@@ -46,9 +46,9 @@ namespace Tokenizer
                         {
                             if (child.Name == "integer")
                             {
-                                if (Error.Ok == (eRetVal = Utility.ConvertIntegerTextToValue(child.InnerText, out ulTmp)))
+                                if (Error.Ok == (eRetVal = Utility.ConvertIntegerTextToValue(child.InnerText, out ulRevision)))
                                 {
-                                    Tokenizer.OutputMgr.Binary.Head.DevDesc.DDRevision = (ushort)ulTmp;
+                                    Tokenizer.OutputMgr.Binary.Head.DevDesc.DDRevision = (ushort)ulRevision;
                                 }
                                 else
                                     return eRetVal;
