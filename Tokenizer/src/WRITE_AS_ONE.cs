@@ -69,12 +69,12 @@ namespace Tokenizer
             if (m_listElements == null)
             {
                 m_listElements = new List<RelationElement>();
-                foreach (XmlNode axRefNode in m_xNode.SelectNodes(".//reference"))
+                foreach (XmlNode refNode in m_xNode.SelectNodes(".//reference"))
                 {
                     List<RelationElement> elements;
                     // Each reference node must have a "ref" attribute. If it is missing, the
                     // indexer returns null and InnerText throws.
-                    if (RelationElement.CreateRelationElementList(axRefNode.Attributes["ref"].InnerText, out elements) == Error.Ok)
+                    if (RelationElement.CreateRelationElementList(refNode.Attributes["ref"].InnerText, out elements) == Error.Ok)
                     {
                         m_listElements.AddRange(elements);
                     }
