@@ -158,9 +158,9 @@ namespace Tokenizer
             {
                 // Non-numeric or negative text throws from Convert.ToUInt32, and the method does
                 // not catch it.
-                uint element = Convert.ToUInt32(node.FirstChild.InnerText);
+                uint ulNumElements = Convert.ToUInt32(node.FirstChild.InnerText);
 
-                err = UtilityBase.EncodeInteger(element, ref attrib.m_Buffer, ref attrib.m_iLength);
+                err = UtilityBase.EncodeInteger(ulNumElements, ref attrib.m_Buffer, ref attrib.m_iLength);
             }
 
             return err;
