@@ -174,30 +174,30 @@ namespace Tokenizer
                 {
                     // A command with children but no TRANSACTION gives null here. The exception is
                     // caught and Fail is returned.
-                    XmlNode n = node.SelectSingleNode("TRANSACTION");
-                    XmlNodeList nl = n.ChildNodes;
-                    foreach (XmlNode n1 in nl)
+                    XmlNode transactionNode = node.SelectSingleNode("TRANSACTION");
+                    XmlNodeList nl = transactionNode.ChildNodes;
+                    foreach (XmlNode messageNode in nl)
                     {
                         // Each call appends to m_listParameters, which is never cleared here.
-                        if ((this.m_nOpType == Operation.READ && n1.Name == "REPLY") ||
-                            (this.m_nOpType == Operation.WRITE && n1.Name == "REQUEST"))
+                        if ((this.m_nOpType == Operation.READ && messageNode.Name == "REPLY") ||
+                            (this.m_nOpType == Operation.WRITE && messageNode.Name == "REQUEST"))
                         {
-                            if (n1.HasChildNodes)
+                            if (messageNode.HasChildNodes)
                             {
-                                foreach (XmlNode n2 in n1.ChildNodes)
+                                foreach (XmlNode dataItemNode in messageNode.ChildNodes)
                                 {
-                                    if (n2.Name == "data_item")
+                                    if (dataItemNode.Name == "data_item")
                                     {
-                                        foreach (XmlNode n3 in n2.ChildNodes)
+                                        foreach (XmlNode refNode in dataItemNode.ChildNodes)
                                         {
-                                            if (n3.LocalName  == "reference")
+                                            if (refNode.LocalName  == "reference")
                                             {
                                                 this.m_listParameters.Add(
-                                                    n3.Attributes["ref"].InnerText);
+                                                    refNode.Attributes["ref"].InnerText);
                                             }
                                         }
                                     }
-                                } //end foreach n2
+                                } //end foreach dataItemNode
                             }
                         }
                     }
