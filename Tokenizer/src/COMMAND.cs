@@ -175,8 +175,7 @@ namespace Tokenizer
                     // A command with children but no TRANSACTION gives null here. The exception is
                     // caught and Fail is returned.
                     XmlNode transactionNode = node.SelectSingleNode("TRANSACTION");
-                    XmlNodeList nl = transactionNode.ChildNodes;
-                    foreach (XmlNode messageNode in nl)
+                    foreach (XmlNode messageNode in transactionNode.ChildNodes)
                     {
                         // Each call appends to m_listParameters, which is never cleared here.
                         if ((this.m_nOpType == Operation.READ && messageNode.Name == "REPLY") ||
