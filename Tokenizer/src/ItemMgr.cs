@@ -53,9 +53,7 @@ namespace Tokenizer
 
         public override Error Initialize(Tokenizer tok)
         {
-            Error eRetVal = base.Initialize(tok);
-
-            return eRetVal;
+            return base.Initialize(tok);
         }
 
         public override Error Uninitialize()
