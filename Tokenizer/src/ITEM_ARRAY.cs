@@ -263,8 +263,7 @@ namespace Tokenizer
                     // A missing element_index/integer or reference path makes SelectSingleNode
                     // return null; the resulting exception is logged and the fields keep their
                     // previous values.
-                    string index = node.SelectSingleNode("element_index/integer").InnerText;
-                    m_iElemIndex = Convert.ToInt32(index);
+                    m_iElemIndex = Convert.ToInt32(node.SelectSingleNode("element_index/integer").InnerText);
                     m_sRef = node.SelectSingleNode("element_reference/reference/@ref").InnerXml;
                     return Error.Ok;
                 }
