@@ -80,7 +80,6 @@ namespace Tokenizer
 
         public V Get(K key)
         {
-            V val;
             lock (m_ht)
             {
                 try
@@ -88,8 +87,7 @@ namespace Tokenizer
                     // A missing key yields null, and the cast turns that into the default value
                     // for reference types; an incompatible stored type is caught and also gives
                     // the default.
-                    val = (V)m_ht[key];
-                    return val;
+                    return (V)m_ht[key];
                 }
                 catch{}
             }
