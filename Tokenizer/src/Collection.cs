@@ -159,11 +159,11 @@ namespace Tokenizer
                         // hashtable.
                         int n = 0;
 
-                        foreach (XmlNode inode in memlist)
+                        foreach (XmlNode memberNode in memlist)
                         {
                             mi = new MEMBER();
 
-                            if (mi.Initialize(this.Tokenizer, inode, (int)ItemType.Collection, n) == Error.Ok)
+                            if (mi.Initialize(this.Tokenizer, memberNode, (int)ItemType.Collection, n) == Error.Ok)
                                 m_htMembers.Add(mi.Name, mi);
                             else
                             {
